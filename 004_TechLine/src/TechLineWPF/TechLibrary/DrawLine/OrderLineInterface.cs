@@ -1,0 +1,20 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using TechLine.Components;
+using System.Windows.Ink;
+using TechLine.Controller;
+using TechLine.Container;
+using TechLine.KBar;
+using TechLine.CotEvent;
+using TechLine.Components.Base;
+using TechLine.CotUtil;
+
+namespace TechLine.DrawLine
+{
+    public interface OrderLineInterface
+    {
+        String m_unicode { get; }
+        void TC_DrawLine();
+    }
+}
