@@ -105,6 +105,12 @@ namespace KeyTraderControls
 			
 		}
 		
+		public void RemoveAllData()
+		{
+			this.dataList.Clear();
+			this.SelectedIndex = -1;
+		}
+		
 		public CycleBoxData GetData(string display, string value)
 		{
 			CycleBoxData result = null;
