@@ -70,7 +70,7 @@ namespace I4Framework
             return d;
         }
 
-        static object Get(string file, string key, string defaultValue)
+        static string Get(string file, string key, string defaultValue)
         {
             lock (sync) return Store(file).TryGetValue(key, out var v) ? v : defaultValue;
         }
@@ -88,13 +88,13 @@ namespace I4Framework
         static string AppFile => Prop.AppUsersPath + "AppProperty.txt";
         static string CommonFile => Prop.AppUsersPath + "AppCommonProperty.txt";
 
-        public static object GetAppProperty(string key, string defaultValue) => Get(AppFile, key, defaultValue);
+        public static string GetAppProperty(string key, string defaultValue) => Get(AppFile, key, defaultValue);
         public static void SetAppProperty(string key, string value) => Set(AppFile, key, value);
-        public static object GetAppCommonProperty(string key, string defaultValue) => Get(CommonFile, key, defaultValue);
+        public static string GetAppCommonProperty(string key, string defaultValue) => Get(CommonFile, key, defaultValue);
         public static void SetAppCommonProperty(string key, string value, bool save = true) => Set(CommonFile, key, value);
-        public static object GetAppCommonDefaultProperty(string key, string defaultValue) => Get(Prop.AppConfituresPath + "AppCommonDefault.txt", key, defaultValue);
-        public static object GetAppPermanentData(string key, string defaultValue) => Get(AppFile, key, defaultValue);
-        public static object GetAppGlobalPermanentData(string key, string defaultValue, bool flag) => Get(CommonFile, key, defaultValue);
+        public static string GetAppCommonDefaultProperty(string key, string defaultValue) => Get(Prop.AppConfituresPath + "AppCommonDefault.txt", key, defaultValue);
+        public static string GetAppPermanentData(string key, string defaultValue) => Get(AppFile, key, defaultValue);
+        public static string GetAppGlobalPermanentData(string key, string defaultValue, bool flag) => Get(CommonFile, key, defaultValue);
 
         public static ImageSource GetImageFromFile(object sender, string path, System.Drawing.Imaging.ImageFormat format, bool flag = false) => LoadImage(Path.IsPathRooted(path) ? path : Prop.AppRootPath + path);
 

@@ -12,7 +12,7 @@ namespace I4Framework
         public static readonly string AppRootPath = AppDomain.CurrentDomain.BaseDirectory;
         public static readonly string AppDictionariesRPath = "Dictionaries/";
         public static readonly string AppDictionariesAPath = AppRootPath + "Dictionaries\\";
-        public static readonly string AppConfituresPath = Dir(AppRootPath + "Config\\");
+        public static readonly string AppConfituresPath = Dir(AppRootPath + "Configures\\");
         public static readonly string AppUsersRootPath = Dir(AppRootPath + "Users\\");
         public static readonly string AppUsersPath = Dir(AppUsersRootPath + Environment.UserName + "\\");
         static string Dir(string path) { Directory.CreateDirectory(path); return path; }
