@@ -448,7 +448,7 @@ namespace TechOrder2 {
     		return null;
     	}
 
-    	TCTradeWrapperAPILib.NOPFutOpt pOrderObj = (TCTradeWrapperAPILib.NOPFutOpt)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("FD1350F3-7D1B-4DAF-840F-B7BF6DE06607")));        
+    	TCTradeWrapperAPILib.NOPFutOpt pOrderObj = new TCTradeWrapperAPILib.NOPFutOpt();        
 
 			pOrderObj.Symbol = sparam.Symbol;
 			pOrderObj.BrokerID  = sparam.BrokerID;
@@ -484,7 +484,7 @@ namespace TechOrder2 {
     		return null;
     	}
 
-    	TCTradeWrapperAPILib.NOPFutOpt pOrderObj = (TCTradeWrapperAPILib.NOPFutOpt)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("FD1350F3-7D1B-4DAF-840F-B7BF6DE06607")));        
+    	TCTradeWrapperAPILib.NOPFutOpt pOrderObj = new TCTradeWrapperAPILib.NOPFutOpt();        
 
 			pOrderObj.Symbol = sparam.Symbol;
 			pOrderObj.BrokerID  = sparam.BrokerID;

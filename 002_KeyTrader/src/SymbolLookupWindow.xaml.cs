@@ -14,7 +14,7 @@ namespace KeyTrader
     using System.Windows.Threading;
     using System.Windows.Controls;
     using I4Framework;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using TCQuoteWrapperAPILib;
     using TCoreAPI;
 
@@ -73,9 +73,9 @@ namespace KeyTrader
                 {
                     try
                     {
-                        QuoteAPI = Quote.GetQuoteAPI();
+                        QuoteAPI = TCoreAPI.Quote.GetQuoteAPI();
                         if (QuoteAPI != null)
-                            Quote.Connect(QuoteAPI);
+                            TCoreAPI.Quote.Connect(QuoteAPI);
                     }
                     catch (Exception ex)
                     {
@@ -170,7 +170,7 @@ namespace KeyTrader
                 List<string> strList = null;
 
                 if (symbol != "")
-                    strList = Quote.SymbolLookup(QuoteAPI, (int)TCConst.eEXCHANGE.TFEX, symbol);
+                    strList = TCoreAPI.Quote.SymbolLookup(QuoteAPI, (int)TCConst.eEXCHANGE.TFEX, symbol);
 
                 if (strList == null || strList.Count() == 0 || strList[0].ToLower().Contains("(null)"))
                 {
@@ -230,7 +230,7 @@ namespace KeyTrader
                     Func.SendMessage(this, MessageType.Global, args, "KeyTrader_EditWatchList");
 
                     // 商品顯示至交易中
-                    DataObject result = new DataObject();
+                    TCoreAPI.DataObject result = new TCoreAPI.DataObject();
                     result.Symbol = data.ID;
                     result.SecurityName = data.Name;
                     result.Side = "1";
@@ -238,7 +238,7 @@ namespace KeyTrader
                 }
                 else
                 {
-                    DataObject result = new DataObject();
+                    TCoreAPI.DataObject result = new TCoreAPI.DataObject();
                     result.Symbol = data.ID;
                     result.SecurityName = data.Name;
                     Func.SendMessage(this, MessageType.Data, result, resultGroupName);

@@ -15,7 +15,7 @@ namespace KeyTrader
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
     using I4Framework;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using TCQuoteWrapperAPILib;
     using TCoreAPI;
 
@@ -61,9 +61,9 @@ namespace KeyTrader
                 {
                     try
                     {
-                        QuoteAPI = Quote.GetQuoteAPI();
+                        QuoteAPI = TCoreAPI.Quote.GetQuoteAPI();
                         if (QuoteAPI != null)
-                            Quote.Connect(QuoteAPI);
+                            TCoreAPI.Quote.Connect(QuoteAPI);
                     }
                     catch (Exception ex)
                     {
@@ -112,7 +112,7 @@ namespace KeyTrader
                 Func.SendMessage(this, MessageType.Global, args, "KeyTrader_EditWatchList");
 
                 // 商品顯示至交易中
-                DataObject result = new DataObject();
+                TCoreAPI.DataObject result = new TCoreAPI.DataObject();
                 result.Symbol = id;
                 result.SecurityName = name;
                 result.Side = "1";
@@ -132,7 +132,7 @@ namespace KeyTrader
                 List<string> strList = null;
 
                 if (symbol != "")
-                    strList = Quote.SymbolLookup(QuoteAPI, (int)TCConst.eEXCHANGE.TFEX, symbol);
+                    strList = TCoreAPI.Quote.SymbolLookup(QuoteAPI, (int)TCConst.eEXCHANGE.TFEX, symbol);
 
                 Func.SystemLogger(LogStatus.DEBUG, this, "[SymbolLookupWindow2.DoSymbolLookup] SymbolLookup Symbol=" + symbol + " Result=" + (strList == null ? "(null)" : string.Join(",", strList)));
 

@@ -165,7 +165,7 @@ namespace TechLine.Components.Base
                     {
                         tItem.text_value.Foreground = Brushes.White;
                     }
-                    if (TC_Container == 2)
+                    if (TC_Container == ContainerType.trend)
                     {
                         tItem.Width = Item_Canvas.ActualWidth - 5;
                     }
@@ -229,7 +229,7 @@ namespace TechLine.Components.Base
             {
                 Canvas.SetLeft(infoItem, 1);
                 Canvas.SetZIndex(infoItem, 9);
-                if (TC_Container == 2)
+                if (TC_Container == ContainerType.trend)
                 {
                     infoItem.Bvalue.CornerRadius = new CornerRadius(0);
                     infoItem.Width = Item_Canvas.ActualWidth - 5;
@@ -239,7 +239,7 @@ namespace TechLine.Components.Base
                     infoItem.MaxWidth = Item_Canvas.ActualWidth - 2;
                 }
                 mainCtrl.TC_SetGlobalBinding(infoItem.Bvalue, Panel.BackgroundProperty, GlobalSettingKey.ChartFontColor, null);
-                if (mainCtrl.TC_ContainerType != 2 || mainCtrl.TC_isNormalType)
+                if (mainCtrl.TC_ContainerType != ContainerType.trend || mainCtrl.TC_isNormalType)
                 {
                     mainCtrl.TC_SetGlobalBinding(infoItem.text_value, TextBlock.ForegroundProperty, GlobalSettingKey.ChartBackground, null);
                 }

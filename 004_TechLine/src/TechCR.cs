@@ -1,5 +1,5 @@
 namespace TechLine.Components {
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -15,6 +15,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Order;
 using TechLine.Controller;
+using TechLine.Components.Base;
 using TCTradeWrapperAPILib;
 using TechOrder2.OrderLine;
 namespace TechOrder2
@@ -765,11 +766,6 @@ namespace TechOrder2
                     }
 
                     if (report.ExecType == 10 || report.ExecType == 8 || report.ExecType == 12)
-                    {
-                        continue;
-                    }
-
-                    if (report.UserKey2 != m_parent.m_appName)
                     {
                         continue;
                     }

@@ -1,4 +1,4 @@
-using I4Framework.Define;
+using static I4Framework.Define;
 using System;
 using System.Windows.Input;
 using System.Windows.Shapes;

@@ -1,4 +1,4 @@
-using I4Framework.Define;
+using static I4Framework.Define;
 using System;
 using System.Windows.Input;
 using System.Windows.Controls;
@@ -45,6 +45,7 @@ namespace TechOrder2
             btn_bs.HorizontalAlignment = HorizontalAlignment.Center;
             btn_bs.Style = Func.GetResource("buysellButton") as Style;
             _ctrl.Children.Add(btn_bs);
+            btn_bs.Click += btn_bs_Click;
             PathGeometry myPathGeometry = new PathGeometry();
 
             myPathFigure.IsClosed = true;
@@ -150,6 +151,7 @@ namespace TechOrder2
                 myPathFigure.Segments.Add(new LineSegment(new Point(0, 0), false));
                 myPathFigure.Segments.Add(new LineSegment(new Point(8, 9), true));
                 myPathFigure.Segments.Add(new LineSegment(new Point(16, 0), true));
+                btn_bs.Visibility = Visibility.Visible;
             }
             else   //BID
             { 

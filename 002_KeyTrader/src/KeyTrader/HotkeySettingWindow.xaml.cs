@@ -43,8 +43,8 @@ namespace KeyTrader
         {
             InitializeComponent();
 
-            Owner = App.Current.MainWindow;
-            Icon = App.Current.MainWindow.Icon;
+            Owner = Application.Current.MainWindow;
+            Icon = Application.Current.MainWindow.Icon;
 
             if (MainControl.hotkeyList == null)
                 MainControl.hotkeyList = new ObservableCollection<HotkeyObject>();

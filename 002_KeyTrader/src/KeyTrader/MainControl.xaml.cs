@@ -1,6 +1,5 @@
 using I4Framework;
 using KeyTrader.Defines;
-using KeyTrader.Structs;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

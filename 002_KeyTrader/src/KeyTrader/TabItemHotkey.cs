@@ -6,6 +6,7 @@ namespace KeyTrader
     using System.Windows.Data;
     using System.Diagnostics;
     using I4Framework;
+    using static I4Framework.Define;
     using System.Windows.Input;
 
     public class TabItemHotkey : TabItem

@@ -130,12 +130,12 @@ namespace KeyTrader.Trade
                                 (QuoteAPI.QuoteAPIEvents_Event as QuoteAPIEventSink2).OnQuoteData += new QuoteAPIEventSink2.DelegateQuoteData(QuoteAPI_OnQuoteData);
                                 TCoreAPI.QuoteAPIConnect.ConnectToQuoteAPI(QuoteAPI);
 
-                                Quote.SubSymbol(QuoteAPI, 1, orderData.Symbol);
+                                TCoreAPI.Quote.SubSymbol(QuoteAPI, 1, orderData.Symbol);
                             }
                             else
                             {
                                 QuoteAPI = Func.GetResource("KeyTraderQuoteAPI", null) as TCQuoteWrapperAPILib.TCQuoteAPIEx;
-                                Quote.SubSymbol(QuoteAPI, 1, orderData.Symbol);
+                                TCoreAPI.Quote.SubSymbol(QuoteAPI, 1, orderData.Symbol);
                             }
 
                         });
@@ -152,7 +152,7 @@ namespace KeyTrader.Trade
             {
                 if (this.orderData != null)
                 {
-                    Quote.SubSymbol(QuoteAPI, 1, this.orderData.Symbol);
+                    TCoreAPI.Quote.SubSymbol(QuoteAPI, 1, this.orderData.Symbol);
                 }
             }
         }
@@ -453,7 +453,7 @@ namespace KeyTrader.Trade
             {
                 try
                 {
-                    Quote.SubSymbol(QuoteAPI, 1, symbol);
+                    TCoreAPI.Quote.SubSymbol(QuoteAPI, 1, symbol);
                 }
                 catch (Exception ex)
                 {
@@ -473,7 +473,7 @@ namespace KeyTrader.Trade
             {
                 try
                 {
-                    Quote.UnSubSymbol(QuoteAPI, 1, symbol);
+                    TCoreAPI.Quote.UnSubSymbol(QuoteAPI, 1, symbol);
                 }
                 catch (Exception ex)
                 {
@@ -752,7 +752,7 @@ namespace KeyTrader.Trade
              
                 if (QuoteAPI != null)
                 {
-                    Quote.SubSymbol(QuoteAPI, 1, orderData.Symbol);             
+                    TCoreAPI.Quote.SubSymbol(QuoteAPI, 1, orderData.Symbol);             
                 }
             }
             catch (Exception ex)

@@ -5,9 +5,8 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using I4Framework;
-using IChartInfo;
 using TCoreAPI;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows.Controls;
 using System.ComponentModel;
 using TCQuoteWrapperAPILib;
@@ -19,6 +18,18 @@ namespace TechLine.Controller
 {
     public partial class MultiMainControl : UserControl, MainControlInterface, DrawControlInterface
     {
+        /// <summary>
+        /// 建立QuoteAPI並註冊事件
+        /// </summary>
+        private void aa()
+        {
+            QuoteAPI = new TCQuoteAPIEx();
+            QuoteAPI.OnCommandMsg += new _ITCQuoteAPIExEvents_OnCommandMsgEventHandler(QuoteAPI_OnCommandMsg);
+            QuoteAPI.OnQuoteData += new _ITCQuoteAPIExEvents_OnQuoteDataEventHandler(QuoteAPI_OnQuoteData);
+            QuoteAPI.OnSymbolLookupUpdate += new _ITCQuoteAPIExEvents_OnSymbolLookupUpdateEventHandler(QuoteAPI_OnSymbolLookupUpdate);
+            QuoteAPI.OnSetTopic += new _ITCQuoteAPIExEvents_OnSetTopicEventHandler(QuoteAPI_OnSetTopic);
+        }
+
         /// <summary>
         /// OnCommandMsg發生時要做的事
         /// </summary>
@@ -91,7 +102,7 @@ namespace TechLine.Controller
             Func.SystemLogger(LogStatus.Debug, this, "QuoteAPI_OnSetTopic:" + strTopic + ", Param:" + strParam);
             if (strTopic == Func.GetAppCommonProperty("I3TOPIC", "i3_changesymbol").ToString())
             {
-                DataObject da = new DataObject();
+                TCoreAPI.DataObject da = new TCoreAPI.DataObject();
                 da.Symbol = strParam;
                 if (isConnected)
                 {
@@ -252,7 +263,7 @@ namespace TechLine.Controller
                         if (m_iCloseTime.Count < 1 || m_iOpenTime.Count < 1)
                             return;
 
-                        DateTime currentTime = this.UtcToLocal(_nData.utcDate, _nData.utcTime);
+                        DateTime currentTime = UtcToLocal(_nData.utcDate, _nData.utcTime);
                         _nData.Date = currentTime.Year * 10000 + currentTime.Month * 100 + currentTime.Day;
                         _nData.Time = String.Format("{0:00}:{1:00}:{2:00}", currentTime.Hour, currentTime.Minute, currentTime.Second);
                         DateTime tmpLocalTime = currentTime;
@@ -406,7 +417,7 @@ namespace TechLine.Controller
                     m_type = 0;
                     Func.SystemLogger(LogStatus.Debug, this, "QuoteAPI_OnQuoteData 1DK-1");
                     TechanicalAnalysis _hisDataDK = (TechanicalAnalysis)QuoteData;
-                    TechanicalAnalysisItem setHisDK = (TechanicalAnalysisItem)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("9BF97ED8-6C16-4EEF-AA9B-E98357769308")));
+                    TechanicalAnalysisItem setHisDK = new TechanicalAnalysisItem();
                     if (_hisDataDK.Symbol != m_symbol && _hisDataDK.Symbol != m_symbol2)
                     {
                         return;
@@ -447,7 +458,7 @@ namespace TechLine.Controller
                     #region HISTORY_TYPE_1MK//線圖MK:Min1_K
                     m_type = 4;
                     TechanicalAnalysis _hisData1MK = (TechanicalAnalysis)QuoteData;
-                    TechanicalAnalysisItem setHis1MK = (TechanicalAnalysisItem)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("9BF97ED8-6C16-4EEF-AA9B-E98357769308")));
+                    TechanicalAnalysisItem setHis1MK = new TechanicalAnalysisItem();
                     Func.SystemLogger(LogStatus.Debug, this, "QuoteAPI_OnQuoteData DATA_TYPE_1MK Start");
                     if (_hisData1MK.Symbol != m_symbol && _hisData1MK.Symbol != m_symbol2)
                     {
@@ -487,7 +498,7 @@ namespace TechLine.Controller
                 case TCQuoteAPIEx.DATA_TYPE_FTICK:
                     #region HISTORY_TYPE_FTICK//線圖TICK歷史訊息
                     TimeAndSales _hisTick = (TimeAndSales)QuoteData;
-                    TimeAndSalesItem setHisTick = (TimeAndSalesItem)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("36180946-1A4F-43F0-8621-E232E6A78ED4")));
+                    TimeAndSalesItem setHisTick = new TimeAndSalesItem();
                     if (_hisTick.Symbol != m_symbol && _hisTick.Symbol != m_symbol2)
                     {
                         return;
@@ -505,7 +516,7 @@ namespace TechLine.Controller
                             setTKData(_hisTick, setHisTick, OriDataList2, XDataList2, todayDataList2);
                         }
                     }
-                    DataParameters reqData = (DataParameters)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("DD6AF848-6BA8-4F05-8570-059A3FDC962A")));
+                    DataParameters reqData = new DataParameters();
                     reqData.StartTime = Int32.Parse(m_startTime);
                     reqData.EndTime = Int32.Parse(m_endTime);
                     reqData.SecurityType = TCQuoteAPIEx.SECURITY_TYPE_QUERY;
@@ -541,7 +552,7 @@ namespace TechLine.Controller
                     Func.SendMessage(this, MessageType.Common, M_EndQueryKData, M_GroupName);
                     resetNowData();
                     CombineData();
-                    if (TC_ContainerType == 2 && !TC_isNormalType)
+                    if (TC_ContainerType == ContainerType.trend && !TC_isNormalType)
                     {
                         if (TC_TotalBarCount < 120)
                         {
@@ -607,7 +618,7 @@ namespace TechLine.Controller
                             {
                                 GetViewMaxMin();
 
-                                if (TC_ContainerType == 2 && !TC_isNormalType && TC_TotalBarCount >= 120 && TC_KbarOffset != m_KbarOffset)
+                                if (TC_ContainerType == ContainerType.trend && !TC_isNormalType && TC_TotalBarCount >= 120 && TC_KbarOffset != m_KbarOffset)
                                 {
                                     TC_KbarOffset = m_KbarOffset;
                                 }

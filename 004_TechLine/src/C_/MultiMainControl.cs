@@ -1,5 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using DradaRen.AlgoStars.ByQuavevia;
 using System;
 using System.Collections.Generic;
@@ -7,11 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Diagnostics;
-using TCCOMDailyAPILib;
-using TCCOMRealTimeAPILib;
-using TCConnectionAPILib;
 using TCQuoteWrapperAPILib;
-using ROSEncodingAPILib;
 
 namespace TechLine.Controller
 {
@@ -624,7 +620,7 @@ namespace TechLine.Controller
 
                 Func.SystemLogger(LogStatus.INFO, this, "setMKdata: GetData Finish");
 
-                if (TC_ContainerType == 2 && !TC_isNormalType)
+                if (TC_ContainerType == Components.ContainerType.trend && !TC_isNormalType)
                 {
                     speed = 0;
                     for (int i = oriList.Count - 1; i >= 0; i--)

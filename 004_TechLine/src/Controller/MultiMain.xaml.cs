@@ -12,13 +12,9 @@ using System.Windows.Media;
 using TCoreAPI;
 using TechLine.Components;
 using TechLine.Components.Base;
-using TechLine.Components.Draw;
-using TechLine.Define;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Threading;
-using TechLine.BackTest.Simulator.Business;
-using TechLine.BackTest.Simulator.model;
 
 namespace TechLine.Controller
 {
@@ -34,8 +30,7 @@ namespace TechLine.Controller
         /// </summary>
         private void CancelOrder(string symbol, string stime, string etime, int type = 0) {
             String strResult = "";
-            TCQuoteWrapperAPILib.DataParameters req = (TCQuoteWrapperAPILib.DataParameters)
-                Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("DD6AF848-6BA8-4F05-8570-059A3FDC962A")));
+            TCQuoteWrapperAPILib.DataParameters req = new TCQuoteWrapperAPILib.DataParameters();
             if (symbol.IndexOf(".O.") < 0) {
                 req.SecurityType = (int)TCQuoteWrapperAPILib.TCQuoteSecurityType.SECTYPE_STOCK;
             } else {
@@ -82,8 +77,7 @@ namespace TechLine.Controller
         /// </summary>
         private void RegistOrder(string symbol, string stime, string etime, int type) {
             Func.SystemLogger(LogStatus.Debug, this, m_Name + ":GetKData 訂閱即時資料:" + symbol + ", sTime:" + stime);
-            TCQuoteWrapperAPILib.DataParameters req = (TCQuoteWrapperAPILib.DataParameters)
-               Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("DD6AF848-6BA8-4F05-8570-059A3FDC962A")));
+            TCQuoteWrapperAPILib.DataParameters req = new TCQuoteWrapperAPILib.DataParameters();
             if (symbol.IndexOf(".O.") < 0) {
                 req.SecurityType = (int)TCQuoteWrapperAPILib.TCQuoteSecurityType.SECTYPE_STOCK;
             } else {
@@ -173,7 +167,7 @@ namespace TechLine.Controller
                         startTime = string.Format("{0:yyMMdd00}", onDateNow);
                         endTime = string.Format("{0:yyMMdd23}", onDateNow);
                     } else {
-                        if (TC_ContainerType != TechLine.Define.ContainerType.SessionChart|| TC_isNormalType) {
+                        if (TC_ContainerType != ContainerType.trend|| TC_isNormalType) {
                             if (m_day_count_minK < 6) {
                                 onDateBefore = onDateNow.AddDays((-1) * m_day_count_minK);
                             } else {
@@ -289,7 +283,7 @@ namespace TechLine.Controller
                                 string filedate = readSymbolData(symbol, OriDataList);
                                 Func.SystemLogger(LogStatus.Debug, this, "GetKData File日期:" + filedate);
                                 if (filedate != "") {
-                                    if (TC_ContainerType != TechLine.Define.ContainerType.SessionChart|| TC_isNormalType) {
+                                    if (TC_ContainerType != ContainerType.trend|| TC_isNormalType) {
                                         if (int.Parse(filedate) >= int.Parse(startTime)) {
                                             isRecoverData = false;
                                             startTime = filedate;
@@ -378,8 +372,7 @@ namespace TechLine.Controller
             m_endTime2 = string.Format("{0:yyMMdd23}", lastdate.AddDays(-1));
             DateTime tmpExtend = lastdate.AddDays(-datelen);
             m_startTime2 = string.Format("{0:yyMMdd00}", tmpExtend);
-            TCQuoteWrapperAPILib.DataParameters req = (TCQuoteWrapperAPILib.DataParameters)
-                Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("DD6AF848-6BA8-4F05-8570-059A3FDC962A")));
+            TCQuoteWrapperAPILib.DataParameters req = new TCQuoteWrapperAPILib.DataParameters();
             if (m_symbol.IndexOf(".O.") < 0) {
                 req.SecurityType = (int)TCQuoteWrapperAPILib.TCQuoteSecurityType.SECTYPE_STOCK;
                 if (QuoteAPI.isUnderlying(m_symbol) == 1) {
@@ -703,7 +696,7 @@ namespace TechLine.Controller
             }
             techList.AsParallel().ForAll(tech => {
                 tech.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(() => {
-                    if (tech.ChartType == (int)ChartType.Main) {
+                    if (tech.ChartType == CHART_TYPE.PRICE) {
                         if (tech is Background || tech is KBar) {
                             tech.m_quoteData.WaitOne();
                             try {
@@ -774,7 +767,7 @@ namespace TechLine.Controller
             }
 
             if (!GlobalSetting_db[m_GlogbalBindingName].Columns.Contains(skey)) {
-                ProxyProperty<Boolean> itemValueBool;
+                BaseProperty<Boolean> itemValueBool;
                 switch (type) {
                     case GlobalSettingType.BrushProperty:
                         GlobalSetting_db[m_GlogbalBindingName].Columns.Add(skey, typeof(System.Windows.Media.Brush));

@@ -17,6 +17,7 @@ namespace TechLine.Components
     public class WMA : BaseControl
     {
         bool isLastPrice = false;
+        const double OnePixel = 1;
 
         public override String TC_GetInfo(int idx)
         {
@@ -107,7 +108,7 @@ namespace TechLine.Components
             triangle.Stroke = line_color;
 
             infoItem2.SetPathColorBinding(drawPath);
-            if (ChartType == StockRuleType.成交量)
+            if (ChartType == CHART_TYPE.VOLUME)
             {
                 DecimalCnt = 2;
             }
@@ -138,7 +139,7 @@ namespace TechLine.Components
             if (refreshData)
             {
                 TC_Period = "(" + avg_day.Value.ToString() + ")";// 已經用參數取代
-                if (ChartType == StockRuleType.綜合)
+                if (ChartType == CHART_TYPE.PRICE)
                 {
                     infoItem2.text_title.Text = Func.GetResource("TechLine.WMA.k01", "Avg Price") + TC_Period;
                 }
@@ -170,7 +171,7 @@ namespace TechLine.Components
                             long k_data = 0;
                             // MA FORMULA
                             KData item = GetBarData(index - b);
-                            if (ChartType == StockRuleType.綜合)
+                            if (ChartType == CHART_TYPE.PRICE)
                             {
                                 k_data = item.Close;
                             }
@@ -309,7 +310,7 @@ namespace TechLine.Components
                 long k_data = 0;
                 // MA FORMULA
                 KData item = GetBarData((TotalBarCount - 1) - t_j);
-                if (ChartType == StockRuleType.綜合)
+                if (ChartType == CHART_TYPE.PRICE)
                 {
                     k_data = item.Close;
                 }
@@ -331,7 +332,7 @@ namespace TechLine.Components
                 list_avg[list_avg.Count - 1] = avg_value;
             }
 
-            if (ChartType == StockRuleType.綜合)
+            if (ChartType == CHART_TYPE.PRICE)
             {
                 avg_value = avg_value / 10000000000.0;
             }
@@ -340,7 +341,7 @@ namespace TechLine.Components
             {
                 TC_viewMax = avg_value;
             }
-            else if (ChartType != StockRuleType.成交量 && TC_viewMin > avg_value)
+            else if (ChartType != CHART_TYPE.VOLUME && TC_viewMin > avg_value)
             {
                 TC_viewMin = avg_value;
             }

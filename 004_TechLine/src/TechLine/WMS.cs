@@ -17,6 +17,7 @@ namespace TechLine.Components
     public class WMS : BaseControl
     {
         bool isLastPrice = false;
+        const double OnePixel = 1;
         InfoItem infoItem1 = new InfoItem(); 
 
         SolidColorBrush colorK = Brushes.White;
@@ -183,7 +184,7 @@ namespace TechLine.Components
             }
             #endregion
             //設定最大最小值
-            setDataLimit(list_k,(int)GraphMode.Tech);
+            setDataLimit(list_k,CHART_TYPE.INDICATOR);
         }
         private void DrawData()
         {

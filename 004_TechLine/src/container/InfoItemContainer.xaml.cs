@@ -92,7 +92,7 @@ namespace TechLine.Container
                 baseSetting.m_techline = m_techline;
                 baseSetting.border.BorderBrush = m_bordBrush.Value;
                 baseSetting.CreateItems(ctrls);
-                m_Popup.PlacementTarget = container.techcontrol;
+                m_Popup.PlacementTarget = (UIElement)container.techcontrol;
                 if (m_Popup.m_type != 1)
                 {
                     m_Popup.Placement = System.Windows.Controls.Primitives.PlacementMode.Center;

@@ -51,7 +51,7 @@ namespace TechApp
             if (techline != null)
             {
                 string strValue = string.Format("{0}:{1}", 4, GridLineColor.SelectedColorText);
-                Func.SetAppCommonProperty(GlobalSettingKey.GS_GridLine.ToString(), strValue, false);
+                Func.SetAppCommonProperty(GlobalSettingKey.GridLineColor.ToString(), strValue, false);
             }
         }
 
@@ -63,7 +63,7 @@ namespace TechApp
             {
                 isInit = true;
 
-                mainCtrl.TC_SetGlobalBinding(GridLineColor, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, GlobalSettingKey.GS_GridLine, new BrushToColorValueConverter());
+                mainCtrl.TC_SetGlobalBinding(GridLineColor, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, GlobalSettingKey.GridLineColor, new BrushToColorValueConverter());
             }
         }
 

@@ -8,7 +8,7 @@ using System.Windows.Data;
 using System.Windows.Threading;
 using System.Drawing.Imaging;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Diagnostics;
 using TCTradeWrapperAPILib;
 using System.Threading;

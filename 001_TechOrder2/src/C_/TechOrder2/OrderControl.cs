@@ -18,7 +18,7 @@ using TechOrder2.OrderLine;
 
 using TCoreAPI;
 using TechLine.Controller;
-using TechLine.Components.FuturesItem;
+using TechLine.Components.Base;
 
 namespace TechOrder2 {
     public class OrderControl : UserControl,OrderControlInterface {
@@ -71,7 +71,8 @@ namespace TechOrder2 {
             mainControl = mainCtrl as MultiMainControl;
             if (TradeAPI == null) {
                 new Thread(delegate () {
-                    TradeAPI = (TCTradeWrapperAPILib.CTCTradeAPIEx)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F0934F06-0230-4044-A378-0FEB99C6D8B0")));
+                    TradeAPI = new TCTradeWrapperAPILib.CTCTradeAPIEx();
+                    f_order = new FunctionClass(TradeAPI);
                     accountMap.Clear();
                     reportMap.Clear();
                     positionMap.Clear();
@@ -96,7 +97,6 @@ namespace TechOrder2 {
 
             m_appName = Func.GetResource("App.Name").ToString();
 
-            f_order = new FunctionClass(TradeAPI);
             m_unicode = FunctionClass.getUniCode();
 
             List<string> aaa = TC_LoadLineList();
@@ -201,7 +201,7 @@ namespace TechOrder2 {
                     m_reportMutex.ReleaseMutex();	
                     string msg = $"OrderControl2:ID=[{report.ReportID}] UserKey2=[{report.UserKey2}] ExecType=[{report.ExecType}] LeavesQty=[{report.LeavesQty}]:OrderQty={report.OrderQty}:OriginalQty={report.OriginalQty}:CumQty={report.CumQty}:Price={report.Price}:TradePrice={report.StrikePrice}:AvgPrice={report.AvgPrice}:TransactTime={report.TransactTime}";
                     Func.SystemLogger(Define.LogStatus.SYS, this, msg);
-                    if (report.ExecType == (int)TCTradeWrapperAPILib.LocalDef.enumExecType.execCalculated || TC_Account == "" || report.UserKey2 != m_appName) {
+                    if (report.ExecType == (int)TCTradeWrapperAPILib.LocalDef.enumExecType.execCalculated || TC_Account == "") {
                         return;
                     }
                     string s_symbol = report.GetItemData("Symbol");
@@ -302,7 +302,7 @@ namespace TechOrder2 {
         #region ***非直接對TradeAPI下單-直接透過TradeAPI下單Async會讓TradeAPI有不同Thread於執行, 讓下單有不可預期的資料錯誤***
         public void TC_ReplaceOrder(int Etype, string rid, int qty,long price) {
             Func.SystemLogger(Define.LogStatus.SYS, this, $"TC_ReplaceOrder:{price}, {qty}");
-            TCTradeWrapperAPILib.NOPReplaceOrder nop = (TCTradeWrapperAPILib.NOPReplaceOrder)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0F9B6537-B2A4-4888-A2CD-70914309773F")));
+            TCTradeWrapperAPILib.NOPReplaceOrder nop = new TCTradeWrapperAPILib.NOPReplaceOrder();
             nop.ReportID = rid;
             nop.ReplaceExecType = Etype;
             nop.Price = price;

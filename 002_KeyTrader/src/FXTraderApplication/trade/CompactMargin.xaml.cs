@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using I4Framework;
+using MarginData = Order.MarginData;
 
 namespace KeyTrader.Trade
 {

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Threading;
-using Xceed.Wpf.Toolkit;
+using KeyTraderControls;
 using TCoreAPI;
 using I4Framework;
 

@@ -16,13 +16,11 @@ using TCoreAPI;
 using System.Windows.Threading;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Utilities;
-using I4Framework.GUI;
 using KeyTrader;
 using KeyTrader.Trade;
 using KeyTrader.Defines;
-using System.Windows.Controls.Input;
 
 namespace KeyTrader.Quote
 {

@@ -10,7 +10,8 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
+using MarginData = Order.MarginData;
 
 namespace KeyTrader.Trade
 {

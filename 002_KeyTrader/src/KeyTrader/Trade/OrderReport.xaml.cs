@@ -9,10 +9,9 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
-using TechApp;
-using KeyTrader.Common;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
+using ReportData = Order.ReportData;
 
 namespace KeyTrader.Trade
 {
@@ -297,8 +296,8 @@ namespace KeyTrader.Trade
                         orderWindow.Symbol = tItem.Symbol;
                         orderWindow.Contract = tItem.Product;
                         orderWindow.StrikePrice = tItem.StrikePrice;
-                        orderWindow.OrderType = tItem.OrderType;
-                        orderWindow.TimeInForce = tItem.TimeInForce;
+                        orderWindow.OrderType = Func.GetResource("KeyTrader.TradeReport.orderType" + tItem.OrderType, tItem.OrderType.ToString()).ToString();
+                        orderWindow.TimeInForce = TCoreAPI.Util.GetTimeInForceText(tItem.TimeInForce);
                         orderWindow.Price = tItem.OrderPrice;
                         string OldOrderQty = string.Empty + tItem.OrderQty;
                         orderWindow.Qty = OldOrderQty;
@@ -408,7 +407,7 @@ namespace KeyTrader.Trade
             try
             {
                 DialogWindow MsgBox = new DialogWindow(4, true);
-                MsgBox.Owner = App.Current.MainWindow;
+                MsgBox.Owner = Application.Current.MainWindow;
                 MsgBox.ShowDialog();
                 if (MsgBox.DialogResult != null)
                 {

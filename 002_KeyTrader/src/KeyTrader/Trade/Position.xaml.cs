@@ -17,6 +17,7 @@ using System.ComponentModel;
 using TCoreAPI;
 using KeyTrader.Command;
 using I4Framework;
+using static I4Framework.Define;
 using KeyTraderControls;
 
 namespace KeyTrader.Trade
@@ -979,7 +980,7 @@ namespace KeyTrader.Trade
             {
                 List<string> ret = null;
                 if (symbol != "")
-                    ret = Quote.SymbolLookup(AccountManager.QuoteAPI, 0, symbol);
+                    ret = TCoreAPI.Quote.SymbolLookup(AccountManager.QuoteAPI, 0, symbol);
                 Func.SystemLogger(LogStatus.Log, this, "[Position.DoSymbolLookup] SymbolLookup Symbol=" + symbol + " Result=" + string.Join(",", ret));
                 if (ret == null || ret.Count() == 0 || ret[0].ToLower().Contains("(null)"))
                     return string.Empty;

@@ -1,5 +1,4 @@
 using I4Framework;
-using I4Framework.Setting;
 using I4Framework.Utilities;
 using KeyTrader.Defines;
 using Newtonsoft.Json.Linq;
@@ -15,7 +14,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Xceed.Wpf.Toolkit;
-using WelleZoKeyTrader.Hotkey;
+using KeyTraderControls;
 using LogStatus = I4Framework.Define.LogStatus;
 using MessageType = I4Framework.Define.MessageType;
 
@@ -1595,7 +1594,7 @@ namespace KeyTrader.Trade
 
         private void ButtonSpinner_Qty_Spin(object sender, RoutedEventArgs e)
         {
-            if (((Xceed.Wpf.Toolkit.SpinDirection)e.OriginalSource) == Xceed.Wpf.Toolkit.SpinDirection.Increase)
+            if (((KeyTraderControls.SpinDirection)e.OriginalSource) == KeyTraderControls.SpinDirection.Increase)
                 CalcQty(1);
             else
                 CalcQty(-1);
@@ -1625,7 +1624,7 @@ namespace KeyTrader.Trade
 
         private void ButtonSpinner_Price_Spin(object sender, RoutedEventArgs e)
         {
-            if (((Xceed.Wpf.Toolkit.SpinDirection)e.OriginalSource) == Xceed.Wpf.Toolkit.SpinDirection.Increase)
+            if (((KeyTraderControls.SpinDirection)e.OriginalSource) == KeyTraderControls.SpinDirection.Increase)
                 CalcTickPrice(ButtonSpinner_Price, 1);
             else
                 CalcTickPrice(ButtonSpinner_Price, -1);
@@ -1655,7 +1654,7 @@ namespace KeyTrader.Trade
 
         private void ButtonSpinner_StopPrice_Spin(object sender, RoutedEventArgs e)
         {
-            if (((Xceed.Wpf.Toolkit.SpinDirection)e.OriginalSource) == Xceed.Wpf.Toolkit.SpinDirection.Increase)
+            if (((KeyTraderControls.SpinDirection)e.OriginalSource) == KeyTraderControls.SpinDirection.Increase)
                 CalcTickPrice(ButtonSpinner_StopPrice, 1);
             else
                 CalcTickPrice(ButtonSpinner_StopPrice, -1);
@@ -1684,33 +1683,6 @@ namespace KeyTrader.Trade
         }
 
         private void CalcTickPrice(CycleTextBox textBox, int diff)
-        {
-            if (m_priceInterval == decimal.Zero)
-            {
-                return;
-            }
-            if (m_priceInterval > decimal.Zero)
-            {
-                try
-                {
-                    long lclPrice = TCoreAPI.Util.ConvertToTrade(orderData.Symbol, textBox.Text);
-                    long Diff = (long)(m_priceInterval * 10000000000);
-                    lclPrice = lclPrice + (diff * Diff);
-
-                    string price = TCoreAPI.Util.ConvertToDisplay(orderData.Symbol, lclPrice);
-
-                    this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
-                    {
-                        textBox.Text = price;
-                    }));
-                }
-                catch (Exception ex)
-                {
-                    Func.SystemLogger(LogStatus.Exception, this, ex.Message + Environment.NewLine + ex.StackTrace);
-                }
-            }
-        }
-        private void CalcTickPrice(KeyTraderControls.CycleTextBox textBox, int diff)
         {
             if (m_priceInterval == decimal.Zero)
             {
@@ -1795,6 +1767,24 @@ namespace KeyTrader.Trade
             {
                 if (orderData != null)
                     TCoreAPI.Quote.SubSymbol(QuoteAPI, (int)TCoreAPI.Util.SecurityTypeIndex.Stock, orderData.Symbol);
+            }
+        }
+
+        // 建立本下單盒的行情連線, 連線後訂閱目前商品
+        private void wait_QuoteAPI_Ready()
+        {
+            try
+            {
+                TCQuoteWrapperAPILib.TCQuoteAPIEx api = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
+                api.OnQuoteData += QuoteAPI_OnQuoteData;
+                TCoreAPI.Quote.Connect(api, 0);
+                QuoteAPI = api;
+                if (orderData != null)
+                    TCoreAPI.Quote.SubSymbol(QuoteAPI, (int)TCoreAPI.Util.SecurityTypeIndex.Stock, orderData.Symbol);
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Exception, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 

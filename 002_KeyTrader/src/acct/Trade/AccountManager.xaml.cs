@@ -1,5 +1,7 @@
 using I4Framework;
 using KeyTrader.Defines;
+using MarginData = Order.MarginData;
+using ReportData = Order.ReportData;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -169,6 +171,31 @@ namespace KeyTrader.Trade
                 return;
 
             TCoreAPI.Quote.UnSubSymbol(QuoteAPI, 1, symbol);
+        }
+
+        // 交易主機連線, 並建立行情連線物件
+        private void doTradeConnect()
+        {
+            try
+            {
+                TradeAPI = new TCTradeWrapperAPILib.CTCTradeAPIEx();
+                TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                TradeAPI.OnExecutionReport += TradeAPI_OnExecutionReport;
+                TradeAPI.OnReportReset += TradeAPI_OnReportReset;
+                TradeAPI.OnInstrumentInfoUpdate += TradeAPI_OnInstrumentInfoUpdate;
+
+                if (QuoteAPI == null)
+                {
+                    QuoteAPI = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
+                    QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                    QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+                    doQuoteConnect();
+                }
+            }
+            catch (Exception e)
+            {
+                Func.SystemLogger(Define.LogStatus.Exception, this, e.Message + System.Environment.NewLine + e.StackTrace);
+            }
         }
 
         // 行情主機連線
@@ -520,7 +547,7 @@ namespace KeyTrader.Trade
                                     }
                                     else
                                     {
-                                        tmpData = new MarginData("", strLoginID, strAccount, "", "", "", "", "", "", "", "", "", "",
+                                        tmpData = new MarginData("", strLoginID, strBrokerID, strAccount, "", "", "", "", "", "", "", "", "",
                                                     "", "", "", "", "", "", "", "", "", "");
                                         dict_marginData[tmpkey] = tmpData;
                                         this.Dispatcher.Invoke(DispatcherPriority.Normal, (System.Threading.ThreadStart)(() => { try { marginDataList.Add(tmpData); } catch (Exception e) { Func.SystemLogger(Define.LogStatus.Exception, this, e.Message + Environment.NewLine + e.StackTrace); } }));
@@ -613,7 +640,7 @@ namespace KeyTrader.Trade
                                     }
 
                                     tmpData.OpenTradeEquity = OpenTradeEquity.ToString("N");
-                                    tmpData.FutOpenTradeEquity = fOpenTradeEquity.ToString("N");
+                                    tmpData.OpenTradeEquityFuture = fOpenTradeEquity.ToString("N");
 
                                     decimal f_GrossPL = 0;
                                     decimal.TryParse(tmpData.GrossPL, out f_GrossPL);
@@ -1237,12 +1264,12 @@ namespace KeyTrader.Trade
                 ReportData data = new ReportData(
                     TransactDate, // 日期
                     TransactTime, // 時間
-                    report.Account, // 帳號
                     report.BrokerID, // 券商代號
+                    report.Account, // 帳號
                     report.ReportID.Split('-')[0], // 單號
                     TCoreAPI.Util.GetProductShowName(report.Symbol),    // 商品
                     report.Side.ToString(),               // 買賣
-                    report.PositionEffect.ToString(),         // 留倉
+                    report.PositionEffect,         // 留倉
                     report.ExecType + ": " + TCoreAPI.Trade.GetExecTypeText(report.ExecType),                 // 狀態
                     report.OrderQty,                  // 總下單數量
                     report.CumQty,                    // 總成交數量
@@ -1252,8 +1279,8 @@ namespace KeyTrader.Trade
                     report.ExecType.ToString(),                  // 狀態
                     string.IsNullOrWhiteSpace(TCoreAPI.Util.GetErrorCodeString(report.ErrorCode.ToString())) == true ? report.ExecTypeText : "[" + TCoreAPI.Util.GetErrorCodeString(report.ErrorCode.ToString()) + "]",      // 說明
                     report.UserKey1,                  // 備註
-                    Func.GetResource("KeyTrader.TradeReport.orderType" + report.OrderType, report.OrderType.ToString()).ToString(),                  // OrderType
-                    TCoreAPI.Util.GetTimeInForceText(report.TimeInForce),                  // TimeInForce
+                    report.OrderType,                  // OrderType
+                    report.TimeInForce,                  // TimeInForce
                     report.OrderID,                     // OrderID
                     TrailingAmount,                // 追價差價
                     report.GetItemData("ItsOdSeq"),   // ItsOdSeq
@@ -1262,7 +1289,7 @@ namespace KeyTrader.Trade
                     report.Symbol.Contains("TC.O.") ? report.StrikePrice < 0 ? "" : TCoreAPI.Util.ConvertToDisplay(report.Symbol, report.StrikePrice) : "", // 履約價
                     report.Symbol.Contains("TC.O.") ? report.CallPut : "",              // CP
                     report.Symbol,                   // Symbol
-                    dict_accountName.ContainsKey(report.Account) ? dict_accountName[report.Account] : ""
+                    report.Group, report.TouchCondition, report.OriginalQty, report.ErrorCode, 0
                     );
 
 
@@ -1306,7 +1333,7 @@ namespace KeyTrader.Trade
                             {
                                 //被取代單
                                 //只更新訊息
-                                reportDataList[foundIdx].Note = data.Note;
+                                reportDataList[foundIdx].ExecTypeText = data.ExecTypeText;
                             }
                             else
                             {
@@ -1834,7 +1861,7 @@ namespace KeyTrader.Trade
                     }
 
                     margin.OpenTradeEquity = OpenTradeEquity.ToString("N");
-                    margin.FutOpenTradeEquity = fOpenTradeEquity.ToString("N");
+                    margin.OpenTradeEquityFuture = fOpenTradeEquity.ToString("N");
                     #endregion
 
                     #region 內含期貨今日總損益

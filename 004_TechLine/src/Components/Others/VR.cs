@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using TechLine.Components.Base;
-using TechLine.Components.Master;
 using TechLine.Controller;
 
 namespace TechLine.Components
@@ -177,7 +176,7 @@ namespace TechLine.Components
                 }
             }
 
-            setDataLimit(list_k);
+            setDataLimit(list_k, 2);
         }
         /// <summary>
         /// draw the VR in the graph.
@@ -247,7 +246,7 @@ namespace TechLine.Components
             double bottom1 = 0;
             if (tm_vr <= m_VR.Value)
             {
-                for (int m = 0; m < this.TotalBarCount; m++)
+                for (int m = 1; m < this.TotalBarCount; m++)
                 {
                     KData src_1 = GetBarData(m);
                     KData src_2 = GetBarData(m - 1);

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using TechLine.Components.Base;
-using TechLine.Components.Master;
 using TechLine.Controller;
 
 namespace TechLine.Components
@@ -283,7 +282,7 @@ namespace TechLine.Components
         /// </summary>
         private void showScaleItem()
         {
-            if (TC_Container == ContainerType.MIX && m_count > 0)
+            if (TC_Container == ContainerType.trend && m_count > 0)
             {
                 Dictionary<string, string> items = new Dictionary<string, string>();
                 KData srcData = GetLastBarData();                

@@ -310,7 +310,7 @@ namespace TechLine.Components
                 if (list_k.Count > 0)
                 {
                     k = list_k[list_k.Count - 1] * (m_k.Value - 1) / m_k.Value + rsv / m_k.Value;
-                    d = list_d[list_d.Count - 1] * (m_d.Value - 1) / m_d.Value + list_k[list_k.Count - 1] / m_d.Value;
+                    d = list_d[list_d.Count - 1] * (m_d.Value - 1) / m_d.Value + k / m_d.Value;
                 }
 
                 list_k.Add(k);
@@ -325,7 +325,7 @@ namespace TechLine.Components
                 if (list_k.Count > 1)
                 {
                     k = list_k[list_k.Count - 2] * (m_k.Value - 1) / m_k.Value + rsv / m_k.Value;
-                    d = list_d[list_d.Count - 2] * (m_d.Value - 1) / m_d.Value + list_k[list_k.Count - 2] / m_d.Value;
+                    d = list_d[list_d.Count - 2] * (m_d.Value - 1) / m_d.Value + k / m_d.Value;
 
                     list_k[list_k.Count - 1] = k;
                     list_d[list_d.Count - 1] = d;

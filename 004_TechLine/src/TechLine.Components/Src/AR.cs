@@ -9,7 +9,6 @@ using System.Windows.Media;
 using I4Framework;
 
 using TechLine.Controller;
-using TechLine.Components.Interface;
 using TechLine.Components.Base;
 using Define = I4Framework.Define;
 

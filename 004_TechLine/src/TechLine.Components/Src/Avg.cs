@@ -9,7 +9,6 @@ using System.Windows.Media;
 using I4Framework;
 
 using TechLine.Controller;
-using TechLine.Components.Interface;
 using TechLine.Components.Base;
 using Define = I4Framework.Define;
 
@@ -137,11 +136,11 @@ namespace TechLine.Components
                 DecimalCnt = 2;
             }
 
-            if (TC_Container == ComponentContainer.MAIN)
+            if (TC_Container == ContainerType.kline)
             {
                 this.infoItem2.SetPathColorBinding(this.drawPath);
             }
-            else if (TC_Container == ComponentContainer.STOCK)
+            else if (TC_Container == ContainerType.trend)
             {
                 infoItem2.SetTextBinding(TC_mainCtrl);
                 myRound = new Ellipse();
@@ -176,7 +175,7 @@ namespace TechLine.Components
             this.myPathFigure.Segments.Clear();
             this.myPathFigure2.Segments.Clear();
 
-            if (TC_Container == ComponentContainer.STOCK)
+            if (TC_Container == ContainerType.trend)
             {
                 BaseScale one = TC_mainCtrl.TC_GetMainScale(TC_row);
                 one.Item_Canvas.Children.Remove(one.tItem);
@@ -326,7 +325,7 @@ namespace TechLine.Components
                     param.Add("value", this.TransValueFormat(this.list_avg.Last()));
                 }
 
-                if (TC_Container == ComponentContainer.STOCK)
+                if (TC_Container == ContainerType.trend)
                 {
                     
                     if (data.Open > data.Close)
@@ -338,7 +337,7 @@ namespace TechLine.Components
                 }
             }
 
-            if (TC_Container != ComponentContainer.STOCK)
+            if (TC_Container != ContainerType.trend)
                 this.TC_ScaleInterface.TC_DrawItem(param);
             else
             {
@@ -353,7 +352,7 @@ namespace TechLine.Components
         /// </summary>
         private void drawPrcieLine()
         {
-            if (TC_Container == ComponentContainer.STOCK)
+            if (TC_Container == ContainerType.trend)
             {
                 myPathFigure3.Segments.Clear();
                 double y = GetTechLineY(list_avg.Last(), UnitHeight);
@@ -520,7 +519,7 @@ namespace TechLine.Components
                     return;
                 }
                 if (this.IsHitTestVisible ||
-                    (TC_Container == ComponentContainer.STOCK && TC_row == 0))
+                    (TC_Container == ContainerType.trend && TC_row == 0))
                 {
                     KData _bd = GetBarData(idx);
                     setDateInfo(_bd.Date.ToString(), _bd.Time);
@@ -528,7 +527,7 @@ namespace TechLine.Components
 
                 // 由於股票圖有兩張圖同時使用同一個im_Last_Mouse_Point, 所以有可能讓此事件觸發兩次
                 // 所以這裡檢查是否為核心圖
-                if (TC_Container == ComponentContainer.STOCK && TC_row == 0)
+                if (TC_Container == ContainerType.trend && TC_row == 0)
                 {
                     List<double> v = new List<double>();
                     int relative_idx = idx - ViewBarIndex;
@@ -569,7 +568,7 @@ namespace TechLine.Components
             {
                 setDateInfo("", "");
             }
-            if (TC_Container == ComponentContainer.STOCK)
+            if (TC_Container == ContainerType.trend)
             {
                 TC_Tech_Canvas.Children.Remove(myRound);
             }

@@ -321,9 +321,9 @@ namespace TechLine.Components
             else if ((-LowClose) > TrV)
                 TrV = (-LowClose);
             tempTR = TrV;
-            tempP = (list_pos[list_pos.Count - 2] * (m_DMI.Value - 1) + tempPDM) / m_DMI.Value;
-            tempM = (list_neg[list_neg.Count - 2] * (m_DMI.Value - 1) + tempMDM) / m_DMI.Value;
-            tempT = (list_tr[list_tr.Count - 2] * (m_DMI.Value - 1) + tempTR) / m_DMI.Value;
+            tempP = (list_pos[list_pos.Count - (isAdd ? 1 : 2)] * (m_DMI.Value - 1) + tempPDM) / m_DMI.Value;
+            tempM = (list_neg[list_neg.Count - (isAdd ? 1 : 2)] * (m_DMI.Value - 1) + tempMDM) / m_DMI.Value;
+            tempT = (list_tr[list_tr.Count - (isAdd ? 1 : 2)] * (m_DMI.Value - 1) + tempTR) / m_DMI.Value;
 
             if (tempT > 0)
             {
@@ -343,7 +343,7 @@ namespace TechLine.Components
                 if (DX < 0) DX = -DX;
             }
 
-            DX = ((list_k[list_k.Count - 2] / 100) * (m_DMI.Value - 1) + DX) / m_DMI.Value;
+            DX = ((list_k[list_k.Count - (isAdd ? 1 : 2)] / 100) * (m_DMI.Value - 1) + DX) / m_DMI.Value;
             if (isAdd)
             {
                 list_k.Add(DX * 100);

@@ -1,5 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +17,6 @@ using TechLine.Components;
 using TechLine.Components.Base;
 using TechLine.Controller;
 using System.IO;
-using TechLine.ChangesValue;
 
 namespace TechLine.Container
 {
@@ -492,7 +491,7 @@ namespace TechLine.Container
                 }
                 else//特殊下單標籤
                 {
-                    Type type = Assembly.Load("TechOrder").GetType("TechOrder.OrderItem");
+                    Type type = Assembly.Load("TechOrder2").GetType("TechOrder2.OrderItem");
                     if (type == null)
                     {
                         return;
@@ -636,13 +635,13 @@ namespace TechLine.Container
                         lblInfo.Visibility = Visibility.Hidden;
                         background.ChartType = techline.ChartType;
                         background.TC_ScaleInterface.TC_SetComponent(techline.ChartType, ssettings);
-                        if (techline.ChartType != (int)BaseControl.ShowType.line && mainControl.TC_Symbol != "")
+                        if (techline.ChartType != CHART_TYPE.INDICATOR && mainControl.TC_Symbol != "")
                         {
                             string s = string.Format("{0}",mainControl.TC_GetTickValue);
                             if (s.IndexOf(".") != -1)
                             {
                                 int tp = s.Length - s.IndexOf(".") - 1;
-                                if (techline.ChartType == (int)BaseControl.ShowType.kbar || tp > background.DecimalCnt)
+                                if (techline.ChartType == CHART_TYPE.PRICE || tp > background.DecimalCnt)
                                 {
                                     background.DecimalCnt = tp;
                                 }
@@ -693,7 +692,7 @@ namespace TechLine.Container
                     techline.TC_row = Grid.GetRow(this);
                     techline.SetMainControl(mainControl);
                     techline.IsHitTestVisible = isHitVisible;
-                    if (techcontrol.itype != (int)TechGroupItem.TECHITEM.single)
+                    if (techcontrol.itype != ContainerType.single)
                     {
                         var list = techline.TC_GetInfoItemList();
                         if (list != null)
@@ -706,7 +705,7 @@ namespace TechLine.Container
                             cnter.Height = 18;
                             cnter.btn_close.Height = 16;
                             //key盤下移除按鈕
-                            if (techline is KBar || techcontrol.itype == (int)TechGroupItem.TECHITEM.trend && techline is Avg && !pMaminCtrl.TC_isNormalType)
+                            if (techline is KBar || techcontrol.itype == ContainerType.trend && techline is Avg && !pMaminCtrl.TC_isNormalType)
                             {
                                 cnter.btn_close.IsHitTestVisible = false;
                                 stackPanel_infoitem.Children.Clear();
@@ -723,7 +722,7 @@ namespace TechLine.Container
                             }
                             foreach (var item in list)
                             {
-                                if (techcontrol.itype == (int)TechGroupItem.TECHITEM.kline || pMaminCtrl.TC_isNormalType)
+                                if (techcontrol.itype == ContainerType.kline || pMaminCtrl.TC_isNormalType)
                                 {
                                     item.SetTitleBinding(mainControl);
                                 }
@@ -774,7 +773,7 @@ namespace TechLine.Container
                         //一般技術線不顯示 不需賦值TC_Container
                         if (pMaminCtrl.TC_isNormalType)
                         {
-                            techline.TC_Container = (int)TechGroupItem.TECHITEM.kline;
+                            techline.TC_Container = ContainerType.kline;
                         }
                         else {
                             techline.TC_Container = techcontrol.itype;
@@ -815,7 +814,7 @@ namespace TechLine.Container
                                     }
                                     if (isDrop)//叉線中心
                                     {
-                                        if (this.techcontrol.itype == (int)TechGroupItem.TECHITEM.kline || pMaminCtrl.TC_isNormalType)
+                                        if (this.techcontrol.itype == ContainerType.kline || pMaminCtrl.TC_isNormalType)
                                         {
                                             techline.TC_ShowInfo(techcontrol.GetMouseIdx);
                                         }
@@ -854,7 +853,7 @@ namespace TechLine.Container
         public void TechLineContainer_MouseEnter(object sender, MouseEventArgs e)
         {
             techcontrol.canvas_MouseEnter();
-            if (techcontrol.itype == (int)TechGroupItem.TECHITEM.trend && drawControl.TC_DrawLineType == -1)
+            if (techcontrol.itype == ContainerType.trend && drawControl.TC_DrawLineType == -1)
             {
                 BaseScale scale = mainControl.TC_GetMainScale(rowIndex);
                 if (scale != null)
@@ -876,7 +875,7 @@ namespace TechLine.Container
         public void TechLineContainer_MouseLeave(object sender, MouseEventArgs e)
         {
             techcontrol.canvas_MouseLeave();
-            if (techcontrol.itype == (int)TechGroupItem.TECHITEM.trend && drawControl.TC_DrawLineType == -1)
+            if (techcontrol.itype == ContainerType.trend && drawControl.TC_DrawLineType == -1)
             {
                 BaseScale scale = mainControl.TC_GetMainScale(rowIndex);
                 if (scale != null)
@@ -898,7 +897,7 @@ namespace TechLine.Container
         public void TechLineContainer_MouseMove(object sender, MouseEventArgs e)
         {
             techcontrol.canvas_MouseMove();
-            if (techcontrol.itype == (int)TechGroupItem.TECHITEM.trend && drawControl.TC_DrawLineType == -1)
+            if (techcontrol.itype == ContainerType.trend && drawControl.TC_DrawLineType == -1)
             {
                 #region show 交叉線資訊
                 Point ptmp = Mouse.GetPosition(this);

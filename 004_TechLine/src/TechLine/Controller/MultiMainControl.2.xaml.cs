@@ -6,13 +6,11 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using I4Framework;
-using TCoreAPI.Class;
 using TechLine.Components;
 using TechLine.Components.Base;
 using TechLine.Container;
 using System.Threading;
 using System.Windows.Threading;
-using TechLine.DataBase;
 using System.Diagnostics;
 
 namespace TechLine.Controller
@@ -504,7 +502,7 @@ namespace TechLine.Controller
                 {
                     try
                     {
-                        techContainer.background.TC_ScaleInterface.TC_DrawScale(dmax, dmin);
+                        techContainer.background.TC_ScaleInterface.TC_DrawScale(dmax, dmin, techContainer.background.TC_ScaleInterface.TC_ScaleCount);
                         techContainer.background.TC_DrawTech();
                     }
                     catch(Exception e)
@@ -526,7 +524,7 @@ namespace TechLine.Controller
                         double dmin = TC_GetScaleMin(irow);
                         try
                         {
-                            p.TC_ScaleInterface.TC_DrawScale(dmax, dmin);
+                            p.TC_ScaleInterface.TC_DrawScale(dmax, dmin, p.TC_ScaleInterface.TC_ScaleCount);
                             p.TC_DrawTech();
                         }
                         catch (Exception e)
@@ -637,9 +635,9 @@ namespace TechLine.Controller
                     {
                         int irow = p.TC_row;
                         //KBar比ScaleBar先Draw完，但Scale的*Pixel沒變更，KData正拿Pixel在去Draw K-Bar在Canvas
-                        p.TC_ScaleInterface.TC_DrawScale(TC_GetScaleMax(irow), TC_GetScaleMin(irow));
+                        p.TC_ScaleInterface.TC_DrawScale(TC_GetScaleMax(irow), TC_GetScaleMin(irow), p.TC_ScaleInterface.TC_ScaleCount);
                         p.TC_DrawTech();
-                        TC_drawLineSlider(p);
+                        TC_drawLineSlider(p, false);
                     }
                     catch (Exception ex)
                     {
@@ -686,7 +684,7 @@ namespace TechLine.Controller
                 {
                     try
                     {
-                        techContainer.background.TC_ScaleInterface.TC_DrawScale(dmax, dmin);
+                        techContainer.background.TC_ScaleInterface.TC_DrawScale(dmax, dmin, techContainer.background.TC_ScaleInterface.TC_ScaleCount);
                     }
                     catch (Exception e)
                     {

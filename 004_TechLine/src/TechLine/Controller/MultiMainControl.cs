@@ -13,15 +13,14 @@ using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.ComponentModel;
 using System.Linq;
-using TCTask;
+using DradaRen.AlgoStars.ByQuavevia;
 using TechLine.Container;
 using TechLine.Components.Base;
 using TechLine.Components;
 using I4Framework;
 using System.Collections.Generic;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TCQuoteWrapperAPILib;
-using TCQuoteWrapperAPILib.Base;
 
 namespace TechLine.Controller
 {
@@ -908,6 +907,51 @@ namespace TechLine.Controller
             }
         }
 
+        /// <summary>
+        /// 視窗關閉時儲存設定、畫線與K線資料並取消訂閱
+        /// </summary>
+        public void MainWindow_Closing(object sender, CancelEventArgs e)
+        {
+            isCloseing = true;
+            SaveCustSetting();
+            if (m_symbol == "")
+                return;
+            TC_SaveDrawLine();
+            if (m_type < 5 && OriDataList.Count > 0 && m_startTime != "" && (TC_ContainerType != ContainerType.trend || TC_isNormalType))
+            {
+                System.Func<KData, int> hour = k => k.utcDate % 1000000 * 100 + (m_type == 4 ? k.utcTime / 10000 : 0);
+                int start = int.Parse(m_startTime), last = hour(OriDataList.Last());
+                saveSymbolData(m_symbol, OriDataList.Where(k => hour(k) >= start && hour(k) < last).ToList());//只存完整的日/時
+            }
+            if (isConnected && m_startTime != "" && m_endTime != "")
+            {
+                CancelOrder(m_symbol, m_startTime, m_endTime);
+                if (m_symbol2 != "")
+                    CancelOrder(m_symbol2, m_OriStartTime, m_endTime);
+            }
+        }
+
+        /// <summary>
+        /// 關閉圖表時釋放
+        /// </summary>
+        public void TC_Clear()
+        {
+            foreach (Window w in new Window[] { I4Framework.Prop.MainWindow, TC_OwnerWindow })
+            {
+                if (w == null) continue;
+                w.Closing -= MainWindow_Closing;
+                w.KeyDown -= MainWindow_KeyDown;
+            }
+            techList.Clear();
+            RTList.Clear();
+            mapTechContainers.Clear();
+            mapMainKBar.Clear();
+            mapScaleList.Clear();
+            TC_drawLineClear();
+            timeLine = null;
+            QuoteAPI = null;
+        }
+
         public void AddTimeScale(Grid grid_time, Style style, int irow = 0)
         {
             Assembly asm = Assembly.Load("TechLine");
@@ -1028,7 +1072,7 @@ namespace TechLine.Controller
             mapScaleMaxList.Remove(row);
         }
 
-        public BaseScale TC_GetMainScale(int row)
+        public BaseScale TC_GetMainScale(int row = 0)
         {
             if (mapScaleList.ContainsKey(row))
                 return mapScaleList[row];

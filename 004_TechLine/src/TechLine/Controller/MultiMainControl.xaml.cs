@@ -6,8 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using TCoreAPI;
 using I4Framework;
-using TCBasicAPILib;
-using I4Interface;
 using TCQuoteWrapperAPILib;
 using System.Diagnostics;
 

@@ -9,8 +9,6 @@ using TechLine.Container;
 using TechLine.Components.Base;
 using TechLine.Components;
 using TechLine.Controller;
-using TechLine.Pattern;
-using TechLine.Pattern.Define;
 using TechLine.DrawLine;
 using TCoreAPI;
 using I4Framework;
@@ -125,7 +123,7 @@ namespace TechApp
                 mainControl.TC_ShiftHeader = 16;
                 mainControl.TC_ShiftBottom = 8;
                 mainControl.m_isTopScalse = true;
-                mainControl.TC_ContainerType = TechLine.Pattern.Define.ContainerType.DAYTREND;
+                mainControl.TC_ContainerType = ContainerType.trend;
                 mainControl.TC_DrawLineType = -1;
                 if (string.IsNullOrEmpty(m_strMainKey))
                 {
@@ -189,7 +187,7 @@ namespace TechApp
 
                 if (techlineContainer.M_Charts.Children.Count > 1)//成交量
                 {
-                    (techlineContainer.M_Charts.Children[1] as TechInterface).TC_Container = TechLine.Pattern.Define.ContainerType.DAYTREND;
+                    (techlineContainer.M_Charts.Children[1] as TechInterface).TC_Container = ContainerType.trend;
                 }
                 if (m_hide) showContainer(false);
             }
@@ -266,7 +264,7 @@ namespace TechApp
         }
         public void SetBrushCustomProperty(string strKey, string strValue)
         {
-            mainControl.TC_SetGlobalValue(GlobalSettingType.ChartSelfBrushCustomProperty, strKey, strValue);
+            mainControl.TC_SetGlobalValue(GlobalSettingType.BrushProperty, strKey, strValue);
         }
         public List<InfoItem> getInfoItemList(int row, int idx = -1)
         {

@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TechLine.Components;
 using TechLine.Components.Base;
 using TechLine.Container;
@@ -104,9 +104,9 @@ namespace TechApp
             {
                 loadTechLine(mainControl.TC_TechLineRowCount);
             }
-            mainControl.TC_SetGlobalBinding(lineH, Shape.StrokeProperty, GlobalSettingKey.AxisColor, null);
-            mainControl.TC_SetGlobalBinding(lineV, Shape.StrokeProperty, GlobalSettingKey.AxisColor, null);
-            mainControl.TC_SetGlobalBinding(grid, Control.BackgroundProperty, GlobalSettingKey.MainBackground, null);
+            mainControl.TC_SetGlobalBinding(lineH, Shape.StrokeProperty, GlobalSettingKey.CrossLineColor, null);
+            mainControl.TC_SetGlobalBinding(lineV, Shape.StrokeProperty, GlobalSettingKey.CrossLineColor, null);
+            mainControl.TC_SetGlobalBinding(grid, Control.BackgroundProperty, GlobalSettingKey.ChartBackground, null);
         }
         public void TC_Clear(int type=0)
         {

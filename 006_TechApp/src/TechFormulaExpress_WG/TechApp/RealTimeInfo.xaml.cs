@@ -27,14 +27,14 @@ namespace TechApp
         public void setMainControl(MultiMainControl mainCtrl)
         {
             this.mainControl = mainCtrl;
-            mainControl.TC_SetGlobalBinding(txtSymbol, TextBlock.ForegroundProperty, GlobalSettingKey.K_NORMAL_WORDCOLOR);
-            mainControl.TC_SetGlobalBinding(txtDate, TextBlock.ForegroundProperty, GlobalSettingKey.K_NORMAL_WORDCOLOR);
-            mainControl.TC_SetGlobalBinding(txtTime, TextBlock.ForegroundProperty, GlobalSettingKey.K_NORMAL_WORDCOLOR);
-            mainControl.TC_SetGlobalBinding(txtOpen, TextBlock.ForegroundProperty, GlobalSettingKey.K_TEXT_WORDCOLOR);
-            mainControl.TC_SetGlobalBinding(txtVolume, TextBlock.ForegroundProperty, GlobalSettingKey.K_TEXT_WORDCOLOR);
-            mainControl.TC_SetGlobalBinding(txtTitle, TextBlock.ForegroundProperty, GlobalSettingKey.K_KLINE_WORDCOLOR);
-            mainControl.TC_SetGlobalBinding(txtChange, TextBlock.ForegroundProperty, GlobalSettingKey.K_TEXT_WORDCOLOR);
-            mainControl.TC_SetGlobalBinding(txtQTY, TextBlock.ForegroundProperty, GlobalSettingKey.K_TEXT_WORDCOLOR);
+            mainControl.TC_SetGlobalBinding(txtSymbol, TextBlock.ForegroundProperty, GlobalSettingKey.ChartFontColor);
+            mainControl.TC_SetGlobalBinding(txtDate, TextBlock.ForegroundProperty, GlobalSettingKey.ChartFontColor);
+            mainControl.TC_SetGlobalBinding(txtTime, TextBlock.ForegroundProperty, GlobalSettingKey.ChartFontColor);
+            mainControl.TC_SetGlobalBinding(txtOpen, TextBlock.ForegroundProperty, GlobalSettingKey.ChartFontColor);
+            mainControl.TC_SetGlobalBinding(txtVolume, TextBlock.ForegroundProperty, GlobalSettingKey.ChartFontColor);
+            mainControl.TC_SetGlobalBinding(txtTitle, TextBlock.ForegroundProperty, GlobalSettingKey.TitleColor);
+            mainControl.TC_SetGlobalBinding(txtChange, TextBlock.ForegroundProperty, GlobalSettingKey.ChartFontColor);
+            mainControl.TC_SetGlobalBinding(txtQTY, TextBlock.ForegroundProperty, GlobalSettingKey.ChartFontColor);
             TextBinding(txtOpen, "OPEN", new ValueToPriceConverter());
             TextBinding(txtHigh, "HIGH", new ValueToPriceConverter());
             TextBinding(txtLow, "LOW", new ValueToPriceConverter());
@@ -91,15 +91,15 @@ namespace TechApp
         {
             if (val > open)
             {
-                TextColorBinding(tb, GlobalSettingKey.K_UP_WORDCOLOR.ToString());
+                TextColorBinding(tb, GlobalSettingKey.ChartUpColor.ToString());
             }
             else if (val < open)
             {
-                TextColorBinding(tb, GlobalSettingKey.K_DOWN_WORDCOLOR.ToString());
+                TextColorBinding(tb, GlobalSettingKey.ChartDnColor.ToString());
             }
             else
             {
-                TextColorBinding(tb, GlobalSettingKey.K_TEXT_WORDCOLOR.ToString());
+                TextColorBinding(tb, GlobalSettingKey.ChartFontColor.ToString());
             }
         }
     }

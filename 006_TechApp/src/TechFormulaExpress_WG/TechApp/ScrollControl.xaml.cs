@@ -8,7 +8,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using System.Threading;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TechLine.Components;
 using TechLine.Controller;
 

@@ -60,6 +60,11 @@ namespace Order
 
         public static double ColsedPositionHeight = 90;
 
+        public enum ProductType { ALL = 0, STOCK = 1, FUTURE = 2, ALL_IN_LISTSYMBOL = 3, FUTURE_STOCK_IN_LISTSYMBOL = 4 }
+        public enum OrderType { MARKET = 1, LIMIT = 2, STOP = 3, STOP_LIMIT = 4, TRAILING_MARKET = 5, TRAILING_LIMIT = 6 }
+        //改單 ReplaceExecType
+        public enum OrderStatus { PRICEONLY = 0, QTYONLY = 1, BOTH = 2 }
+
         public static class DispatcherHelper
         {
             public static System.Windows.Threading.Dispatcher UIDispatcher { get; private set; }
@@ -173,7 +178,7 @@ namespace Order
                                 }
                                 else if (type == 2)
                                 {
-                                    PositionData _positionData = dataGrid.Items[j] as PositionData;
+                                    object _positionData = dataGrid.Items[j];
                                     Binding b = colHeader.Binding as Binding;
                                     if (b != null && b.Path != null)
                                     {

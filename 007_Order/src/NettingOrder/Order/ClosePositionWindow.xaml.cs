@@ -27,6 +27,50 @@ namespace Order
         private static Dictionary<string, List<string>> dict_orderTypeMatrix = new Dictionary<string, List<string>>();
         private PositionData pdata;
 
+        public ClosePositionWindow(PositionData pdata)
+        {
+            InitializeComponent();
+            this.pdata = pdata;
+            TradeAPI = ToggleButtons.TradeAPI;
+            QuoteAPI = UserControl4.QuoteAPI;
+
+            //證券依買賣別取可平量, 期權取多空倉
+            bool isStock = pdata.Symbol.StartsWith("TC.S.");
+            int longQty = isStock ? (pdata.Side == 1 ? pdata.AvailableAmount : 0) : pdata.SumLongQty;
+            int shortQty = isStock ? (pdata.Side == 2 ? pdata.AvailableAmount : 0) : pdata.SumShortQty;
+            Title = pdata.ProductName;
+            SizeToContent = SizeToContent.WidthAndHeight;
+            textBox_product.Text = pdata.ProductName;
+            textBox_product.IsReadOnly = true;
+            text_longQty.Text = longQty.ToString();
+            text_shortQty.Text = shortQty.ToString();
+            intUpDown_longQty.Minimum = 0;
+            intUpDown_longQty.Maximum = longQty;
+            intUpDown_longQty.Value = longQty;
+            intUpDown_shortQty.Minimum = 0;
+            intUpDown_shortQty.Maximum = shortQty;
+            intUpDown_shortQty.Value = shortQty;
+            stackPanel_long.IsEnabled = longQty > 0;
+            stackPanel_short.IsEnabled = shortQty > 0;
+            radioButton_long.IsChecked = longQty > 0;
+            radioButton_short.IsChecked = longQty <= 0;
+            checkBox_tick.IsChecked = false;
+            intUpDown_tick.Value = 0;
+            combobox_tif.ItemsSource = new string[] { "", "ROD", "IOC", "FOK" };
+            combobox_tif.SelectedIndex = 1;
+
+            btn_bid.Click += btn_bid_Click;
+            btn_ask.Click += btn_ask_Click;
+            btn_market.Click += btn_market_Click;
+            checkBox_tick.Click += checkBox_tick_Click;
+            radioButton_long.Checked += radioButton_long_Checked;
+            radioButton_short.Checked += radioButton_short_Checked;
+            intUpDown_longQty.ValueChanged += intUpDown_longQty_ValueChanged;
+            intUpDown_shortQty.ValueChanged += intUpDown_shortQty_ValueChanged;
+            intUpDown_tick.ValueChanged += intUpDown_tick_ValueChanged;
+            SetButton();
+        }
+
         private void intUpDown_shortQty_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             SetButton();
@@ -293,7 +337,7 @@ namespace Order
                 decimal tick_size;
                 long long_tick_size;
 
-                TCTradeWrapperAPILib.NOPFutOpt order = (TCTradeWrapperAPILib.NOPFutOpt)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("FD1350F3-7D1B-4DAF-840F-B7BF6DE06607")));
+                TCTradeWrapperAPILib.NOPFutOpt order = new TCTradeWrapperAPILib.NOPFutOpt();
 
                 order.Symbol = pdata.Symbol;
                 order.BrokerID = brokerid;

@@ -85,6 +85,9 @@ namespace Order
             {
                 new Thread(() =>
                 {
+                    QuoteAPI = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
+                    QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+                    QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
                 }).Start();
             }
 
@@ -224,6 +227,38 @@ namespace Order
                     {
                         Func.SystemLogger(Define.LogStatus.EXCEPTION, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
                     }
+                }
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(Define.LogStatus.EXCEPTION, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+            }
+        }
+
+        private void OnQuote(object QuoteData, int SecurityType)
+        {
+            try
+            {
+                dynamic qd = QuoteData;
+                string symbol = qd.Symbol;
+                if (symbol != "")
+                    dict_quoteData[symbol] = QuoteData;
+                Func<long, string> display = v => v == long.MinValue ? "" : TCoreAPI.Util.ConvertToDisplay(symbol, v);
+
+                foreach (PositionData pd in Common.positionDatas.ToList())
+                {
+                    if (pd.Symbol != symbol)
+                        continue;
+                    pd.QuoteData = QuoteData;
+                    pd.Bid = display(qd.Bid);
+                    pd.Ask = display(qd.Ask);
+                    pd.ReferencePrice = display(qd.ReferencePrice);
+                    pd.UpperLimitPrice = display(qd.UpperLimitPrice);
+                    pd.LowerLimitPrice = display(qd.LowerLimitPrice);
+                    pd.Change = display(qd.Change);
+                    pd.TradingPrice = display(qd.TradingPrice);
+                    CalculatePL(pd);
+                    SendTotalPLToMargin(pd.BrokerID + "-" + pd.Account);
                 }
             }
             catch (Exception ex)
@@ -854,7 +889,7 @@ namespace Order
         {
             try
             {
-                TCTradeWrapperAPILib.NOPStock NOS = (TCTradeWrapperAPILib.NOPStock)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("26A9FCF9-93E2-486F-8139-A3D2772957B9")));
+                TCTradeWrapperAPILib.NOPStock NOS = new TCTradeWrapperAPILib.NOPStock();
 
                 string account = pdata.Account;
                 string product = pdata.Product;
@@ -980,7 +1015,7 @@ namespace Order
                 string product = pdata.Product;
                 string broker = pdata.BrokerID;
 
-                TCTradeWrapperAPILib.NOPFutOpt NOS = (TCTradeWrapperAPILib.NOPFutOpt)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("FD1350F3-7D1B-4DAF-840F-B7BF6DE06607")));
+                TCTradeWrapperAPILib.NOPFutOpt NOS = new TCTradeWrapperAPILib.NOPFutOpt();
 
                 NOS.Symbol = pdata.Symbol;
                 NOS.BrokerID = broker;
@@ -1396,6 +1431,20 @@ namespace Order
                 }
                 else if (Group.ToString() == "OrderManager_RefreshPositionData" || Group.ToString() == "OrderManager_RefreshData")
                 {
+                    foreach (PositionData pd in Common.positionDatas.ToList())
+                    {
+                        if (QuoteAPI == null || m_subSymbolList.Contains(pd.Symbol))
+                        {
+                            UseQuoteData(pd);
+                            UseQuoteDataGreeks(pd);
+                            continue;
+                        }
+                        m_subSymbolList.Add(pd.Symbol);
+                        TCoreAPI.Quote.SubSymbol(QuoteAPI, 1, pd.Symbol);
+                        if (!pd.Symbol.StartsWith("TC.S."))
+                            TCoreAPI.Quote.SubGreeks(QuoteAPI, pd.Symbol, "");
+                    }
+
                     if (groupID != "")
                     {
                         if (MsgData == null || MsgData.ToString() == "")
@@ -1951,6 +2000,34 @@ namespace Order
                     }
                 }));
             }
+        }
+
+        private bool FilterPosition(object item, List<string> list_symbol)
+        {
+            PositionData data = item as PositionData;
+            if (data == null || !data.IsShow || !Common.dict_groupID_showAcc.ContainsKey(groupID) || !Common.dict_groupID_showAcc[groupID].Contains(data.BrokerID + "-" + data.Account))
+                return false;
+            if ((list_filter_symbol.Count > 0 && !list_filter_symbol.Contains(data.Symbol))
+                || (list_filter_brokerAcc.Count > 0 && !list_filter_brokerAcc.Contains(data.BrokerID + "-" + data.Account))
+                || (list_filter_currency.Count > 0 && !list_filter_currency.Contains(data.CurrencyToClient)))
+                return false;
+
+            if (ToggleButtons.productType == (int)Common.ProductType.ALL)
+                return true;
+            if (ToggleButtons.productType == (int)Common.ProductType.STOCK)
+                return data.Symbol.Contains("TC.S.");
+            if (ToggleButtons.productType == (int)Common.ProductType.FUTURE)
+                return data.Symbol.Contains("TC.F.");
+            if (list_symbol == null || list_symbol.Count == 0)
+                return ToggleButtons.productType == (int)Common.ProductType.ALL_IN_LISTSYMBOL && (data.Symbol.Contains("TC.O.") || data.Symbol.Contains("TC.F."));
+
+            string[] items = data.Symbol.Split('.');
+            if (items.Length < 4)
+                return false;
+            bool inList = list_symbol.Contains(string.Format("{0}.{1}.{2}.{3}", items[0], items[1], items[2], items[3])) || list_symbol.Contains(string.Format("{0}.{1}.{2}", items[0], items[1], items[2]));
+            if (ToggleButtons.productType == (int)Common.ProductType.ALL_IN_LISTSYMBOL)
+                return data.Symbol.Contains("TC.O.") || inList;
+            return ToggleButtons.productType == (int)Common.ProductType.FUTURE_STOCK_IN_LISTSYMBOL && inList;
         }
 
         private void CheckBox_Click(object sender, RoutedEventArgs e)

@@ -325,7 +325,7 @@ namespace TechLine.Components
             infoItem1.C0 = "";
             if (this.IsHitTestVisible == true)
             {
-                this.setDateInfo();
+                this.setDateInfo("", "");
             }
         }
     }

@@ -119,7 +119,7 @@ namespace TechLine.Components
                     TechLine.Controller.KData currenBarData = GetBarData(i);
                     TechLine.Controller.KData prevBarData = GetBarData(i-1);
 
-                    double current_obv = 0;
+                    double current_obv = list_k[i - 1];
 
                     if (currenBarData.Close > prevBarData.Close)
                     {
@@ -136,7 +136,7 @@ namespace TechLine.Components
 
                 for (int i = m_OBV.Value+1; i< this.TotalBarCount; i++)
                 {
-                    double current_obv = 0;
+                    double current_obv = list_k[i - 1];
 
                     TechLine.Controller.KData currenBarData = GetBarData(i);
                     TechLine.Controller.KData prevBarData = GetBarData(i - 1);
@@ -257,7 +257,7 @@ namespace TechLine.Components
 
             int index = TotalBarCount - 1;
 
-            double current_obv = 0;
+            double current_obv = index > 0 ? list_k[index - 1] : 0;
 
 
             TechLine.Controller.KData currenBarData = GetBarData(index);
@@ -405,7 +405,7 @@ namespace TechLine.Components
             infoItem1.C0 = "";
             if (this.IsHitTestVisible == true)
             {
-                this.setDateInfo();
+                this.setDateInfo("", "");
             }
         }
     }

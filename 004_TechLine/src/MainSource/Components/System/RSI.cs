@@ -9,11 +9,8 @@ using System.Windows.Controls;
 
 using I4Framework;
 
-using TCoreAPI.Define;
 
 using TechLine.Controller;
-using TechLine.Chart;
-using TechLine.Setting;
 using TechLine.Components.Base;
 
 namespace TechLine.Components

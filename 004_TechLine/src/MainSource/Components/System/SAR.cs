@@ -9,11 +9,8 @@ using System.Windows.Controls;
 
 using I4Framework;
 
-using TCoreAPI.Define;
 
 using TechLine.Controller;
-using TechLine.Chart;
-using TechLine.Setting;
 using TechLine.Components.Base;
 
 namespace TechLine.Components
@@ -121,6 +118,7 @@ namespace TechLine.Components
             {
                 list_k.Clear();
                 list_hilo.Clear();
+                position = 0;
 
                 double AF = 0.02;
 

@@ -515,8 +515,8 @@ namespace TechLine.Components
                 {
                     if (dataBar.High > map_MaxList[i_TS.Value].Last() || dataBar.Low < map_MinList[i_TS.Value].Last())
                     {
-                        map_MaxList[i_TS.Value][list_ts.Count - 1] = dataBar.High;
-                        map_MinList[i_TS.Value][list_ts.Count - 1] = dataBar.Low;
+                        map_MaxList[i_TS.Value][list_ts.Count - 1] = Math.Max(dataBar.High, map_MaxList[i_TS.Value][list_ts.Count - 1]);
+                        map_MinList[i_TS.Value][list_ts.Count - 1] = Math.Min(dataBar.Low, map_MinList[i_TS.Value][list_ts.Count - 1]);
                         list_ts[list_ts.Count - 1] = (map_MaxList[i_TS.Value].Last() + map_MinList[i_TS.Value].Last())/
                                                      2;
                     }
@@ -525,8 +525,8 @@ namespace TechLine.Components
                 {
                     if (dataBar.High > map_MaxList[i_KS.Value].Last() || dataBar.Low < map_MinList[i_KS.Value].Last())
                     {
-                        map_MaxList[i_KS.Value][list_ks.Count - 1] = dataBar.High;
-                        map_MinList[i_KS.Value][list_ks.Count - 1] = dataBar.Low;
+                        map_MaxList[i_KS.Value][list_ks.Count - 1] = Math.Max(dataBar.High, map_MaxList[i_KS.Value][list_ks.Count - 1]);
+                        map_MinList[i_KS.Value][list_ks.Count - 1] = Math.Min(dataBar.Low, map_MinList[i_KS.Value][list_ks.Count - 1]);
                         list_ks[list_ks.Count - 1] = (map_MaxList[i_KS.Value].Last() + map_MinList[i_KS.Value].Last())/
                                                      2;
                     }
@@ -536,8 +536,8 @@ namespace TechLine.Components
                     if (dataBar.High > map_MaxList[i_SSB.Value].Last() ||
                         dataBar.Low < map_MinList[i_SSB.Value].Last())
                     {
-                        map_MaxList[i_SSB.Value][list_ssb.Count - 1] = dataBar.High;
-                        map_MinList[i_SSB.Value][list_ssb.Count - 1] = dataBar.Low;
+                        map_MaxList[i_SSB.Value][list_ssb.Count - 1] = Math.Max(dataBar.High, map_MaxList[i_SSB.Value][list_ssb.Count - 1]);
+                        map_MinList[i_SSB.Value][list_ssb.Count - 1] = Math.Min(dataBar.Low, map_MinList[i_SSB.Value][list_ssb.Count - 1]);
                         list_ssb[list_ssb.Count - 1] =
                             (map_MaxList[i_SSB.Value].Last() + map_MinList[i_SSB.Value].Last())/2;
                     }

@@ -14,11 +14,8 @@ using System.Windows.Media.Animation;
 
 using I4Framework;
 
-using TechLine.Charts;
-using TechLine.Charts.Base;
 using TechLine.Components.Base;
 using TechLine.Controller;
-using TechLine.Enums;
 
 namespace TechLine.Components
 {

@@ -10,11 +10,8 @@ using System.Windows.Media.Animation;
 
 using I4Framework;
 
-using TechLine.Charts;
-using TechLine.Charts.Base;
 using TechLine.Components.Base;
 using TechLine.Controller;
-using TechLine.Enums;
 
 namespace TechLine.Components
 {
@@ -269,7 +266,7 @@ namespace TechLine.Components
             if (TotalBarCount < 1)
                 return;
 
-            KData k = GetLastBarData(0);
+            KData k = GetLastBarData(1);
 
             double MedPrice = (k.High + k.Low + k.Close) / 3;
 

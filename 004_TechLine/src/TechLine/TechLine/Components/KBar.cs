@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TechLine.Controller;
 
 namespace TechLine.Components
@@ -14,6 +14,7 @@ namespace TechLine.Components
     public class KBar : BaseControl
     {
         private double realBarWidth;
+        const double TEN_BILLION = ClassLibrary.Quote.QuoteStaticInfo.DecFormatMutiple;
         private int m_oldtype;
         private static bool m_showMinMax;
         private static bool m_isShowTag = false;

@@ -14,10 +14,9 @@ using System.Windows.Threading;
 using System.IO;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TechLine.Components;
 using TechLine.Components.Base;
-using TechLine.Components.ui_base;
 using TechLine.DrawLine;
 
 namespace TechLine.Controller
@@ -112,7 +111,7 @@ namespace TechLine.Controller
         {
             get
             {
-                return this.myPopup;
+                return myPopup;
             }
         }
         public void TC_SetScaleWidth(double dwidth)
@@ -142,7 +141,7 @@ namespace TechLine.Controller
             }
             else
             {
-                if (this.TC_ContainerType != 2 || this.TC_isNormalType)
+                if (this.TC_ContainerType != ContainerType.trend || this.TC_isNormalType)
                 {
                     this.TC_BarWidth = this.TC_ViewCanvasWidth / m_count;
                 }
@@ -855,7 +854,7 @@ namespace TechLine.Controller
             String bindFile = Prop.AppUsersPath + @"TechAppTechLineSetting.txt";
             if (bindFile == "")
                 return;
-            if (this.MapCustSetting.Count > 0)
+            if (MapCustSetting.Count > 0)
                 return;
             if (File.Exists(bindFile))
             {
@@ -866,7 +865,7 @@ namespace TechLine.Controller
                     {
                         String[] arrLine = line.Split(';');
                         if (arrLine.Count() > 1)
-                            this.MapCustSetting.Add(arrLine[0], arrLine[1]);
+                            MapCustSetting.Add(arrLine[0], arrLine[1]);
                     }
                     reader.Close();
                 }

@@ -5,10 +5,7 @@ using TechLine.Components;
 using System.Windows.Ink;
 using TechLine.Controller;
 using TechLine.Container;
-using TechLine.KBar;
-using TechLine.CotEvent;
 using TechLine.Components.Base;
-using TechLine.CotUtil;
 
 namespace TechLine.DrawLine
 {

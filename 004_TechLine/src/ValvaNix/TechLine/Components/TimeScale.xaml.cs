@@ -115,7 +115,7 @@ namespace TechLine.Components
             {
                 if (mainCtrl.TC_TimeType == 4)
                 {
-                    if (isDiffDay(idx, tb) && infoList.IndexOf(tb) == infoList.Count - 1 && mainCtrl.TC_ContainerType != 2)
+                    if (isDiffDay(idx, tb) && infoList.IndexOf(tb) == infoList.Count - 1 && mainCtrl.TC_ContainerType != ContainerType.trend)
                     {
                         tb.Text = Controller.MultiMainControl.TC_GetTimeFormat(mainCtrl.TC_DataList_All[idx].Date.ToString(), 0) + " " + mainCtrl.TC_DataList_All[idx].Time;
                     }
@@ -288,7 +288,7 @@ namespace TechLine.Components
             if (this.m_oldwidth != this.canvas.Width ||
                 views != m_views ||
                 m_width != mainCtrl.TC_BarWidth ||
-                mainCtrl.TC_ContainerType != 2||
+                mainCtrl.TC_ContainerType != ContainerType.trend||
                  mainCtrl.TC_isNormalType  /*因為設定要更改的話一定要重畫才會有新設定的出來*/)
             {
                 canvas.Children.Clear();
@@ -323,7 +323,7 @@ namespace TechLine.Components
 
 
 
-                if (mainCtrl.TC_TimeType == 0 || mainCtrl.TC_TimeType == 4 && (mainCtrl.TC_ContainerType != 2 || mainCtrl.TC_isNormalType))//有畫分鐘線的
+                if (mainCtrl.TC_TimeType == 0 || mainCtrl.TC_TimeType == 4 && (mainCtrl.TC_ContainerType != ContainerType.trend || mainCtrl.TC_isNormalType))//有畫分鐘線的
                 {
                     if (mainCtrl.TC_TimeType == 4 && mainCtrl.TC_MinuteType <= 15)//有畫分鐘線
                     {
@@ -537,7 +537,7 @@ namespace TechLine.Components
             {
                 //換日也要重畫
                 infoItem.text_value.Text = mainCtrl.TC_DataList_All[idx].Time;
-                if (mainCtrl.TC_ContainerType == 2)//日月週需要完整時間日期資訊
+                if (mainCtrl.TC_ContainerType == ContainerType.trend)//日月週需要完整時間日期資訊
                 {
                     infoItem.text_value.Text = Controller.MultiMainControl.TC_GetTimeFormat(mainCtrl.TC_DataList_All[idx].Date.ToString(), 0) + " " + infoItem.text_value.Text;
                 }
@@ -548,7 +548,7 @@ namespace TechLine.Components
                 if (!isIniInfo)//資訊窗第一次初始化
                 {
                     mainCtrl.TC_SetGlobalBinding(infoItem.Bvalue, BackgroundProperty, GlobalSettingKey.ChartFontColor);
-                    if (mainCtrl.TC_ContainerType != 2 || mainCtrl.TC_isNormalType)
+                    if (mainCtrl.TC_ContainerType != ContainerType.trend || mainCtrl.TC_isNormalType)
                     {
                         mainCtrl.TC_SetGlobalBinding(infoItem.text_value, TextBlock.ForegroundProperty, GlobalSettingKey.ChartBackground);
                     }

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Data;
+using BoolToVisConverter = System.Windows.Controls.BooleanToVisibilityConverter;
 
 using I4Framework;
 
@@ -103,7 +104,7 @@ namespace TechLine.Components.Base
 				Order_Canvas.Clip = RG;
 				m_dh = Order_Canvas.ActualHeight / (TC_scaleMax - TC_scaleMin);
 				if (TC_mainCtrl != null && TC_mainCtrl.TC_OrderContainer != null)
-					TC_mainCtrl.TC_OrderContainer.TC_MoveStrikeItem();
+					TC_mainCtrl.TC_OrderContainer.TC_MoveStrikeItem(0);
 			}
 
 			for (int x = 0; x < Tech_Canvas.Children.Count; x++)

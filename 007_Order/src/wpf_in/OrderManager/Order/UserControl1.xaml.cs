@@ -310,9 +310,9 @@ namespace Order
                 CheckBox cb = sender as CheckBox;
                 string brokerID_account = cb.Tag.ToString();
                 //同步按鈕狀態
-                if (UserControl3.self != null)
+                if (ToggleButtons.self != null)
                 {
-                    foreach (ToggleButton tb in UserControl3.self.wrapPanel.Children)
+                    foreach (ToggleButton tb in ToggleButtons.self.wrapPanel.Children)
                     {
                         if (brokerID_account == tb.Tag.ToString())
                         {
@@ -630,7 +630,7 @@ namespace Order
                         break;
                     case "3"://csv
 
-                        Common.ExportCsv(myDataGrid, Func.GetResource("TradeReport.k621", "Margin").ToString());
+                        Common.ExportCsv(myDataGrid, Func.GetResource("TradeReport.k621", "Margin").ToString(), 0);
                         break;
                 }
 

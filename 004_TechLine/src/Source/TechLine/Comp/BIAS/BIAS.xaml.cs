@@ -12,7 +12,6 @@ using System.Windows.Media.Animation;
 
 using I4Framework;
 using TechLine.Components.Base;
-using TechLine.Components.Converter;
 using TechLine.Controller;
 
 namespace TechLine.Components

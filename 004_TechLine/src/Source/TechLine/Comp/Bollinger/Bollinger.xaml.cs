@@ -12,9 +12,7 @@ using System.Windows.Media.Animation;
 
 using I4Framework;
 using TechLine.Components.Base;
-using TechLine.Components.Converter;
 using TechLine.Controller;
-using TechLine.Components.Base.Compo;
 
 namespace TechLine.Components
 {
@@ -291,7 +289,7 @@ namespace TechLine.Components
             else
             {
                 
-                for (int i = 0; i < m_Bollinger.Value && i < TotalBarCount; i++)
+                for (int i = list_k.Count; i < TotalBarCount; i++)
                 {
                     list_k.Add(val_k);
                     list_up.Add(val_up);

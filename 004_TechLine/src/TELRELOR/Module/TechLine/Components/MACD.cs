@@ -127,10 +127,10 @@ namespace TechLine.Components
             drawPath.Stroke = line_color;
             drawPath2.Stroke = line_color2;
 
-            SetGlobalBinding(drawPathUp, Shape.StrokeProperty, Controller.GlobalSettingKey.ChartUpColor);
-            SetGlobalBinding(drawPathDn, Shape.StrokeProperty, Controller.GlobalSettingKey.ChartDnColor);
-            SetGlobalBinding(drawPathUp, Shape.FillProperty, Controller.GlobalSettingKey.ChartUpColor);
-            SetGlobalBinding(drawPathDn, Shape.FillProperty, Controller.GlobalSettingKey.ChartDnColor);
+            SetGlobalBinding(drawPathUp, Shape.StrokeProperty, Components.GlobalSettingKey.ChartUpColor);
+            SetGlobalBinding(drawPathDn, Shape.StrokeProperty, Components.GlobalSettingKey.ChartDnColor);
+            SetGlobalBinding(drawPathUp, Shape.FillProperty, Components.GlobalSettingKey.ChartUpColor);
+            SetGlobalBinding(drawPathDn, Shape.FillProperty, Components.GlobalSettingKey.ChartDnColor);
             infoItem2.SetPathColorBinding(drawPath);
             infoItem3.SetPathColorBinding(drawPath2);
             infoItem4.SetPathColorBinding(drawPath3);
@@ -274,7 +274,7 @@ namespace TechLine.Components
                     list_avg1[lastIndex + 1] = (tmpema2 - tmpema1) / 1e10;
                     m_ema2[lastIndex + 1] = tmpema2;
                     m_ema1[lastIndex + 1] = tmpema1;
-                    double avg2last_tmp = list_avg2[lastIndex] + (list_avg1[lastIndex] - list_avg2[lastIndex]) * 2 / (1 + avg_day3.Value);
+                    double avg2last_tmp = list_avg2[lastIndex] + (list_avg1[lastIndex + 1] - list_avg2[lastIndex]) * 2 / (1 + avg_day3.Value);
                     list_avg2[lastIndex + 1] = avg2last_tmp;
                     list_avg3[lastIndex + 1] = list_avg1.Last() - list_avg2.Last();
                 }

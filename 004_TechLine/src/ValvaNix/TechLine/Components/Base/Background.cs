@@ -106,7 +106,7 @@ namespace TechLine.Components.Base
             if (Tech_Canvas.ActualHeight <= 0)
                 return;
             dotPathFigure.StartPoint = new Point(0, 1);
-            if (TC_Container != 2 || TC_mainCtrl.TC_isNormalType)
+            if (TC_Container != ContainerType.trend || TC_mainCtrl.TC_isNormalType)
             {
                 double interval = Tech_Canvas.Height / (TC_ScaleInterface.TC_ScaleCount - 1);
 

@@ -13,6 +13,7 @@ using TCTradeWrapperAPILib;
 using System.Windows.Threading;
 using TCoreService;
 using I4Framework;
+using static I4Framework.Define;
 using TCQuoteWrapperAPILib;
 
 namespace Order
@@ -79,7 +80,16 @@ namespace Order
             {
                 if (TradeAPI == null)
                 {
-                    ThreadStart doWork = delegate { ResetData(); };
+                    ThreadStart doWork = delegate
+                    {
+                        this.Dispatcher.Invoke(ResetData);
+                        TradeAPI = new CTCTradeAPIEx();
+                        TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                        TradeAPI.OnExecutionReport += TradeAPI_OnExecutionReport;
+                        TradeAPI.OnReportReset += TradeAPI_OnReportReset;
+                        TradeAPI.OnInstrumentInfoUpdate += TradeAPI_OnInstrumentInfoUpdate;
+                        TradeAPI.OnExecTCReport += TradeAPI_OnExecTCReport;
+                    };
                     (new System.Threading.Thread(doWork)).Start();
                 }
 

@@ -15,11 +15,7 @@ namespace TechLine.Components
 
     using TechLine.Components.Base;
     using I4Framework;
-    using I4Framework.Define;
-    using I4Framework.IE;
-    using I4Data;
-    using I4Data.AtCommand;
-    using I4Data.UI;
+    using static I4Framework.Define;
 
     public class OptGreeks : BaseControl
     {
@@ -139,34 +135,34 @@ namespace TechLine.Components
                     switch (m_iOptTyep)
                     {
                         case (int)OptType.OT_IV:
-                            list_k.Add(GetBarData(i).ImpVol / 10000000000);
+                            list_k.Add(GetBarData(i).ImpVol / 1e10);
                             break;
                         case (int)OptType.OT_Delta:
-                            list_k.Add((GetBarData(i).Delta / 10000000000) / 100);
+                            list_k.Add((GetBarData(i).Delta / 1e10) / 100);
                             break;
                         case (int)OptType.OT_Gamma:
-                            list_k.Add((GetBarData(i).Gamma / 10000000000) / 100);
+                            list_k.Add((GetBarData(i).Gamma / 1e10) / 100);
                             break;
                         case (int)OptType.OT_Vega:
-                            list_k.Add((GetBarData(i).Vega / 10000000000) / 100);
+                            list_k.Add((GetBarData(i).Vega / 1e10) / 100);
                             break;
                         case (int)OptType.OT_Theta:
-                            list_k.Add((GetBarData(i).Theta / 10000000000) / 100);
+                            list_k.Add((GetBarData(i).Theta / 1e10) / 100);
                             break;
                         case (int)OptType.OT_Rho:
-                            list_k.Add((GetBarData(i).Rho / 10000000000) / 100);
+                            list_k.Add((GetBarData(i).Rho / 1e10) / 100);
                             break;
                         case (int)OptType.OT_FinDayOI:
                             list_k.Add(GetBarData(i).UnchVolume);
                             break;
                         case (int)OptType.OT_VIX:
-                            list_k.Add(GetBarData(i).VIX / 10000000000);
+                            list_k.Add(GetBarData(i).VIX / 1e10);
                             break;
                         case (int)OptType.OT_VIX1:
-                            list_k.Add(GetBarData(i).VIX1 / 10000000000);
+                            list_k.Add(GetBarData(i).VIX1 / 1e10);
                             break;
                         case (int)OptType.OT_VIX2:
-                            list_k.Add(GetBarData(i).VIX2 / 10000000000);
+                            list_k.Add(GetBarData(i).VIX2 / 1e10);
                             break;
                     }
                 }
@@ -229,34 +225,34 @@ namespace TechLine.Components
                 switch (m_iOptTyep)
                 {
                     case (int)OptType.OT_IV:
-                        list_k.Add(GetLastBarData(0).ImpVol / 10000000000);
+                        list_k.Add(GetLastBarData(0).ImpVol / 1e10);
                         break;
                     case (int)OptType.OT_Delta:
-                        list_k.Add((GetLastBarData(0).Delta / 10000000000) / 100);
+                        list_k.Add((GetLastBarData(0).Delta / 1e10) / 100);
                         break;
                     case (int)OptType.OT_Gamma:
-                        list_k.Add((GetLastBarData(0).Gamma / 10000000000) / 100);
+                        list_k.Add((GetLastBarData(0).Gamma / 1e10) / 100);
                         break;
                     case (int)OptType.OT_Vega:
-                        list_k.Add((GetLastBarData(0).Vega / 10000000000) / 100);
+                        list_k.Add((GetLastBarData(0).Vega / 1e10) / 100);
                         break;
                     case (int)OptType.OT_Theta:
-                        list_k.Add((GetLastBarData(0).Theta / 10000000000) / 100);
+                        list_k.Add((GetLastBarData(0).Theta / 1e10) / 100);
                         break;
                     case (int)OptType.OT_Rho:
-                        list_k.Add((GetLastBarData(0).Rho / 10000000000) / 100);
+                        list_k.Add((GetLastBarData(0).Rho / 1e10) / 100);
                         break;
                     case (int)OptType.OT_FinDayOI:
                         list_k.Add(GetLastBarData(0).UnchVolume);
                         break;
                     case (int)OptType.OT_VIX:
-                        list_k.Add(GetLastBarData(0).VIX / 10000000000);
+                        list_k.Add(GetLastBarData(0).VIX / 1e10);
                         break;
                     case (int)OptType.OT_VIX1:
-                        list_k.Add(GetLastBarData(0).VIX1 / 10000000000);
+                        list_k.Add(GetLastBarData(0).VIX1 / 1e10);
                         break;
                     case (int)OptType.OT_VIX2:
-                        list_k.Add(GetLastBarData(0).VIX2 / 10000000000);
+                        list_k.Add(GetLastBarData(0).VIX2 / 1e10);
                         break;
                 }
             }
@@ -267,34 +263,34 @@ namespace TechLine.Components
                     switch (m_iOptTyep)
                     {
                         case (int)OptType.OT_IV:
-                            list_k[list_k.Count - 1] = GetLastBarData(0).ImpVol / 10000000000;
+                            list_k[list_k.Count - 1] = GetLastBarData(0).ImpVol / 1e10;
                             break;
                         case (int)OptType.OT_Delta:
-                            list_k[list_k.Count - 1] = (GetLastBarData(0).Delta / 10000000000) / 100;
+                            list_k[list_k.Count - 1] = (GetLastBarData(0).Delta / 1e10) / 100;
                             break;
                         case (int)OptType.OT_Gamma:
-                            list_k[list_k.Count - 1] = (GetLastBarData(0).Gamma / 10000000000) / 100;
+                            list_k[list_k.Count - 1] = (GetLastBarData(0).Gamma / 1e10) / 100;
                             break;
                         case (int)OptType.OT_Vega:
-                            list_k[list_k.Count - 1] = (GetLastBarData(0).Vega / 10000000000) / 100;
+                            list_k[list_k.Count - 1] = (GetLastBarData(0).Vega / 1e10) / 100;
                             break;
                         case (int)OptType.OT_Theta:
-                            list_k[list_k.Count - 1] = (GetLastBarData(0).Theta / 10000000000) / 100;
+                            list_k[list_k.Count - 1] = (GetLastBarData(0).Theta / 1e10) / 100;
                             break;
                         case (int)OptType.OT_Rho:
-                            list_k[list_k.Count - 1] = (GetLastBarData(0).Rho / 10000000000) / 100;
+                            list_k[list_k.Count - 1] = (GetLastBarData(0).Rho / 1e10) / 100;
                             break;
                         case (int)OptType.OT_FinDayOI:
                             list_k[list_k.Count - 1] = GetLastBarData(0).UnchVolume;
                             break;
                         case (int)OptType.OT_VIX:
-                            list_k[list_k.Count - 1] = GetLastBarData(0).VIX / 10000000000;
+                            list_k[list_k.Count - 1] = GetLastBarData(0).VIX / 1e10;
                             break;
                         case (int)OptType.OT_VIX1:
-                            list_k[list_k.Count - 1] = GetLastBarData(0).VIX1 / 10000000000;
+                            list_k[list_k.Count - 1] = GetLastBarData(0).VIX1 / 1e10;
                             break;
                         case (int)OptType.OT_VIX2:
-                            list_k[list_k.Count - 1] = GetLastBarData(0).VIX2 / 10000000000;
+                            list_k[list_k.Count - 1] = GetLastBarData(0).VIX2 / 1e10;
                             break;
                     }
                 }

@@ -15,11 +15,7 @@ namespace TechLine.Components
 
     using TechLine.Components.Base;
     using I4Framework;
-    using I4Framework.Define;
-    using I4Framework.IE;
-    using I4Data;
-    using I4Data.AtCommand;
-    using I4Data.UI;
+    using static I4Framework.Define;
 
     public class OptMA : BaseControl
     {
@@ -129,7 +125,7 @@ namespace TechLine.Components
                 double sum = 0;
                 for (int i = 0; i < TotalBarCount; i++)
                 {
-                    D5708 d = GetBarData(i);
+                    Controller.KData d = GetBarData(i);
                     switch (m_Greektype)
                     {
                         case 1:
