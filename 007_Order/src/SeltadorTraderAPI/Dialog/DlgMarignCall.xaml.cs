@@ -517,6 +517,58 @@ namespace Order
             }
         }
 
+        private string _DeliveryMargin;
+        public string DeliveryMargin
+        {
+            get { return _DeliveryMargin; }
+            set
+            {
+                if (value == _DeliveryMargin)
+                    return;
+
+                _DeliveryMargin = value;
+                Notify("DeliveryMargin");
+            }
+        }
+
+        private string _FutureTodayPL;
+        public string FutureTodayPL
+        {
+            get { return _FutureTodayPL; }
+            set
+            {
+                if (value == _FutureTodayPL)
+                    return;
+
+                _FutureTodayPL = value;
+                Notify("FutureTodayPL");
+            }
+        }
+
+        private string _MarketValue;
+        public string MarketValue
+        {
+            get { return _MarketValue; }
+            set
+            {
+                if (value == _MarketValue)
+                    return;
+
+                _MarketValue = value;
+                Notify("MarketValue");
+            }
+        }
+
+        public void CalExcessEquity()
+        {
+            // 超額保證金 = 權益總值 - 原始保證金
+            decimal marketValue = new decimal(0);
+            decimal.TryParse(MarketValue, out marketValue);
+            decimal currMargin = new decimal(0);
+            decimal.TryParse(CurrMargin, out currMargin);
+            ExcessEquity = (marketValue - currMargin).ToString("N");
+        }
+
         private string _ReserveBalance;
         public string ReserveBalance
         {
