@@ -7,7 +7,6 @@ using System.Threading;
 using System.Collections.Concurrent;
 
 using I4Framework;
-using I4Framework.Common;
 using Define = I4Framework.Define;
 
 using TechLine.Components.Base;
@@ -94,8 +93,8 @@ namespace TechTrader
         void reDrawTechLine()
         {
             mainControl.GetViewMaxMin();
-            mainControl.SetTechData();
-            mainControl.DrawTechs();
+            mainControl.SetTechData(false);
+            mainControl.DrawTechs(false);
         }
 
 
@@ -479,7 +478,7 @@ namespace TechTrader
                             mainControl.TC_AddRTcontrol(rtControl);
 
                             //資訊欄
-                            mainControl.TC_SetGlobalBinding(grid_command, Control.BackgroundProperty, TechLine.Components.GlobalSettingKey.BACKGROUND);
+                            mainControl.TC_SetGlobalBinding(grid_command, Control.BackgroundProperty, TechLine.Components.GlobalSettingKey.ChartBackground);
 
 
                             // ------------- scrollbar 自訂控制項---------

@@ -23,7 +23,7 @@ using TechLine.Controller;
 using TechLine.DrawLine;
 using TechOrder2;
 using TechOrder2.OrderLine;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Utilities;
 using ProductSelector2;
 using Keyboard = System.Windows.Input.Keyboard;
@@ -956,11 +956,11 @@ namespace TechTrader
             Binding bnd = new Binding();
             bnd.Source = mainControl.TC_GlobalSetDB;
             if (val > open)
-                bnd.Path = new PropertyPath(GlobalSettingKey.UPCOLOR.ToString());
+                bnd.Path = new PropertyPath(GlobalSettingKey.ChartUpColor.ToString());
             else if (val < open)
-                bnd.Path = new PropertyPath(GlobalSettingKey.DOWNCOLOR.ToString());
+                bnd.Path = new PropertyPath(GlobalSettingKey.ChartDnColor.ToString());
             else
-                bnd.Path = new PropertyPath(GlobalSettingKey.STAYCOLOR.ToString());
+                bnd.Path = new PropertyPath(GlobalSettingKey.ChartParColor.ToString());
             return bnd;
         }
 
@@ -1022,7 +1022,7 @@ namespace TechTrader
         #endregion
 
         #region TabItem
-        private void btn_close_Click(object sender, RoutedEventArgs e)
+        internal void btn_close_Click(object sender, RoutedEventArgs e)
         {
             var o = sender as Button;
             if (o == null)
@@ -1679,7 +1679,7 @@ namespace TechTrader
                 if (ctrl != null && tc.m_orderContainer != null)
                 {
                     BaseLineClass myclass = new OrderLine();
-                    myclass.setComponent(ctrl, tc.GetMainCtrl, mainControl.TC_GlobalSetDB.Rows[0][GlobalSettingKey.ORDERCOLOR.ToString()] as SolidColorBrush);
+                    myclass.setComponent(ctrl, tc.GetMainCtrl, mainControl.TC_GlobalSetDB.Rows[0][GlobalSettingKey.DrawLineColor.ToString()] as SolidColorBrush);
                     btn_status.IsChecked = false;
                     orderCtrl.TC_isOrderOn = btn_status.IsChecked.Value;
                 }
@@ -1736,7 +1736,7 @@ namespace TechTrader
                 if (ctrl != null && tc.m_orderContainer != null)
                 {
                     BaseLineClass myclass = new TrendLine();
-                    myclass.setComponent(ctrl, tc.GetMainCtrl, mainControl.TC_GlobalSetDB.Rows[0][GlobalSettingKey.ORDERCOLOR.ToString()] as SolidColorBrush);
+                    myclass.setComponent(ctrl, tc.GetMainCtrl, mainControl.TC_GlobalSetDB.Rows[0][GlobalSettingKey.DrawLineColor.ToString()] as SolidColorBrush);
                     btn_status.IsChecked = false;
                     orderCtrl.TC_isOrderOn = btn_status.IsChecked.Value;
                 }
@@ -1757,7 +1757,7 @@ namespace TechTrader
                 if (ctrl != null && tc.m_orderContainer != null)
                 {
                     BaseLineClass myclass = new GoldenLine();
-                    myclass.setComponent(ctrl, tc.GetMainCtrl, mainControl.TC_GlobalSetDB.Rows[0][GlobalSettingKey.ORDERCOLOR.ToString()] as SolidColorBrush);
+                    myclass.setComponent(ctrl, tc.GetMainCtrl, mainControl.TC_GlobalSetDB.Rows[0][GlobalSettingKey.DrawLineColor.ToString()] as SolidColorBrush);
                     btn_status.IsChecked = false;
                     orderCtrl.TC_isOrderOn = btn_status.IsChecked.Value;
 
@@ -1782,7 +1782,7 @@ namespace TechTrader
                     tc.GetMainCtrl.TC_AddLineClass(7, mainControl.TC_DrawLineClass(7));
                     tc.GetMainCtrl.TC_DrawLineWidth = 2;
                 }
-                tc.GetMainCtrl.TC_DrawLineColor = (SolidColorBrush)mainControl.TC_GlobalSetDB.Rows[0][GlobalSettingKey.ORDERCOLOR.ToString()];
+                tc.GetMainCtrl.TC_DrawLineColor = (SolidColorBrush)mainControl.TC_GlobalSetDB.Rows[0][GlobalSettingKey.DrawLineColor.ToString()];
             }
             
         }
@@ -2115,13 +2115,13 @@ namespace TechTrader
                 }
                 isLoad = true;
 
-                mainControl.TC_SetGlobalBinding(colorPicker, Xceed.Wpf.Toolkit.ColorCanvas.SelectedColorProperty,
-                                        GlobalSettingKey.ORDERCOLOR, new TechLine.Components.Base.BrushToColorValueConverter());
-                mainControl.TC_DrawLineColor = (SolidColorBrush)mainControl.TC_GlobalSetDB.Rows[0][GlobalSettingKey.ORDERCOLOR.ToString()];
+                mainControl.TC_SetGlobalBinding(colorPicker, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty,
+                                        GlobalSettingKey.DrawLineColor, new TechLine.Components.Base.BrushToColorValueConverter());
+                mainControl.TC_DrawLineColor = (SolidColorBrush)mainControl.TC_GlobalSetDB.Rows[0][GlobalSettingKey.DrawLineColor.ToString()];
                 colorPicker.SelectedColor = mainControl.TC_DrawLineColor.Color;
 
                 
-                m_visible = mainControl.TC_getGlobalBinding(GlobalSettingType.BOOL, "Order_Canvas", "true") as TechLine.Components.Base.BaseProperty<bool>;
+                m_visible = mainControl.TC_getGlobalBinding(GlobalSettingType.BooleanProperty, "Order_Canvas", "true") as TechLine.Components.Base.BaseProperty<bool>;
                 Binding bind = new Binding("Value");
                 bind.Source = m_visible;
                 orderVisible.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, bind);

@@ -21,21 +21,21 @@ namespace TechTrader
                 this.txt_kbar.Value = this.mainCtrl.TC_KbarOffset;
                 this.txt_kbar.Maximum = (this.mainCtrl.TC_defaultViews - 1); // 商品類別無法決定DefaultViews可由畫面捲動，因此Max要以商品類別資料為主
 
-                this.mainCtrl.TC_SetGlobalBinding(this.upColor, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, TechLine.Components.GlobalSettingKey.UpFill,  new TechLine.Components.Base.BrushToColorValueConverter()); 
-                this.mainCtrl.TC_SetGlobalBinding(this.dnColor, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, TechLine.Components.GlobalSettingKey.DnFill, new TechLine.Components.Base.BrushToColorValueConverter());
-                this.mainCtrl.TC_SetGlobalBinding(this.parColor, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, TechLine.Components.GlobalSettingKey.ParLine, new TechLine.Components.Base.BrushToColorValueConverter());
+                this.mainCtrl.TC_SetGlobalBinding(this.upColor, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, TechLine.Components.GlobalSettingKey.ChartUpColor,  new TechLine.Components.Base.BrushToColorValueConverter()); 
+                this.mainCtrl.TC_SetGlobalBinding(this.dnColor, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, TechLine.Components.GlobalSettingKey.ChartDnColor, new TechLine.Components.Base.BrushToColorValueConverter());
+                this.mainCtrl.TC_SetGlobalBinding(this.parColor, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, TechLine.Components.GlobalSettingKey.ChartParColor, new TechLine.Components.Base.BrushToColorValueConverter());
 
-                this.mainCtrl.TC_SetGlobalBinding(this.ChartBackground, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, TechLine.Components.GlobalSettingKey.Background, new TechLine.Components.Base.BrushToColorValueConverter());
-                this.mainCtrl.TC_SetGlobalBinding(this.ChartFontColor, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, TechLine.Components.GlobalSettingKey.FontColor, new TechLine.Components.Base.BrushToColorValueConverter());
+                this.mainCtrl.TC_SetGlobalBinding(this.ChartBackground, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, TechLine.Components.GlobalSettingKey.ChartBackground, new TechLine.Components.Base.BrushToColorValueConverter());
+                this.mainCtrl.TC_SetGlobalBinding(this.ChartFontColor, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, TechLine.Components.GlobalSettingKey.ChartFontColor, new TechLine.Components.Base.BrushToColorValueConverter());
                 this.mainCtrl.TC_SetGlobalBinding(this.ChartTitleColor, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, TechLine.Components.GlobalSettingKey.TitleColor, new TechLine.Components.Base.BrushToColorValueConverter());
-                this.mainCtrl.TC_SetGlobalBinding(this.ChartBorderColor, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, TechLine.Components.GlobalSettingKey.BorderColor, new TechLine.Components.Base.BrushToColorValueConverter());
+                this.mainCtrl.TC_SetGlobalBinding(this.ChartBorderColor, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, TechLine.Components.GlobalSettingKey.ChartBorderColor, new TechLine.Components.Base.BrushToColorValueConverter());
                 this.mainCtrl.TC_SetGlobalBinding(this.GridLineColor, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, TechLine.Components.GlobalSettingKey.GridLineColor, new TechLine.Components.Base.BrushToColorValueConverter());
 
                 this.mainCtrl.TC_SetGlobalBinding(this.CrossLineColor, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty, TechLine.Components.GlobalSettingKey.CrossLineColor, new TechLine.Components.Base.BrushToColorValueConverter());
 
-                this.mainCtrl.TC_SetGlobalBinding(this.cbo_kType, System.Windows.Controls.Primitives.Selector.SelectedIndexProperty, TechLine.Components.GlobalSettingKey.KType, null);
-                this.mainCtrl.TC_SetGlobalBinding(this.chk_MinMax, System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, TechLine.Components.GlobalSettingKey.MinMax, null);
-                this.mainCtrl.TC_SetGlobalBinding(this.chk_LastPrice, System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, TechLine.Components.GlobalSettingKey.LastPrice, null);
+                this.mainCtrl.TC_SetGlobalBinding(this.cbo_kType, System.Windows.Controls.Primitives.Selector.SelectedIndexProperty, TechLine.Components.GlobalSettingKey.KbarType, null);
+                this.mainCtrl.TC_SetGlobalBinding(this.chk_MinMax, System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, TechLine.Components.GlobalSettingKey.KbarMinMax, null);
+                this.mainCtrl.TC_SetGlobalBinding(this.chk_LastPrice, System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, TechLine.Components.GlobalSettingKey.KbarLastPrice, null);
                
             }
         }
@@ -43,10 +43,10 @@ namespace TechTrader
         public void saveValue()
         {
             string strValue = string.Format("{0}:{1}", 3, (this.chk_MinMax.IsChecked.Value ? 1 : 0)); //chk_MinMax
-            I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.MinMax.ToString(), strValue);
+            I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.KbarMinMax.ToString(), strValue);
 
             strValue = string.Format("{0}:{1}", 3, (this.chk_LastPrice.IsChecked.Value ? 1 : 0)); //chk_LastPrice
-            I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.LastPrice.ToString(), strValue);
+            I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.KbarLastPrice.ToString(), strValue);
 
             I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Debug, this, "TechSetting-saveValue-End");
         }
@@ -147,7 +147,7 @@ namespace TechTrader
                 }
 
                 string strValue = string.Format("{0}:{1}", 3, (this.chk_LastPrice.IsChecked.Value ? 1 : 0)); //chk_LastPrice
-                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.LastPrice.ToString(), strValue);
+                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.KbarLastPrice.ToString(), strValue);
             }
         }
 
@@ -162,7 +162,7 @@ namespace TechTrader
                 }
 
                 string strValue = string.Format("{0}:{1}", 3, (this.chk_MinMax.IsChecked.Value ? 1 : 0));
-                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.MinMax.ToString(), strValue);
+                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.KbarMinMax.ToString(), strValue);
             }
         }
 
@@ -177,7 +177,7 @@ namespace TechTrader
                 }
 
                 string strValue = string.Format("{0}:{1}", 1, this.cbo_kType.SelectedIndex);
-                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.KType.ToString(), strValue);
+                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.KbarType.ToString(), strValue);
             }
         }
 
@@ -204,7 +204,7 @@ namespace TechTrader
             if (this.techline != null)
             {
                 string strValue = string.Format("{0}:{1}", 4, this.ChartBorderColor.SelectedColorText);
-                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.BorderColor.ToString(), strValue);
+                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.ChartBorderColor.ToString(), strValue);
             }
         }
 
@@ -213,7 +213,7 @@ namespace TechTrader
             if (this.techline != null)
             {
                 string strValue = string.Format("{0}:{1}", 4, this.ChartFontColor.SelectedColorText);
-                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.FontColor.ToString(), strValue);
+                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.ChartFontColor.ToString(), strValue);
 
             }
         }
@@ -223,7 +223,7 @@ namespace TechTrader
             if (this.techline != null)
             {
                 string strValue = string.Format("{0}:{1}", 4, this.ChartBackground.SelectedColorText);
-                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.Background.ToString(), strValue);
+                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.ChartBackground.ToString(), strValue);
             }
         }
 
@@ -232,7 +232,7 @@ namespace TechTrader
             if (this.techline != null)
             {
                 string strValue = string.Format("{0}:{1}", 4, this.parColor.SelectedColorText); // 平線
-                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.ParLine.ToString(), strValue);
+                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.ChartParColor.ToString(), strValue);
             }
         }
 
@@ -241,7 +241,7 @@ namespace TechTrader
             if (this.techline != null)
             {
                 string strValue = string.Format("{0}:{1}", 4, this.dnColor.SelectedColorText);
-                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.DnFill.ToString(), strValue);
+                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.ChartDnColor.ToString(), strValue);
             }
         }
 
@@ -250,7 +250,7 @@ namespace TechTrader
             if (this.techline != null)
             {
                 string strValue = string.Format("{0}:{1}", 4, this.upColor.SelectedColorText);
-                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.UpFill.ToString(), strValue);
+                I4Framework.Func.SetAppCommonProperty(TechLine.Components.GlobalSettingKey.ChartUpColor.ToString(), strValue);
             }
         }
 
@@ -296,7 +296,7 @@ namespace TechTrader
             {
                 this.txt_kbar.Value = int.Parse(I4Framework.Func.GetAppCommonDefaultProperty("KbarOffset", "0").ToString());
 
-                string defaultValue = I4Framework.Func.GetAppCommonDefaultProperty(TechLine.Components.GlobalSettingKey.MinMax.ToString(), "").ToString().Split(new char[] { ':' })[1];
+                string defaultValue = I4Framework.Func.GetAppCommonDefaultProperty(TechLine.Components.GlobalSettingKey.KbarMinMax.ToString(), "").ToString().Split(new char[] { ':' })[1];
                 if (defaultValue == "1")
                 {
                     this.chk_MinMax.IsChecked = true;
@@ -306,7 +306,7 @@ namespace TechTrader
                     this.chk_MinMax.IsChecked = false;
                 }
 
-                defaultValue = I4Framework.Func.GetAppCommonDefaultProperty(TechLine.Components.GlobalSettingKey.LastPrice.ToString(), "").ToString().Split(new char[] { ':' })[1];
+                defaultValue = I4Framework.Func.GetAppCommonDefaultProperty(TechLine.Components.GlobalSettingKey.KbarLastPrice.ToString(), "").ToString().Split(new char[] { ':' })[1];
                 if (defaultValue == "1")
                 {
                     this.chk_LastPrice.IsChecked = true;
@@ -316,7 +316,7 @@ namespace TechTrader
                     this.chk_LastPrice.IsChecked = false;
                 }
 
-                defaultValue = I4Framework.Func.GetAppCommonDefaultProperty(TechLine.Components.GlobalSettingKey.KType.ToString(), "").ToString().Split(new char[] { ':' })[1];
+                defaultValue = I4Framework.Func.GetAppCommonDefaultProperty(TechLine.Components.GlobalSettingKey.KbarType.ToString(), "").ToString().Split(new char[] { ':' })[1];
                 this.cbo_kType.SelectedIndex = int.Parse(defaultValue);
             }
             catch (System.Exception ex)
