@@ -90,7 +90,7 @@ namespace I4Framework
 
         public static string GetAppProperty(string key, string defaultValue) => Get(AppFile, key, defaultValue);
         public static void SetAppProperty(string key, string value) => Set(AppFile, key, value);
-        public static string GetAppCommonProperty(string key, string defaultValue) => Get(CommonFile, key, defaultValue);
+        public static string GetAppCommonProperty(string key, string defaultValue) => Get(CommonFile, key, null) ?? GetAppCommonDefaultProperty(key, defaultValue);
         public static void SetAppCommonProperty(string key, string value, bool save = true) => Set(CommonFile, key, value);
         public static string GetAppCommonDefaultProperty(string key, string defaultValue) => Get(Prop.AppConfituresPath + "AppCommonDefault.txt", key, defaultValue);
         public static string GetAppPermanentData(string key, string defaultValue) => Get(AppFile, key, defaultValue);

@@ -1,6 +1,5 @@
-using System;
 using System.Windows.Controls;
-using System.Windows.Media;
+using System.Windows.Data;
 using Xceed.Wpf.Toolkit;
 
 namespace TechTrader
@@ -12,20 +11,13 @@ namespace TechTrader
     {
         public UserControl1 m_parent;
         public int m_linetype = -1;
-        private UserControl m_content;
 
         public new void changeContent(UserControl uc)
         {
-            m_content = uc;
+            //色盤選色即為畫線顏色
+            if (uc is ColorCanvas && m_parent != null)
+                uc.SetBinding(ColorCanvas.SelectedColorProperty, new Binding("SelectedColor") { Source = m_parent.colorPicker });
             base.changeContent(uc);
-        }
-
-        protected override void OnClosed(EventArgs e)
-        {
-            base.OnClosed(e);
-            ColorCanvas canvas = m_content as ColorCanvas;
-            if (canvas != null && m_parent != null)
-                m_parent.colorPicker.SelectedColor = (Color)canvas.GetValue(ColorCanvas.SelectedColorProperty);
         }
     }
 }
