@@ -12,7 +12,7 @@ namespace Host
             var app = new Order.App();
             app.InitializeComponent();
             app.Resources.MergedDictionaries.Add(Load("Host;component/Theme.xaml"));
-            foreach (var part in new[] { "TechOrder2", "KeyTrader", "TechTrader", "TechLine", "Order" })
+            foreach (var part in new[] { "TechOrder2", "KeyTrader", "TechTrader", "TechLine", "TechApp", "Order" })
                 app.Resources.MergedDictionaries.Add(Load(part + ";component/Strings.xaml"));
             app.Run(new MainWindow());
         }

@@ -88,7 +88,7 @@ namespace I4Framework
         static string AppFile => Prop.AppUsersPath + "AppProperty.txt";
         static string CommonFile => Prop.AppUsersPath + "AppCommonProperty.txt";
 
-        public static string GetAppProperty(string key, string defaultValue) => Get(AppFile, key, defaultValue);
+        public static string GetAppProperty(string key, string defaultValue) => Get(AppFile, key, null) ?? Get(Prop.AppConfituresPath + "AppDefault.txt", key, defaultValue);
         public static void SetAppProperty(string key, string value) => Set(AppFile, key, value);
         public static string GetAppCommonProperty(string key, string defaultValue) => Get(CommonFile, key, null) ?? GetAppCommonDefaultProperty(key, defaultValue);
         public static void SetAppCommonProperty(string key, string value, bool save = true) => Set(CommonFile, key, value);
