@@ -160,13 +160,13 @@ namespace TCoreAPI
 			return q;
 		}
 
-		static readonly string[] greekFields = { null, null, null, null, null, null, null, null, "ImpVol", "BIV", "SIV", "Delta", "Gamma", "Vega", "Theta", "Rho", null, "VIX", "CallOI", "CallVol", "PutOI", "PutVol", null, null, null, null, null, "VIX1", "VIX2" };
+		static readonly string[] greekFields = { null, null, null, null, null, null, null, "OI", "ImpVol", "BIV", "SIV", "Delta", "Gamma", "Vega", "Theta", "Rho", null, "VIX", "CallOI", "CallVol", "PutOI", "PutVol", null, null, null, null, null, "VIX1", "VIX2" };
 		// Greeks from the fields of the newest row.
 		public static OptionGreeks Greeks(string symbol)
 		{
 			var r = Latest(symbol);
 			if (r.Count == 0) return null;
-			var g = new OptionGreeks { Symbol = symbol, TradingDay = (int)L(r[r.Count - 1][0]) };
+			var g = new OptionGreeks { Symbol = symbol, TradingDay = (int)L(r[r.Count - 1][0]), TradingHours = (int)L(r[r.Count - 1][1]) };
 			for (int i = 0; i < greekFields.Length; i++)
 			{
 				if (greekFields[i] == null) continue;

@@ -949,6 +949,13 @@ namespace TechLine.Controller
             mapScaleList.Clear();
             TC_drawLineClear();
             timeLine = null;
+            if (QuoteAPI != null)
+            {
+                QuoteAPI.OnCommandMsg -= QuoteAPI_OnCommandMsg;
+                QuoteAPI.OnQuoteData -= QuoteAPI_OnQuoteData;
+                QuoteAPI.OnSymbolLookupUpdate -= QuoteAPI_OnSymbolLookupUpdate;
+                QuoteAPI.OnSetTopic -= QuoteAPI_OnSetTopic;
+            }
             QuoteAPI = null;
         }
 
