@@ -79,7 +79,7 @@ namespace TCQuoteWrapperAPILib
 		public string GetSymbolClassifications(string key1, string key2, string key3, string key4, string key5)
 		{
 			var keys = new[] { key1, key2, key3, key4, key5 }.TakeWhile(k => !string.IsNullOrEmpty(k)).ToArray();
-			var found = Store.Instruments.Where(i => { var p = i.Symbol.Split('.'); return p.Length > keys.Length + 1 && keys.Select((k, j) => p[j + 1] == k).All(b => b); }).ToList();
+			var found = Store.Instruments.Where(i => { var p = i.Symbol.Split('.'); return p.Length > keys.Length + (keys.Length >= 3 ? 0 : 1) && keys.Select((k, j) => p[j + 1] == k).All(b => b); }).ToList();
 			if (keys.Length >= 3) return string.Join("|", found.Select(i => i.Symbol + "," + i.Name));
 			return string.Join("|", found.Select(i => i.Symbol.Split('.')[keys.Length + 1]).Distinct());
 		}

@@ -18,7 +18,7 @@ namespace TCTradeWrapperAPILib
 		public event _ICTCTradeAPIExEvents_OnInstrumentInfoUpdateEventHandler OnInstrumentInfoUpdate;
 		public event _ICTCTradeAPIExEvents_OnExecTCReportEventHandler OnExecTCReport;
 
-		internal const int OK = 0, NoReport = -1, NoAccount = -2, NoSymbol = -3, BadQty = -4;
+		internal const int OK = 1, Failed = 0, NoReport = -1, NoAccount = -2, NoSymbol = -3, BadQty = -4;
 		static readonly List<CTCTradeAPIEx> all = new List<CTCTradeAPIEx>();
 		static readonly List<RPTExecutionReport> orders = new List<RPTExecutionReport>();
 		internal static readonly List<KeyValuePair<string, Dictionary<string, string>>> Data = Store.Records("accounts.txt");
@@ -35,16 +35,17 @@ namespace TCTradeWrapperAPILib
 			OnInstrumentInfoUpdate?.Invoke();
 			Push(1, "");
 			if (Items(2, "").Count > 0) Push(2, "");
-			foreach (var a in Items(1, "")) foreach (int t in new[] { 5, 6, 7, 8, 9 }) if (Items(t, a["Account"]).Count > 0) Push(t, a["Account"]);
+			foreach (var a in Items(1, "")) foreach (int t in new[] { 5, 6, 7, 8, 9 }) if (Items(t, a["Account"]).Count > 0) Push(t, a["BrokerID"] + "-" + a["Account"]);
 			OnReportReset?.Invoke();
 			OnReportReady?.Invoke();
 		}
 
-		// The records of accounts.txt whose kind is the ACCOUNT_DATA_TYPE's name (REALTIME_POSITION serves the POSITION lines).
+		// The records of accounts.txt whose kind is the ACCOUNT_DATA_TYPE's name (REALTIME_POSITION serves the POSITION lines),
+		// for an account named by its number or by the mask "BrokerID-Account" the updates carry.
 		static List<Dictionary<string, string>> Items(int type, string acc)
 		{
 			string kind = Enum.GetName(typeof(ACCOUNT_DATA_TYPE), type == 7 ? 6 : type)?.Substring(18);
-			return Data.Where(r => r.Key == kind && (acc == "" || r.Value.TryGetValue("Account", out var a) && a == acc)).Select(r => r.Value).ToList();
+			return Data.Where(r => r.Key == kind && (acc == "" || r.Value.TryGetValue("Account", out var a) && (a == acc || r.Value.TryGetValue("BrokerID", out var b) && b + "-" + a == acc))).Select(r => r.Value).ToList();
 		}
 		void Push(int type, string acc) => OnAccountUpdate?.Invoke(type, acc, Items(type, acc).Count);
 
@@ -58,7 +59,7 @@ namespace TCTradeWrapperAPILib
 		public int QueryAccountData(int type, string brokerID, string account)
 		{
 			if (Items(1, account).Count == 0) return NoAccount;
-			post.Post(() => Push(type, account));
+			post.Post(() => Push(type, brokerID + "-" + account));
 			return 1;
 		}
 
@@ -76,13 +77,11 @@ namespace TCTradeWrapperAPILib
 		public string GetOrderTypeMatrix(string brokerID, string account, string symbol, int type) => Store.Find(symbol)?.OrderTypes ?? "";
 		public int DoSomething(int cmd, int param, string text, ref object result) => 0;
 
-		// 0 = accepted, negative = TCoreAPI.Util.GetNewOrderErrorMsg code.
+		// 1 = accepted, 0 = not sent (the callers' failure), negative = TCoreAPI.Util.GetNewOrderErrorMsg code.
 		public int NewOrder2(int tradeType, object order) => Place(order as NOPStock, "");
-		public int NewOrder(int tradeType, object order) => Old(Place(order as NOPStock, ""));
-		public int NewAlertOrder(int tradeType, NOPFutOpt order, int field, int condition, long price) => Old(Place(order, field + " " + condition + " " + Util.ConvertToDisplay(order.Symbol, price)));
-		public int NewOCOProtectOrder(int tradeType, object order, long stopPrice, long profitPrice, int trailing, int flag) => Old(Place(order as NOPStock, "", stopPrice));
-		// The older calls answer 1 when accepted (001 FunctionClass treats 0 as failure).
-		static int Old(int r) => r == OK ? 1 : r;
+		public int NewOrder(int tradeType, object order) => Place(order as NOPStock, "");
+		public int NewAlertOrder(int tradeType, NOPFutOpt order, int field, int condition, long price) => Place(order, field + " " + condition + " " + Util.ConvertToDisplay(order.Symbol, price));
+		public int NewOCOProtectOrder(int tradeType, object order, long stopPrice, long profitPrice, int trailing, int flag) => Place(order as NOPStock, "", stopPrice);
 
 		int Place(NOPStock n, string touch, long stop = 0)
 		{
@@ -129,7 +128,7 @@ namespace TCTradeWrapperAPILib
 			lock (orders)
 			{
 				var r = orders.FirstOrDefault(o => o.ReportID == reportID);
-				if (r == null || r.LeavesQty == 0) return NoReport;
+				if (r == null || r.LeavesQty == 0) return Failed;
 				int exec = change(r);
 				if (exec < 0) return exec;
 				Stamp(r, exec);
