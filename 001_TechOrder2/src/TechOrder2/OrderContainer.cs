@@ -770,6 +770,11 @@ namespace TechOrder2
                         continue;
                     }
 
+                    if (report.Strategy != m_parent.m_strategy)
+                    {
+                        continue;
+                    }
+
                     if (report.UserKey2 == "")
                     {
                         continue;

@@ -72,6 +72,7 @@ namespace KeyTraderControls
 			this.TextContent.GotFocus += new RoutedEventHandler(TextContent_GotFocus);
 			
 			this.TextContent.PreviewTextInput += new TextCompositionEventHandler(TextContent_PreviewTextInput);
+			this.TextContent.TextChanged += new TextChangedEventHandler(TextContent_TextChanged);
 			this.PreviewKeyDown += new KeyEventHandler(CycleTextBox_PreviewKeyDown);
 			this.PreviewMouseWheel += new MouseWheelEventHandler(CycleTextBox_PreviewMouseWheel);
 		}
@@ -94,6 +95,12 @@ namespace KeyTraderControls
 		{
 			this.TextContent.CaretIndex = this.TextContent.Text.Length;
 			this.TextContent.SelectAll();
+		}
+		
+		private void TextContent_TextChanged(object sender, TextChangedEventArgs e)
+		{
+			// typed text reaches the Text property and its bindings
+			this.SetValue(CycleTextBox.TextProperty, this.TextContent.Text);
 		}
 		
 		private void TextContent_PreviewTextInput(object sender, TextCompositionEventArgs e)

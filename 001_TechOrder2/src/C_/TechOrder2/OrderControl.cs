@@ -29,6 +29,7 @@ namespace TechOrder2 {
         DataTable lineTable = null;
 
         public string m_appName = "";
+        public string m_strategy = "";
         public string m_unicode = "";
         public string m_profitType1;
         public string m_profitType2;
@@ -96,6 +97,7 @@ namespace TechOrder2 {
             }
 
             m_appName = Func.GetResource("App.Name").ToString();
+            m_strategy = Func.GetResource("TechApp.TechOrder.k08").ToString();
 
             m_unicode = FunctionClass.getUniCode();
 
@@ -201,7 +203,7 @@ namespace TechOrder2 {
                     m_reportMutex.ReleaseMutex();	
                     string msg = $"OrderControl2:ID=[{report.ReportID}] UserKey2=[{report.UserKey2}] ExecType=[{report.ExecType}] LeavesQty=[{report.LeavesQty}]:OrderQty={report.OrderQty}:OriginalQty={report.OriginalQty}:CumQty={report.CumQty}:Price={report.Price}:TradePrice={report.StrikePrice}:AvgPrice={report.AvgPrice}:TransactTime={report.TransactTime}";
                     Func.SystemLogger(Define.LogStatus.SYS, this, msg);
-                    if (report.ExecType == (int)TCTradeWrapperAPILib.LocalDef.enumExecType.execCalculated || TC_Account == "") {
+                    if (report.ExecType == (int)TCTradeWrapperAPILib.LocalDef.enumExecType.execCalculated || TC_Account == "" || report.Strategy != m_strategy) {
                         return;
                     }
                     string s_symbol = report.GetItemData("Symbol");
