@@ -1,4 +1,4 @@
-// Stands in for the Xceed Extended WPF Toolkit's ColorPicker, ColorItem and ColorCanvas (WPFToolkit.Extended): a drop-down of the given colour lists.
+// Stands in for the Xceed Extended WPF Toolkit's ColorPicker, ColorItem and ColorCanvas (WPFToolkit.Extended): a drop-down of the given colour lists and a palette.
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
@@ -55,8 +55,24 @@ namespace Xceed.Wpf.Toolkit
         }
     }
 
+    // A palette of the named colours; a click picks one.
     public class ColorCanvas : UserControl
     {
         public static readonly DependencyProperty SelectedColorProperty = ColorPicker.SelectedColorProperty.AddOwner(typeof(ColorCanvas));
+
+        public ColorCanvas()
+        {
+            var palette = new WrapPanel { Width = 216 };
+            foreach (var p in typeof(Colors).GetProperties())
+            {
+                var color = (Color)p.GetValue(null);
+                var swatch = new Button { Width = 18, Height = 18, Background = new SolidColorBrush(color), ToolTip = p.Name };
+                swatch.Click += (s, e) => SelectedColor = color;
+                palette.Children.Add(swatch);
+            }
+            Content = palette;
+        }
+
+        public Color SelectedColor { get => (Color)GetValue(SelectedColorProperty); set => SetValue(SelectedColorProperty, value); }
     }
 }

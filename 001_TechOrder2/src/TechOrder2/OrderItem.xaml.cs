@@ -1,5 +1,6 @@
 using static I4Framework.Define;
 using System;
+using System.Collections.Generic;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using System.Windows.Controls;
@@ -44,6 +45,7 @@ namespace TechOrder2
             InitializeComponent();
             this.MouseEnter += OrderItem_MouseEnter;
             this.MouseLeave += OrderItem_MouseLeave;
+            this.MouseLeftButtonDown += OrderItem_MouseLeftButtonDown;
             
             txt_number.MouseLeftButtonUp += txt_number_MouseLeftButtonUp;
         }
@@ -96,6 +98,25 @@ namespace TechOrder2
                 } 
             }
         } 
+
+        private void OrderItem_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (isNotMove || btn_close.IsMouseOver || txt_number.IsMouseOver) return;
+            m_oriY = Canvas.GetTop(this);
+            m_oriPrice = m_price;
+            m_tech.isOrderDrag = true;
+            mainControl.TC_DragUserCtrl = this;
+            this.Tag = new Dictionary<string, object> { { "containerRow", m_tech.TC_row }, { "techline", m_tech }, { "price", priceItem } };
+            DragDrop.DoDragDrop(this, new DataObject("OrderToMove", this), DragDropEffects.Copy | DragDropEffects.Move);
+            long price = mainControl.TC_TradeFormat(mainControl.TC_TickValue(m_tech.GetValueFromHeight(Canvas.GetTop(this) + 8).ToString()), "");
+            changePrice(price);
+            if (price != mainControl.TC_TradeFormat(m_oriPrice, ""))
+                mainControl.TC_OrderCtrl.TC_ReplaceOrder(0, m_reportId, 0, price);
+            else
+                revertPrice();
+            m_tech.isOrderDrag = false;
+            mainControl.TC_DragUserCtrl = null;
+        }
 
         private void OrderItem_MouseLeave(object sender, MouseEventArgs e)
         {

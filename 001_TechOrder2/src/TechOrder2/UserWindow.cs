@@ -18,7 +18,7 @@ namespace TechOrder2
             ResizeMode = ResizeMode.NoResize;
             ShowInTaskbar = false;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            Button btn_cancel = new Button { Content = "取消", MinWidth = 60, Margin = new Thickness(4), IsCancel = true };
+            Button btn_cancel = new Button { Content = "Cancel", MinWidth = 60, Margin = new Thickness(4), IsCancel = true };
             btn_ok.Click += (s, e) => close(true);
             btn_cancel.Click += (s, e) => close(false);
             Closing += (s, e) => { if (IsVisible) { e.Cancel = true; close(false); } };
