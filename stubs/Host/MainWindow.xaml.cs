@@ -20,7 +20,7 @@ namespace Host
             string[] app = MsgData.ToString().Split(new[] { '?' }, 2);
             if (app[0] == "A00007")
             {
-                TechTraderPage.IsSelected = true;
+                TechTraderPage.IsChecked = true;
                 Func.SendMessage(this, MessageType.NORMAL, new string[] { app[0], "", "", app.Length > 1 ? app[1] : "" }, "I4_APP_RUN");
             }
             else

@@ -14,6 +14,7 @@ namespace Host
             app.Resources.MergedDictionaries.Add(Load("Host;component/Theme.xaml"));
             foreach (var part in new[] { "TechOrder2", "KeyTrader", "TechTrader", "TechLine", "TechApp", "Order" })
                 app.Resources.MergedDictionaries.Add(Load(part + ";component/Strings.xaml"));
+            app.ShutdownMode = ShutdownMode.OnMainWindowClose;
             app.Run(new MainWindow());
         }
 

@@ -635,7 +635,7 @@ namespace TechLine.Container
                         lblInfo.Visibility = Visibility.Hidden;
                         background.ChartType = techline.ChartType;
                         background.TC_ScaleInterface.TC_SetComponent(techline.ChartType, ssettings);
-                        if (techline.ChartType != CHART_TYPE.INDICATOR && mainControl.TC_Symbol != "")
+                        if (techline.ChartType < CHART_TYPE.INDICATOR && mainControl.TC_Symbol != "")
                         {
                             string s = string.Format("{0}",mainControl.TC_GetTickValue);
                             if (s.IndexOf(".") != -1)

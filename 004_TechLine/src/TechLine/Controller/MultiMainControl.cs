@@ -947,7 +947,8 @@ namespace TechLine.Controller
             mapTechContainers.Clear();
             mapMainKBar.Clear();
             mapScaleList.Clear();
-            TC_drawLineClear();
+            drawList.Clear(); mapDrawLine.Clear();//圖表已關閉, 畫線隨之移除
+            lineList.Clear(); mylineList.Clear();
             timeLine = null;
             if (QuoteAPI != null)
             {
