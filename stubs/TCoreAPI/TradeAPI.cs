@@ -116,7 +116,7 @@ namespace TCTradeWrapperAPILib
 		public int CancelOrder(string reportID, string text) => Change(reportID, r => { r.LeavesQty = 0; return (int)LocalDef.enumExecType.execCancel; });
 		public int ReplaceOrder(NOPReplaceOrder n) => Change(n.ReportID, r =>
 		{
-			if ((n.ReplaceExecType == 1 || n.ReplaceExecType == 2) && n.OrderQty >= r.LeavesQty) return BadQty;
+			if ((n.ReplaceExecType == 1 || n.ReplaceExecType == 2) && (n.OrderQty <= 0 || n.OrderQty >= r.LeavesQty)) return BadQty;
 			if (n.ReplaceExecType == 1 || n.ReplaceExecType == 2) { r.OrderQty -= n.OrderQty; r.LeavesQty -= n.OrderQty; }
 			if (n.ReplaceExecType == 0 || n.ReplaceExecType == 2) { r.Price = n.Price; if (n.StopPrice != 0) r.StopPrice = n.StopPrice; }
 			return (int)LocalDef.enumExecType.execReplace;
