@@ -15,6 +15,22 @@ namespace Host
             Func.RegisterMessage(this, "I4_ExecApp");
         }
 
+        // The chart pages are built the first time they are shown and then stay loaded; the day-trend chart is put back
+        // on its page each time it is shown, so that its Loaded catches up with the symbol chosen meanwhile.
+        private void Page_Checked(object sender, RoutedEventArgs e)
+        {
+            if (sender == TechTraderPage && TechTraderHost.Content == null)
+                TechTraderHost.Content = new TechTrader.UserControl1();
+            else if (sender == TechAppPage && TechAppHost.Content == null)
+                TechAppHost.Content = new TechApp.UserControl2();
+            else if (sender == DayTrendPage)
+            {
+                object dayTrend = DayTrendHost.Content ?? new TechApp.DayTrendControl();
+                DayTrendHost.Content = null;
+                DayTrendHost.Content = dayTrend;
+            }
+        }
+
         public void OnFrameworkMessageEx(object sender, MessageType MsgType, object MsgData, object Group)
         {
             string[] app = MsgData.ToString().Split(new[] { '?' }, 2);
