@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using I4Framework;
 using TechLine.Controller;
 
@@ -22,7 +21,6 @@ namespace TechTrader
             m_mainCtrl = mainCtrl;
             tab.Items.Add(ti);
             Content = tab;
-            PreviewKeyDown += myPopTechControl_PreviewKeyDown;
         }
 
         public void changeContent(TechControl tc)
@@ -42,26 +40,8 @@ namespace TechTrader
 
         public void TC_Close()
         {
-            PreviewKeyDown -= myPopTechControl_PreviewKeyDown;
             ti.Content = null;
             m_mainCtrl = null;
-        }
-
-        private void myPopTechControl_PreviewKeyDown(object sender, KeyEventArgs e)
-        {
-            if (e.Key == Key.Up || e.Key == Key.Add || e.Key == Key.OemPlus)
-                m_mainCtrl.TC_KeyRL.Add(-10);
-            else if (e.Key == Key.Down || e.Key == Key.Subtract || e.Key == Key.OemMinus)
-                m_mainCtrl.TC_KeyRL.Add(10);
-            else if (e.Key == Key.Delete)
-                m_mainCtrl.Delete_Key();
-            else if (e.Key == Key.Right)
-                m_mainCtrl.SetLeft();
-            else if (e.Key == Key.Left)
-                m_mainCtrl.SetRight();
-            else
-                return;
-            e.Handled = true;
         }
     }
 }

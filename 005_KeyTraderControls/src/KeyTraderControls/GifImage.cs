@@ -19,12 +19,6 @@ namespace KeyTraderControls
 		public static readonly DependencyProperty GifSourceProperty = DependencyProperty.Register("GifSource", typeof(string), typeof(GifImage),
 		                                                                                            new UIPropertyMetadata(string.Empty, OnGifSourceChanged));
 
-		public int FrameIndex
-		{
-			get { return (int)this.GetValue(FrameIndexProperty); }
-			set { this.SetValue(FrameIndexProperty, value); }
-		}
-
 		public string GifSource
 		{
 			get { return (string)this.GetValue(GifSourceProperty); }
