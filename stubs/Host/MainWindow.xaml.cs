@@ -7,16 +7,20 @@ namespace Host
 {
     public partial class MainWindow : Window
     {
+        readonly TechApp.DayTrendControl dayTrend;
+
         public MainWindow()
         {
             Prop.MainWindow = this;
             InitializeComponent();
             Prop.MainPage = OM_MainGrid;
+            dayTrend = new TechApp.DayTrendControl();
             Func.RegisterMessage(this, "I4_ExecApp");
         }
 
-        // The chart pages are built the first time they are shown and then stay loaded; the day-trend chart is put back
-        // on its page each time it is shown, so that its Loaded catches up with the symbol chosen meanwhile.
+        // The chart pages are built the first time they are shown and then stay loaded; the day-trend chart is made with the
+        // window (so it hears the symbols chosen before) and put back on its page each time it is shown, once its Unloaded has
+        // run (WPF cancels an Unloaded/Loaded pair within one pass), so that its Loaded catches up with the symbol.
         private void Page_Checked(object sender, RoutedEventArgs e)
         {
             if (sender == TechTraderPage && TechTraderHost.Content == null)
@@ -25,9 +29,8 @@ namespace Host
                 TechAppHost.Content = new TechApp.UserControl2();
             else if (sender == DayTrendPage)
             {
-                object dayTrend = DayTrendHost.Content ?? new TechApp.DayTrendControl();
                 DayTrendHost.Content = null;
-                DayTrendHost.Content = dayTrend;
+                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new System.Action(() => DayTrendHost.Content = dayTrend));
             }
         }
 
