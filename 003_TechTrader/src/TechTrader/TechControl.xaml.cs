@@ -195,7 +195,6 @@ namespace TechTrader
             {
                 Func.SendMessage(this, Define.MessageType.Normal, "ChangMins", mainControl.TC_StatusChange);
 
-                mainControl.TC_drawLineClear();
                 mainControl.TC_SymbolName = m_symbolname; 
 
                 mainControl.TC_GetKData(m_symbol, mainControl.TC_start_date_k, mainControl.TC_ViewsCount, m_type, 0, typeCnt, m_day_count_minK);

@@ -199,6 +199,7 @@ namespace TechLine.Controller
                 if (m_symbol == symbol && !m_isDifType) {
                     if(m_type!=type||m_minute_interval != minute_interval) {
                         if (isKDataReady) {
+                            TC_SaveDrawLine(); TC_drawLineClear(); m_lineFile = "";//離開此週期前存畫線
                             m_type = type;
                             m_viewDays = views;
                             m_oldViewDays = views;
@@ -232,6 +233,7 @@ namespace TechLine.Controller
                             SendListCount();
                             SetTechData(true);
                             DrawTechs(true, true);
+                            TC_putDrawLine();
                             SymbolOrder outKey;
                             while (m_chgSymbolList.IsEmpty == false) {
                                 m_chgSymbolList.TryDequeue(out outKey);
@@ -253,6 +255,7 @@ namespace TechLine.Controller
                         if (m_symbol != "" && m_startTime != "" && m_endTime != "") {
                             CancelOrder(m_symbol, m_startTime, m_endTime);
                         }
+                        TC_SaveDrawLine(); TC_drawLineClear(); m_lineFile = "";//換商品/週期前存畫線
                         m_type = type;
                         ClearView(symbol);
                         isKDataReady = false;

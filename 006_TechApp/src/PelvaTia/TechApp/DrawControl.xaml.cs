@@ -53,6 +53,7 @@ namespace TechApp
             {
                 mainControl = mainCtrl as MainControlInterface;
                 drawControl = mainCtrl as DrawControlInterface;
+                colorPicker.SelectedColor = ((SolidColorBrush)(mainCtrl as MultiMainControl).TC_GlobalSetDB.Rows[0][TechLine.Components.GlobalSettingKey.DrawLineColor.ToString()]).Color;
                 drawControl.TC_DrawLineColor = new SolidColorBrush(colorPicker.SelectedColor);
 
                 Func.RegisterMessage(this, drawControl.TC_DrawType);

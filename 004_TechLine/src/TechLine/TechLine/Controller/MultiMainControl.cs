@@ -167,6 +167,7 @@ namespace TechLine.Controller
             if (m_symbol != "")
             {
                 m_symbol_temp = m_symbol;
+                TC_SaveDrawLine();
                 int DataCount;
                 if (m_type < 4)
                     DataCount = 3;
@@ -410,6 +411,7 @@ namespace TechLine.Controller
             { IsBackground = true }.Start();
         }
 
+        String m_lineFile = "";//畫線已讀回的檔案
         public void TC_SaveDrawLine()
         {
             String fileName = Prop.AppUsersPath + m_symbol + "(" + m_type;
@@ -417,6 +419,8 @@ namespace TechLine.Controller
                 fileName += ")line.ini";
             else
                 fileName += "." + m_minute_interval + ")line.ini";
+            if (fileName != m_lineFile || (TC_ContainerType == ContainerType.trend && !TC_isNormalType))//未讀回此檔的畫線不存, 走勢圖不存
+                return;
             //overWrite the file
             if (File.Exists(fileName))
             {
@@ -439,6 +443,9 @@ namespace TechLine.Controller
                 fileName += ")line.ini";
             else
                 fileName += "." + m_minute_interval + ")line.ini";
+            if (fileName == m_lineFile)//已讀回
+                return;
+            m_lineFile = fileName;
             if (File.Exists(fileName))
             {
                 using (StreamReader reader = new StreamReader(fileName))

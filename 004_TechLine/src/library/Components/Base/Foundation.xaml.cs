@@ -272,7 +272,6 @@ namespace TechLine.Components.Base
 
 						//實例做線圖
 						TC_drawCtrl.TC_DrawLineType = m_path.m_lineType;
-						TC_drawCtrl.TC_AddCustomLine(m_path);
 					}
 				}
 				catch (Exception err)
