@@ -25,6 +25,7 @@ namespace TCQuoteWrapperAPILib
 		static readonly List<TCQuoteAPIEx> all = new List<TCQuoteAPIEx>();
 		readonly HashSet<string> topics = new HashSet<string>();
 		readonly Poster post = new Poster();
+		static bool failLogged;
 
 		// The API logs in by itself once created (callers subscribe right after `new`); TCoreAPI.Quote.Connect logs in again.
 		public TCQuoteAPIEx()
@@ -33,9 +34,11 @@ namespace TCQuoteWrapperAPILib
 			post.Post(Login, 200);
 		}
 
+		// Without instruments the login fails (logged once; Failed is not 0, the code callers read as a dropped connection).
 		internal void Login()
 		{
 			bool ok = Store.Instruments.Count > 0;
+			if (!ok && !failLogged) { failLogged = true; I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, this, "Quote login failed: no instruments in " + Store.Dir); }
 			OnCommandMsg?.Invoke((int)RespondResult.CommandMsg_APILoginResultMsg, (int)(ok ? APILoginResult.Success : APILoginResult.Failed), ok ? "Login OK" : "No instruments in " + Store.Dir);
 			if (!ok) return;
 			OnSymbolLookupUpdate?.Invoke();

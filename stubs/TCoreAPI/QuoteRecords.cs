@@ -8,7 +8,7 @@ namespace TCQuoteWrapperAPILib
 	{
 		public string Exchange = "", Security = "", Symbol = "";
 		public int SecurityType, TradeDate, FilledTime, BidVolume, AskVolume, TradeQuantity;
-		public long TradingPrice, ReferencePrice, UpperLimitPrice, LowerLimitPrice, Bid, Ask, Change, TradeVolume, OpeningPrice, HighPrice, LowPrice, YClosedPrice, YTradeVolume;
+		public long TradingPrice, ReferencePrice, UpperLimitPrice = long.MinValue, LowerLimitPrice = long.MinValue, Bid, Ask, Change, TradeVolume, OpeningPrice, HighPrice, LowPrice, YClosedPrice, YTradeVolume;
 		public long Bid1, Bid2, Bid3, Bid4, Bid5, Bid6, Bid7, Bid8, Bid9, Ask1, Ask2, Ask3, Ask4, Ask5, Ask6, Ask7, Ask8, Ask9;
 		public int BidVolume1, BidVolume2, BidVolume3, BidVolume4, BidVolume5, BidVolume6, BidVolume7, BidVolume8, BidVolume9;
 		public int AskVolume1, AskVolume2, AskVolume3, AskVolume4, AskVolume5, AskVolume6, AskVolume7, AskVolume8, AskVolume9;
@@ -57,7 +57,7 @@ namespace TCQuoteWrapperAPILib
 		public long Rho { get; set; }
 		public long OI { get; set; }
 		public long VIX { get; set; }
-		public long HV_W4, BIV, SIV, PreImpVol, TheoVal;
+		public long HV_W4 = long.MinValue, BIV, SIV, PreImpVol = long.MinValue, TheoVal = long.MinValue;
 		internal Dictionary<string, long> Values = new Dictionary<string, long>();
 		public long GetGreeksValue(string key) => Values.TryGetValue(key, out var v) ? v : long.MinValue;
 	}

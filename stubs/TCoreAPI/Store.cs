@@ -96,12 +96,12 @@ namespace TCoreAPI
 			}
 		}
 
-		// Rows in the requested range (StartTime/EndTime as yyMMddHH); a range reaching past the newest row is moved back so that its end is the newest row's day.
+		// Rows in the requested range (StartTime/EndTime as yyMMddHH), the newest row's day standing for today: every range is moved back by the days between them.
 		public static List<string[]> Range(List<string[]> r, int start, int end)
 		{
 			if (r.Count == 0 || start < 1000000 || end < 1000000) return r;
-			DateTime s = D(20000000 + start / 100), e = D(20000000 + end / 100), last = D((int)L(r[r.Count - 1][0]));
-			if (e > last) { s -= e - last; e = last; }
+			TimeSpan off = DateTime.Today - D((int)L(r[r.Count - 1][0]));
+			DateTime s = D(20000000 + start / 100) - off, e = D(20000000 + end / 100) - off;
 			return r.Where(x => { var t = D((int)L(x[0])); return t >= s && t <= e; }).ToList();
 		}
 

@@ -312,6 +312,11 @@ namespace TechApp
                         string[] items = ret[0].Split(',');
                         if (items.Length >= 2) //避免txt沒有內容時的錯誤
                         {
+                            if (items[0].StartsWith("TC.F2")) // a spread is charted from its two legs
+                            {
+                                changeSymbol(items[0], items[1]);
+                                return;
+                            }
                             m_symbol = items[0];
                             text_name.Text = items[1];
                             mainControl.TC_SymbolName = text_name.Text;
