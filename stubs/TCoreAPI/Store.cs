@@ -96,12 +96,14 @@ namespace TCoreAPI
 			}
 		}
 
-		// Rows in the requested range (StartTime/EndTime as yyMMddHH), the newest row's day standing for today: every range is moved back by the days between them.
+		// Rows in the requested range (StartTime/EndTime as yyMMddHH), the newest row's day standing for today: a range reaching past
+		// the newest row is counted from today and moved back by the days between them (one offset for all); a range within the rows
+		// is in the dates the rows carry (a chart asking for the bars before its oldest one) and is served as it is.
 		public static List<string[]> Range(List<string[]> r, int start, int end)
 		{
 			if (r.Count == 0 || start < 1000000 || end < 1000000) return r;
-			TimeSpan off = DateTime.Today - D((int)L(r[r.Count - 1][0]));
-			DateTime s = D(20000000 + start / 100) - off, e = D(20000000 + end / 100) - off;
+			DateTime s = D(20000000 + start / 100), e = D(20000000 + end / 100), last = D((int)L(r[r.Count - 1][0]));
+			if (e > last) { TimeSpan off = DateTime.Today - last; s -= off; e -= off; }
 			return r.Where(x => { var t = D((int)L(x[0])); return t >= s && t <= e; }).ToList();
 		}
 
