@@ -1,5 +1,6 @@
 // Stands in for the broker's trade API object (COM class TCTradeWrapperAPILib.CTCTradeAPIEx, and the older TCTradeAPILib.TradeAPI):
-// accounts, margins and positions from data/accounts.txt; orders are kept in memory (shared by all instances) and reported back, never filled.
+// accounts, margins and positions from data/accounts.txt; orders are kept in memory (shared by all instances) and reported back;
+// a marketable order fills at once at the current price and moves the account's position (see data/FORMAT.md).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +22,7 @@ namespace TCTradeWrapperAPILib
 		internal const int OK = 1, Failed = 0, NoReport = -1, NoAccount = -2, NoSymbol = -3, BadQty = -4;
 		static readonly List<CTCTradeAPIEx> all = new List<CTCTradeAPIEx>();
 		static readonly List<RPTExecutionReport> orders = new List<RPTExecutionReport>();
+		static readonly List<RptFilledOrder> fills = new List<RptFilledOrder>();
 		internal static readonly List<KeyValuePair<string, Dictionary<string, string>>> Data = Store.Records("accounts.txt");
 		readonly Poster post = new Poster();
 
@@ -68,6 +70,8 @@ namespace TCTradeWrapperAPILib
 			lock (orders)
 			{
 				if (data is RPTReports l) { l.IDs = orders.Select(o => o.ReportID).ToList(); return 1; }
+				var f = fills.FirstOrDefault(o => o.ReportID == reportID);
+				if (f != null && data is RptFilledOrder fd) { Store.Copy(f, fd); return 1; }
 				var r = orders.FirstOrDefault(o => o.ReportID == reportID);
 				if (r == null || !(data is RPTExecutionReport d)) return NoReport;
 				Store.Copy(r, d);
@@ -103,11 +107,13 @@ namespace TCTradeWrapperAPILib
 			};
 			r.Items["SlicedType"] = (f?.SlicedType ?? 0).ToString();
 			r.Items["ExtCommands"] = n.ExtCommands ?? "";
+			if (r.TouchCondition == "" && (r.OrderType == 3 || r.OrderType == 4)) r.TouchCondition = Trigger(r);
 			lock (orders)
 			{
 				r.ReportID = r.OrderID = (orders.Count + 1).ToString();
 				Stamp(r, 0);
 				orders.Add(r);
+				Fill(r);
 			}
 			Report(r.ReportID);
 			return OK;
@@ -118,7 +124,7 @@ namespace TCTradeWrapperAPILib
 		{
 			if ((n.ReplaceExecType == 1 || n.ReplaceExecType == 2) && (n.OrderQty <= 0 || n.OrderQty >= r.LeavesQty)) return BadQty;
 			if (n.ReplaceExecType == 1 || n.ReplaceExecType == 2) { r.OrderQty -= n.OrderQty; r.LeavesQty -= n.OrderQty; }
-			if (n.ReplaceExecType == 0 || n.ReplaceExecType == 2) { r.Price = n.Price; if (n.StopPrice != 0) r.StopPrice = n.StopPrice; }
+			if (n.ReplaceExecType == 0 || n.ReplaceExecType == 2) { r.Price = n.Price; if (n.StopPrice != 0) r.StopPrice = n.StopPrice; if (r.OrderType == 3 || r.OrderType == 4) r.TouchCondition = Trigger(r); }
 			return (int)LocalDef.enumExecType.execReplace;
 		});
 
@@ -132,10 +138,56 @@ namespace TCTradeWrapperAPILib
 				int exec = change(r);
 				if (exec < 0) return exec;
 				Stamp(r, exec);
+				if (exec == (int)LocalDef.enumExecType.execReplace) Fill(r);
 			}
 			Report(reportID);
 			return OK;
 		}
+
+		// A stop order's trigger, written as alert orders write theirs: field 1 (last price), condition 2 (>=, buy) or 4 (<=, sell), price.
+		static string Trigger(RPTExecutionReport r) => "1 " + (r.Side == 1 ? 2 : 4) + " " + Util.ConvertToDisplay(r.Symbol, r.StopPrice);
+
+		// A market order, or a limit order at or through the current price (the quote side's last price), fills at once in full at that price
+		// (ExecType 3); orders with a touch condition (alert and stop orders) and other order types stay working.
+		static void Fill(RPTExecutionReport r)
+		{
+			long price = Store.Quote(r.Symbol)?.TradingPrice ?? 0;
+			if (price <= 0 || r.LeavesQty <= 0 || r.TouchCondition != "" || !(r.OrderType == 1 || r.OrderType == 2 && (r.Side == 1 ? r.Price >= price : r.Price <= price))) return;
+			r.CumQty = r.LeavesQty; r.LeavesQty = 0; r.AvgPrice = price; r.FilledOrdersCount = 1;
+			Stamp(r, 3);
+			fills.Add(new RptFilledOrder
+			{
+				ReportID = r.GetFilledOrderReportID(0), OrderID = r.OrderID, Symbol = r.Symbol, UserKey1 = r.UserKey1, CallPut = r.CallPut, StrikePrice = r.StrikePrice,
+				Side = r.Side, PositionEffect = r.PositionEffect, MatchedQty = r.CumQty, MatchedPrice = price, TransactDate = r.TransactDate, TransactTime = r.TransactTime,
+			});
+			Move(r, price);
+		}
+
+		// A fill moves the account's POSITION line of the symbol (side, quantities, average price; a position closed to zero is taken away,
+		// one opened is added) and the positions are reported again as at login.
+		static void Move(RPTExecutionReport r, long price)
+		{
+			var p = Items(6, r.Account).FirstOrDefault(x => x.TryGetValue("Symbol", out var s) && s == r.Symbol);
+			if (p == null) Data.Add(new KeyValuePair<string, Dictionary<string, string>>("POSITION", p = new Dictionary<string, string>
+			{
+				["BrokerID"] = r.BrokerID, ["Account"] = r.Account, ["AccountName"] = Items(1, r.Account)[0].TryGetValue("AccountName", out var n) ? n : "", ["Symbol"] = r.Symbol,
+				["CallPut"] = r.CallPut, ["StrikePrice"] = r.StrikePrice.ToString(), ["CurrencyToSystem"] = Store.Find(r.Symbol).Currency,
+			}));
+			long q = V(p, "SumLongQty") - V(p, "SumShortQty"), f = r.Side == 1 ? r.CumQty : -r.CumQty, a = V(p, "AvgPrice");
+			if (q * f >= 0) a = (Math.Abs(q) * a + Math.Abs(f) * price) / (Math.Abs(q) + Math.Abs(f));
+			else if (Math.Abs(f) > Math.Abs(q)) a = price;
+			q += f;
+			if (q == 0) Data.RemoveAll(x => x.Value == p);
+			p["Side"] = q >= 0 ? "1" : "2"; p["Quantity"] = Math.Abs(q).ToString(); p["AvgPrice"] = a.ToString(); p["TransactTime"] = r.TransactTime.ToString();
+			foreach (string s in new[] { "Long", "Short" })
+			{
+				long sum = Math.Max(s == "Long" ? q : -q, 0), yd = Math.Min(V(p, "Yd" + s + "Qty"), sum);
+				p["Sum" + s + "Qty"] = sum.ToString(); p["Yd" + s + "Qty"] = yd.ToString(); p["Today" + s + "Qty"] = (sum - yd).ToString(); p[s + "AvgPrice"] = (sum > 0 ? a : 0).ToString();
+			}
+			string mask = r.BrokerID + "-" + r.Account;
+			lock (all) foreach (var x in all) x.post.Post(() => { x.Push(6, mask); x.Push(7, mask); });
+		}
+		static long V(Dictionary<string, string> d, string key) => d.TryGetValue(key, out var v) ? Store.L(v) : 0;
 
 		static void Stamp(RPTExecutionReport r, int exec)
 		{

@@ -33,7 +33,7 @@ namespace TCTradeWrapperAPILib
 		public int ExecType, Side, OrderType, TimeInForce, PositionEffect, OrderQty, CumQty, LeavesQty, OriginalQty, ErrorCode, TransactDate, TransactTime, SubOrdersCount, FilledOrdersCount;
 		public long Price, AvgPrice, StopPrice, StrikePrice;
 		public string GetSubOrderReportID(int i) => "";
-		public string GetFilledOrderReportID(int i) => "";
+		public string GetFilledOrderReportID(int i) => i < FilledOrdersCount ? ReportID + "-" + (i + 1) : "";
 	}
 	public class RPTExecutionReportClass : RPTExecutionReport { }
 	public class RptFilledOrder : RecordBase

@@ -58,17 +58,31 @@ namespace Order
                 int qty;
                 if (!int.TryParse(txt_qty.Text, out qty))
                     return;
-                report.OrderQty_Change = qty;
-                report.OrderPrice_Change = txt_price.Text;
-                report.StopPrice_Change = txt_stopPrice.Text;
 
-                bool qtyChanged = report.LeavesQty != report.OrderQty_Change;
-                bool priceChanged = report.OrderPrice != report.OrderPrice_Change || report.StopPrice != report.StopPrice_Change;
+                bool qtyChanged = report.LeavesQty != qty;
+                bool priceChanged = report.OrderPrice != txt_price.Text || report.StopPrice != txt_stopPrice.Text;
                 int status = qtyChanged && priceChanged ? (int)Common.OrderStatus.BOTH : qtyChanged ? (int)Common.OrderStatus.QTYONLY : priceChanged ? (int)Common.OrderStatus.PRICEONLY : -1;
-                long price = txt_price.IsEnabled ? Util.ConvertToTrade(report.Symbol, report.OrderPrice_Change) : 0;
-                long stopPrice = txt_stopPrice.IsEnabled ? Util.ConvertToTrade(report.Symbol, report.StopPrice_Change) : 0;
+                long price = txt_price.IsEnabled ? Util.ConvertToTrade(report.Symbol, txt_price.Text) : 0;
+                long stopPrice = txt_stopPrice.IsEnabled ? Util.ConvertToTrade(report.Symbol, txt_stopPrice.Text) : 0;
                 if (status >= 0)
-                    ChangeOrderPriceVolume(status, report.ReportID, report.LeavesQty - report.OrderQty_Change, price, stopPrice);
+                {
+                    int ret = ChangeOrderPriceVolume(status, report.ReportID, report.LeavesQty - qty, price, stopPrice);
+                    if (ret < 0)
+                    {
+                        // 改單被拒: 顯示原因, 列表維持原值
+                        DialogWindow dw = new DialogWindow(DialogWindow.DialogType.Yes, true, "", "");
+                        dw.Owner = this;
+                        dw.text1.Text = Util.GetNewOrderErrorMsg(ret) + Environment.NewLine + "(" + report.ProductName + ")";
+                        dw.ShowDialog();
+                        return;
+                    }
+                    if (ret == 1)
+                    {
+                        report.OrderQty_Change = qty;
+                        report.OrderPrice_Change = txt_price.Text;
+                        report.StopPrice_Change = txt_stopPrice.Text;
+                    }
+                }
                 DialogResult = true;
             }
             catch (Exception ex)
@@ -78,14 +92,14 @@ namespace Order
         }
 
         /// <summary>
-        /// 改單 (status: Common.OrderStatus; qty: 減量)
+        /// 改單 (status: Common.OrderStatus; qty: 減量); 回傳 API 結果 (1 = 接受, 負值 = Util.GetNewOrderErrorMsg 代碼)
         /// </summary>
-        public static void ChangeOrderPriceVolume(int status, string reportID, int qty, long price, long stopPrice)
+        public static int ChangeOrderPriceVolume(int status, string reportID, int qty, long price, long stopPrice)
         {
             try
             {
                 if (ToggleButtons.TradeAPI == null)
-                    return;
+                    return 0;
                 NOPReplaceOrder nop = new NOPReplaceOrder();
                 nop.ReportID = reportID;
                 nop.ReplaceExecType = status;
@@ -94,10 +108,12 @@ namespace Order
                 nop.StopPrice = stopPrice;
                 int ret = ToggleButtons.TradeAPI.ReplaceOrder(nop);
                 Func.SystemLogger(LogStatus.INFO, null, "[ChangeOrderPriceVolume] reportID=" + reportID + " status=" + status + " qty=" + qty + " price=" + price + " stopPrice=" + stopPrice + " return=" + ret);
+                return ret;
             }
             catch (Exception ex)
             {
                 Func.SystemLogger(LogStatus.ERROR, null, ex.Message + Environment.NewLine + ex.StackTrace);
+                return 0;
             }
         }
     }
