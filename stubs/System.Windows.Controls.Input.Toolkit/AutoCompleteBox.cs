@@ -1,4 +1,4 @@
-// Stands in for the WPF Toolkit's AutoCompleteBox and its event types (System.Windows.Controls.Input.Toolkit): a text box that raises Populating as the user types and shows ItemsSource in a drop-down.
+// Stands in for the WPF Toolkit's AutoCompleteBox and its event types (System.Windows.Controls.Input.Toolkit): a text box that raises Populating on every Text change (typed or set from code; picking an item stays quiet) and shows ItemsSource in a drop-down, opened by itself only for typed text.
 using System.Collections;
 using System.Collections.Specialized;
 using System.Windows.Controls.Primitives;
@@ -19,14 +19,14 @@ namespace System.Windows.Controls
         readonly TextBox box = new TextBox();
         readonly ListBox list = new ListBox { MaxHeight = 300 };
         readonly Popup popup;
-        bool quiet;
+        bool quiet, fromCode, typed;
 
         public AutoCompleteBox()
         {
             Focusable = false;
             popup = new Popup { Child = list, PlacementTarget = box, StaysOpen = false };
             Content = new Grid { Children = { box, popup } };
-            box.TextChanged += (s, e) => { if (quiet) return; SelectedItem = null; Populating?.Invoke(this, new PopulatingEventArgs()); };
+            box.TextChanged += (s, e) => { if (quiet) return; typed = !fromCode; SelectedItem = null; Populating?.Invoke(this, new PopulatingEventArgs()); };
             box.PreviewKeyDown += (s, e) =>
             {
                 if (e.Key == Key.Down || e.Key == Key.Up)
@@ -40,7 +40,7 @@ namespace System.Windows.Controls
                 else if (e.Key == Key.Escape) IsDropDownOpen = false;
             };
             list.MouseLeftButtonUp += (s, e) => { if (ItemsControl.ContainerFromElement(list, (DependencyObject)e.OriginalSource) is ListBoxItem) Commit(); };
-            ((INotifyCollectionChanged)list.Items).CollectionChanged += (s, e) => IsDropDownOpen = list.HasItems && box.IsKeyboardFocused;
+            ((INotifyCollectionChanged)list.Items).CollectionChanged += (s, e) => IsDropDownOpen = list.HasItems && typed && box.IsKeyboardFocused;
             popup.Closed += (s, e) =>
             {
                 DropDownClosing?.Invoke(this, new RoutedPropertyChangingEventArgs<bool>());
@@ -57,14 +57,16 @@ namespace System.Windows.Controls
         public AutoCompleteFilterMode FilterMode { get; set; }
         public object SelectedItem { get; set; }
         public bool IsDropDownOpen { get => popup.IsOpen; set => popup.IsOpen = value; }
-        public string Text { get => box.Text; set { quiet = true; box.Text = value; quiet = false; } }
+        public string Text { get => box.Text; set { fromCode = true; box.Text = value; fromCode = false; } }
         public new bool Focus() => box.Focus();
 
         void Commit()
         {
             SelectedItem = list.SelectedItem;
             var path = ValueMemberPath == null ? null : SelectedItem.GetType().GetProperty(ValueMemberPath);
-            Text = (path == null ? SelectedItem : path.GetValue(SelectedItem))?.ToString();
+            quiet = true;
+            box.Text = (path == null ? SelectedItem : path.GetValue(SelectedItem))?.ToString();
+            quiet = false;
             box.CaretIndex = box.Text.Length;
             IsDropDownOpen = false;
         }

@@ -174,6 +174,9 @@ namespace KeyTrader
 
                 if (!ucLst.Contains(host))
                     ucLst.Add(host);
+                HotkeySection hkSection = hotkeySetting.SectionList.FirstOrDefault((s) => { return s.SectionID == hostID && s.Visible; });
+                if (hkSection != null)
+                    host.HostHotkeySection = hkSection;
             }
             catch (Exception ex)
             {

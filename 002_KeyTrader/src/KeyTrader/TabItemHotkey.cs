@@ -8,6 +8,7 @@ namespace KeyTrader
     using I4Framework;
     using static I4Framework.Define;
     using System.Windows.Input;
+    using System.Linq;
 
     public class TabItemHotkey : TabItem
     {
@@ -42,6 +43,9 @@ namespace KeyTrader
                     this.tabHotkey = s[2]; // F1, F2, F3 ...
                 if (s.Length >= 4 && s[3] == "InitFocus")
                     initFocus = true;
+                HotkeyObject savedHotkey = MainControl.hotkeyList.FirstOrDefault((t) => { return t.HotkeyID == this.tabKey; });
+                if (savedHotkey != null)
+                    this.tabHotkey = savedHotkey.KeyDisplay;
 
                 this.tabHeader = this.Header == null ? "" : this.Header as string;
                 if (this.tabHotkey != "")

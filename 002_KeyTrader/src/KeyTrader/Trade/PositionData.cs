@@ -25,8 +25,8 @@ namespace KeyTrader.Trade
             int nSide;
             int.TryParse(side, out nSide);
             Account = account; Product = product; Side = nSide; Qty = qty; TQty = tqty; YQty = yqty; SumBuyQty = sumBuyQty; SumSellQty = sumSellQty;
-            AvgPrice = avgPrice; BuyAvgPrice = buyAvgPrice; SellAvgPrice = sellAvgPrice; PL = pl == long.MinValue ? "" : pl.ToString("N");
-            BrokerID = brokerID; Symbol = symbol; SymbolA = symbolA; SymbolB = symbolB; Currency = currency; AccountName = accountName;
+            BuyAvgPrice = buyAvgPrice; SellAvgPrice = sellAvgPrice; PL = pl == long.MinValue ? "" : pl.ToString("N");
+            BrokerID = brokerID; Symbol = symbol; AvgPriceValue = avgPrice; SymbolA = symbolA; SymbolB = symbolB; Currency = currency; AccountName = accountName;
             UsedMargin = usedMargin; Fee = fee; StrikePrice = strikePrice; CallPut = callPut; SettlementPrice = settlementPrice;
             PrevSettlementPrice = prevSettlementPrice; Future = future; FutureName = futureName; Month = month; Available = available.ToString(); IsShow = isShow;
             CalcCost();
@@ -38,12 +38,12 @@ namespace KeyTrader.Trade
             decimal point;
             if (!decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(Symbol).PointValue, out point))
                 return;
-            Cost = ((decimal)AvgPrice / 10000000000 * point * (Side == (int)BuySell.Sell ? -Qty : Qty)).ToString("N");
+            Cost = ((decimal)AvgPriceValue / 10000000000 * point * (Side == (int)BuySell.Sell ? -Qty : Qty)).ToString("N");
         }
 
         public bool BtnEnable { get { return SumBuyQty > 0 || SumSellQty > 0; } }
         public int LongShort { get { return Side; } }
-        public string AvgPriceString { get { return AvgPrice == long.MinValue ? "" : TCoreAPI.Util.ConvertToDisplay(Symbol, AvgPrice); } }
+        public string AvgPriceString { get { return AvgPriceValue == long.MinValue ? "" : TCoreAPI.Util.ConvertToDisplay(Symbol, AvgPriceValue); } }
 
         public PositionData dataobj { get { return Get<PositionData>(); } set { Set(value); } }
         public bool IsShow { get { return Get<bool>(); } set { Set(value); } }
@@ -61,10 +61,13 @@ namespace KeyTrader.Trade
         public int YQty { get { return Get<int>(); } set { Set(value); } }
         public int SumBuyQty { get { return Get<int>(); } set { Set(value); } }
         public int SumSellQty { get { return Get<int>(); } set { Set(value); } }
-        public long AvgPrice { get { return Get<long>(); } set { Set(value); } }
+        public long AvgPriceValue { get { return Get<long>(); } set { Set(value); AvgPrice = AvgPriceString; } }
+        public string AvgPrice { get { return Get<string>(); } private set { Set(value); } }
         public string BuyAvgPrice { get { return Get<string>(); } set { Set(value); } }
         public string SellAvgPrice { get { return Get<string>(); } set { Set(value); } }
-        public string PL { get { return Get<string>(); } set { Set(value); } }
+        public string PL { get { return Get<string>(); } set { Set(value); Set(value, "Profit_Loss"); Set(value, "FloatingPL"); } }
+        public string Profit_Loss { get { return Get<string>(); } }
+        public string FloatingPL { get { return Get<string>(); } }
         public string DayPL { get { return Get<string>(); } set { Set(value); } }
         public string Cost { get { return Get<string>(); } set { Set(value); } }
         public string Fee { get { return Get<string>(); } set { Set(value); } }

@@ -1029,7 +1029,7 @@ namespace KeyTrader.Trade
                     if (p != null)
                     {
 
-                        p.AvgPrice = pdata.AvgPrice;
+                        p.AvgPriceValue = pdata.AvgPriceValue;
                         p.BuyAvgPrice = pdata.BuyAvgPrice;
                         p.SellAvgPrice = pdata.SellAvgPrice;
                         p.Available = pdata.Available;
@@ -1658,7 +1658,7 @@ namespace KeyTrader.Trade
                         p.ColorUpper = (int)TCoreAPI.Types.COLORTYPE.UPPER;
                         p.ColorLower = (int)TCoreAPI.Types.COLORTYPE.LOWER;
 
-                        long AvgPrice = p.AvgPrice;
+                        long AvgPrice = p.AvgPriceValue;
                         int colorAvgPrice = Common.getColorType((int)TCoreAPI.Types.COLORTYPE.TRADE, AvgPrice, ReferencePrice, UpperLimitPrice, LowerLimitPrice);
                         p.ColorAvgPrice = colorAvgPrice;
 
@@ -1775,7 +1775,7 @@ namespace KeyTrader.Trade
                 decimal Cost = 0;
                 decimal.TryParse(data.Cost, out Cost);
                 TCoreAPI.Util.InstrumentInfo idInfo = TCoreAPI.Util.GetInstrumentInfo(data.Symbol);
-                decimal AvgValue = (decimal)data.AvgPrice / 10000000000;
+                decimal AvgValue = (decimal)data.AvgPriceValue / 10000000000;
 
                 decimal PL = 0;
                 if (data.Qty == 0)
