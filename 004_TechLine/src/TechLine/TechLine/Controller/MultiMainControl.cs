@@ -717,7 +717,8 @@ namespace TechLine.Controller
         {
             for (int i = 0; i < drawList.Count; i++)
             {
-                drawList[i].Tech_Canvas.Children.Clear();
+                if (drawList[i].Tech_Canvas != null)//已關閉的窗格
+                    drawList[i].Tech_Canvas.Children.Clear();
             }
             drawList.Clear(); mapDrawLine.Clear();
             lineList.Clear(); mylineList.Clear();
