@@ -238,6 +238,7 @@ namespace KeyTrader
                 String hostID = idarr[0];
                 if (hostID == "System")
                 {
+                    if (mapTabHotkeys.ContainsKey(data.HotkeyID)) mapTabHotkeys[data.HotkeyID] = data.KeyDisplay;
                     TabHeaderData tabheader = tabHeaders.FirstOrDefault((t) => { return t.TabID == data.HotkeyID; });
                     if (tabheader != null)
                         tabheader.TabKeyName = data.KeyDisplay;

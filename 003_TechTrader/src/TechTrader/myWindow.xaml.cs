@@ -211,7 +211,7 @@ namespace TechTrader
                 }
                 if (tag.Contains("R"))
                 {
-                    width = Math.Min(Math.Max(this.MinWidth, this.ActualWidth + e.HorizontalChange), this.MaxWidth);
+                    width = Math.Min(Math.Max(this.MinWidth, this.contentUCtrl.ActualWidth + e.HorizontalChange), this.MaxWidth);
                     this.contentUCtrl.Width = width;
                 }
                 e.Handled = true;
