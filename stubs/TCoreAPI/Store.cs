@@ -80,7 +80,8 @@ namespace TCoreAPI
 		public static long L(string s) => long.TryParse(s, out long v) ? v : 0;
 		static DateTime D(int yyyymmdd) => DateTime.ParseExact(yyyymmdd.ToString(), "yyyyMMdd", CultureInfo.InvariantCulture);
 
-		// History rows "utcDate|utcTime|Volume|Open|High|Low|Close|…" of <symbol>.day.txt / <symbol>.min.txt, padded to the 29 fields 004 reads.
+		// History rows "utcDate|utcTime|Volume|Open|High|Low|Close|…" of <symbol>.day.txt / <symbol>.min.txt, padded to the 29 fields 004 reads;
+		// a calendar spread TC.F2.<exchange>.<A>^<B> has no file of its own: its rows are made from its legs' (Spread).
 		public static List<string[]> Rows(string symbol, bool day)
 		{
 			string file = symbol + (day ? ".day.txt" : ".min.txt");
@@ -89,11 +90,26 @@ namespace TCoreAPI
 				if (!rows.TryGetValue(file, out var r))
 				{
 					string path = Path.Combine(Dir, file);
-					rows[file] = r = !File.Exists(path) ? new List<string[]>() : File.ReadAllLines(path).Where(l => l.Contains("|") && !l.StartsWith("#"))
+					rows[file] = r = symbol.StartsWith("TC.F2.") && symbol.Contains("^") ? Spread(symbol, day) : !File.Exists(path) ? new List<string[]>() : File.ReadAllLines(path).Where(l => l.Contains("|") && !l.StartsWith("#"))
 						.Select(l => l.Trim().Split('|').Concat(Enumerable.Repeat("0", 29)).Take(Math.Max(29, l.Split('|').Length)).ToArray()).ToList();
 				}
 				return r;
 			}
+		}
+
+		// A bar of the spread for each date and time both legs (TC.F.<exchange>.<A>, TC.F.<exchange>.<B>) have a bar of: open and close
+		// leg A's less leg B's, high and low bounding them, the smaller of the legs' volumes.
+		static List<string[]> Spread(string symbol, bool day)
+		{
+			string[] ab = symbol.Split('^');
+			var legB = new Dictionary<string, string[]>();
+			foreach (var x in Rows("TC.F." + symbol.Split('.')[2] + "." + ab[1], day)) legB[x[0] + "|" + x[1]] = x;
+			return Rows(ab[0].Replace("TC.F2.", "TC.F."), day).Where(x => legB.ContainsKey(x[0] + "|" + x[1])).Select(x =>
+			{
+				var y = legB[x[0] + "|" + x[1]];
+				long o = L(x[3]) - L(y[3]), c = L(x[6]) - L(y[6]);
+				return new[] { x[0], x[1], Math.Min(L(x[2]), L(y[2])).ToString(), o.ToString(), Math.Max(o, c).ToString(), Math.Min(o, c).ToString(), c.ToString() }.Concat(Enumerable.Repeat("0", 22)).ToArray();
+			}).ToList();
 		}
 
 		// Rows in the requested range (StartTime/EndTime as yyMMddHH), the newest row's day standing for today: a range reaching past

@@ -187,6 +187,13 @@ namespace TechApp
                     Func.SystemLogger(Define.LogStatus.LS_DETAIL, this, "changeSymbol");
                     Func.SendMessage(this, Define.MessageType.MT_MESSAGE, "Command:" + m_symbol, mainControl.TC_StatusChange);
 
+                    if (m_symbolB != "") //離開組合商品: 清除B商品, 重新載入
+                    {
+                        mainControl.TC_GetKData2("", "");
+                        mainControl.TC_GetKData("", mainControl.TC_start_date_k, mainControl.TC_defaultViews, m_type, 0, m_minute_interval, mainControl.TC_day_count_minK);
+                        m_symbolB = "";
+                    }
+
                     if (m_symbol.StartsWith("TC.F2") || m_symbol.StartsWith("TC.O2"))
                     {
                         int instr = m_symbol.IndexOf("^");
@@ -312,7 +319,7 @@ namespace TechApp
                         string[] items = ret[0].Split(',');
                         if (items.Length >= 2) //避免txt沒有內容時的錯誤
                         {
-                            if (items[0].StartsWith("TC.F2")) // a spread is charted from its two legs
+                            if (items[0].StartsWith("TC.F2") || m_symbolB != "") // a spread is charted from its two legs; leaving one drops leg B
                             {
                                 changeSymbol(items[0], items[1]);
                                 return;
@@ -345,7 +352,8 @@ namespace TechApp
         {
             Int32.TryParse(combobox_minute.SelectedItem.ToString(), out m_minute_interval);
             Func.SendMessage(this, Define.MessageType.MT_MESSAGE, "ChangMins", mainControl.TC_StatusChange);
-            mainControl.TC_GetKData(m_symbol, mainControl.TC_start_date_k, mainControl.TC_ViewsCount, m_type, 0, m_minute_interval, mainControl.TC_day_count_minK);
+            mainControl.TC_GetKData(m_symbolB != "" ? m_symbolA : m_symbol, mainControl.TC_start_date_k, mainControl.TC_ViewsCount, m_type, 0, m_minute_interval, mainControl.TC_day_count_minK);
+            if (m_symbolB != "") mainControl.TC_GetKData2(m_symbolB, mainControl.TC_GetSymbolName(m_symbolB)); //組合商品: B商品也換週期
         }
 
         private void radio_Checked(object sender, RoutedEventArgs e)
@@ -364,7 +372,8 @@ namespace TechApp
             }
             Func.SendMessage(this, Define.MessageType.MT_MESSAGE, "Command2", mainControl.TC_StatusChange);
 
-            mainControl.TC_GetKData(m_symbol, mainControl.TC_start_date_k, mainControl.TC_ViewsCount, m_type, 0, m_minute_interval, mainControl.TC_day_count_minK);
+            mainControl.TC_GetKData(m_symbolB != "" ? m_symbolA : m_symbol, mainControl.TC_start_date_k, mainControl.TC_ViewsCount, m_type, 0, m_minute_interval, mainControl.TC_day_count_minK);
+            if (m_symbolB != "") mainControl.TC_GetKData2(m_symbolB, mainControl.TC_GetSymbolName(m_symbolB)); //組合商品: B商品也換週期
         }
     }
 }
