@@ -24,6 +24,7 @@ namespace TCQuoteWrapperAPILib
 
 		static readonly List<TCQuoteAPIEx> all = new List<TCQuoteAPIEx>();
 		readonly HashSet<string> topics = new HashSet<string>();
+		readonly HashSet<string> subs = new HashSet<string>();
 		readonly Poster post = new Poster();
 		static bool failLogged;
 
@@ -60,12 +61,18 @@ namespace TCQuoteWrapperAPILib
 		{
 			var q = Store.Quote(symbol);
 			if (q == null) return null;
+			lock (subs) subs.Add(symbol);
 			Raise(symbol, DATA_TYPE_RTD, q);
 			Raise(symbol, (int)QuoteDataType.BS_AskBid, q);
 			Raise(symbol, (int)QuoteDataType.TimeAndSales, Store.Ticks(symbol, Store.LastDay(symbol)));
 			return "";
 		}
-		public string UnSubSymbol(int level, string symbol) => "";
+		public string UnSubSymbol(int level, string symbol) { lock (subs) subs.Remove(symbol); return ""; }
+		// A trade sends the symbol's quote again to the quote API objects that subscribed it (posted after the trade's position pushes).
+		internal static void Traded(string symbol)
+		{
+			lock (all) foreach (var a in all) lock (a.subs) if (a.subs.Contains(symbol)) a.Raise(symbol, DATA_TYPE_RTD, Store.Quote(symbol));
+		}
 		internal void SubGreeks(string symbol) => Raise(symbol, DATA_TYPE_OPTION, Store.Greeks(symbol));
 
 		public string SubQuote(int level, DataParameters req)

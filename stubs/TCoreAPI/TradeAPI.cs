@@ -1,6 +1,6 @@
 // Stands in for the broker's trade API object (COM class TCTradeWrapperAPILib.CTCTradeAPIEx, and the older TCTradeAPILib.TradeAPI):
 // accounts, margins and positions from data/accounts.txt; orders are kept in memory (shared by all instances) and reported back;
-// a marketable order fills at once at the current price and moves the account's position (see data/FORMAT.md).
+// a marketable order fills at once at the current price, moves the account's position and sends the symbol's quote again (see data/FORMAT.md).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,7 +19,7 @@ namespace TCTradeWrapperAPILib
 		public event _ICTCTradeAPIExEvents_OnInstrumentInfoUpdateEventHandler OnInstrumentInfoUpdate;
 		public event _ICTCTradeAPIExEvents_OnExecTCReportEventHandler OnExecTCReport;
 
-		internal const int OK = 1, Failed = 0, NoReport = -1, NoAccount = -2, NoSymbol = -3, BadQty = -4;
+		internal const int OK = 1, Failed = 0, NoReport = -1, NoAccount = -2, NoSymbol = -3, BadQty = -4, BadPrice = -5;
 		static readonly List<CTCTradeAPIEx> all = new List<CTCTradeAPIEx>();
 		static readonly List<RPTExecutionReport> orders = new List<RPTExecutionReport>();
 		static readonly List<RptFilledOrder> fills = new List<RptFilledOrder>();
@@ -94,6 +94,7 @@ namespace TCTradeWrapperAPILib
 			if (acc.Count == 0) return NoAccount;
 			if (Store.Find(n.Symbol) == null) return NoSymbol;
 			if (n.OrderQty <= 0) return BadQty;
+			if (BadPrices(n.OrderType, Store.L(n.Price), stop != 0 ? stop : Store.L(n.StopPrice))) return BadPrice;
 			var p = n.Symbol.Split('.');
 			var f = n as NOPFutOpt;
 			var r = new RPTExecutionReport
@@ -123,6 +124,7 @@ namespace TCTradeWrapperAPILib
 		public int ReplaceOrder(NOPReplaceOrder n) => Change(n.ReportID, r =>
 		{
 			if ((n.ReplaceExecType == 1 || n.ReplaceExecType == 2) && (n.OrderQty <= 0 || n.OrderQty >= r.LeavesQty)) return BadQty;
+			if ((n.ReplaceExecType == 0 || n.ReplaceExecType == 2) && BadPrices(r.OrderType, n.Price, n.StopPrice != 0 ? n.StopPrice : r.StopPrice)) return BadPrice;
 			if (n.ReplaceExecType == 1 || n.ReplaceExecType == 2) { r.OrderQty -= n.OrderQty; r.LeavesQty -= n.OrderQty; }
 			if (n.ReplaceExecType == 0 || n.ReplaceExecType == 2) { r.Price = n.Price; if (n.StopPrice != 0) r.StopPrice = n.StopPrice; if (r.OrderType == 3 || r.OrderType == 4) r.TouchCondition = Trigger(r); }
 			return (int)LocalDef.enumExecType.execReplace;
@@ -144,6 +146,9 @@ namespace TCTradeWrapperAPILib
 			return OK;
 		}
 
+		// The broker refuses a limit price (limit and stop-limit orders) or a stop price (stop and stop-limit orders) of 0 or below.
+		static bool BadPrices(int orderType, long price, long stop) => (orderType == 2 || orderType == 4) && price <= 0 || (orderType == 3 || orderType == 4) && stop <= 0;
+
 		// A stop order's trigger, written as alert orders write theirs: field 1 (last price), condition 2 (>=, buy) or 4 (<=, sell), price.
 		static string Trigger(RPTExecutionReport r) => "1 " + (r.Side == 1 ? 2 : 4) + " " + Util.ConvertToDisplay(r.Symbol, r.StopPrice);
 
@@ -163,8 +168,8 @@ namespace TCTradeWrapperAPILib
 			Move(r, price);
 		}
 
-		// A fill moves the account's POSITION line of the symbol (side, quantities, average price; a position closed to zero is taken away,
-		// one opened is added) and the positions are reported again as at login.
+		// A fill moves the account's POSITION line of the symbol (side, quantities, average and open price; a position closed to zero is taken away,
+		// one opened is added), the positions are reported again as at login, and then the symbol's quote is sent again to its subscribers.
 		static void Move(RPTExecutionReport r, long price)
 		{
 			var p = Items(6, r.Account).FirstOrDefault(x => x.TryGetValue("Symbol", out var s) && s == r.Symbol);
@@ -178,7 +183,7 @@ namespace TCTradeWrapperAPILib
 			else if (Math.Abs(f) > Math.Abs(q)) a = price;
 			q += f;
 			if (q == 0) Data.RemoveAll(x => x.Value == p);
-			p["Side"] = q >= 0 ? "1" : "2"; p["Quantity"] = Math.Abs(q).ToString(); p["AvgPrice"] = a.ToString(); p["TransactTime"] = r.TransactTime.ToString();
+			p["Side"] = q >= 0 ? "1" : "2"; p["Quantity"] = Math.Abs(q).ToString(); p["AvgPrice"] = p["OpenPrice"] = a.ToString(); p["TransactTime"] = r.TransactTime.ToString();
 			foreach (string s in new[] { "Long", "Short" })
 			{
 				long sum = Math.Max(s == "Long" ? q : -q, 0), yd = Math.Min(V(p, "Yd" + s + "Qty"), sum);
@@ -186,6 +191,7 @@ namespace TCTradeWrapperAPILib
 			}
 			string mask = r.BrokerID + "-" + r.Account;
 			lock (all) foreach (var x in all) x.post.Post(() => { x.Push(6, mask); x.Push(7, mask); });
+			TCQuoteWrapperAPILib.TCQuoteAPIEx.Traded(r.Symbol);
 		}
 		static long V(Dictionary<string, string> d, string key) => d.TryGetValue(key, out var v) ? Store.L(v) : 0;
 

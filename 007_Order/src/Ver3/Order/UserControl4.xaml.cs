@@ -773,7 +773,7 @@ namespace Order
                 dw.ShowDialog();
                 if (dw.DialogResult.HasValue && dw.DialogResult.Value)
                 {
-                    foreach (PositionData pdata in myDataGrid.Items)
+                    foreach (PositionData pdata in myDataGrid.Items.Cast<PositionData>().ToList())
                     {
                         try
                         {
