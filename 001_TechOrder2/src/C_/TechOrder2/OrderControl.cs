@@ -186,6 +186,7 @@ namespace TechOrder2 {
                 return;
             }
             Func.SystemLogger(Define.LogStatus.SYS, this, "OnExecutionReport:"+ recReportID);
+            bool exLocked = false;
             try {
                 string rid = recReportID.Split('-')[0];
                 TCTradeWrapperAPILib.RPTExecutionReport report = new TCTradeWrapperAPILib.RPTExecutionReport();
@@ -210,6 +211,7 @@ namespace TechOrder2 {
                     if (report.UserKey2 == "" || !accountMap.ContainsKey(report.Account))
                         return;
                     m_ExReportMutex.WaitOne();
+                    exLocked = true;
                     JObject jobj = JsonConvert.DeserializeObject(report.UserKey2) as JObject;
                     if (report.Account == TC_Account) {
                         bool orderItemFinished = false;
@@ -226,7 +228,7 @@ namespace TechOrder2 {
                     if (reportMap.ContainsKey(rid)) reportMap.Remove(rid);
                 }
             } catch (Exception err) {
-                m_ExReportMutex.ReleaseMutex();
+                if (exLocked) m_ExReportMutex.ReleaseMutex();
                 Func.SystemLogger(Define.LogStatus.ERR, this, err.StackTrace);
             }
         }
@@ -421,10 +423,10 @@ namespace TechOrder2 {
             }
 
             int ret = 0;
-            long ticksize = 0;
-            long.TryParse(Util.GetInstrumentInfo(sm.Symbol).TickSize, out ticksize);
-            long tsize = ticksize * 10000000000;
             try {
+                long ticksize = 0;
+                long.TryParse(Util.GetInstrumentInfo(sm.Symbol).TickSize, out ticksize);
+                long tsize = ticksize * 10000000000;
                 JObject orj = new JObject();
                 orj["UNICODE"] = m_unicode;
                 orj["BuySell"] = report.ReportID;
@@ -834,7 +836,12 @@ namespace TechOrder2 {
             m_reportMutex.WaitOne();
             Parallel.ForEach(ContainerList, (container) => {
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new ThreadStart( delegate {
-                    container.PutOrderItems(reportMap);
+                    m_reportMutex.WaitOne();
+                    try {
+                        container.PutOrderItems(reportMap);
+                    } finally {
+                        m_reportMutex.ReleaseMutex();
+                    }
                 }));
             });
             m_reportMutex.ReleaseMutex();
