@@ -142,7 +142,22 @@ namespace TechOrder2
             {
                 return false;
             }
-            JObject jObject = JsonConvert.DeserializeObject(report.UserKey2) as JObject;
+            JObject jObject = null;
+            try
+            {
+                jObject = JsonConvert.DeserializeObject(report.UserKey2) as JObject;
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, this, new string[]
+                {
+                    ex.StackTrace
+                });
+            }
+            if (jObject == null)
+            {
+                return true;
+            }
             if (jObject["OrderKey"] != null)
             {
                 int execType = report.ExecType;
@@ -381,7 +396,11 @@ namespace TechOrder2
                             this.ErrorMSG(report);
                             base.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate
                             {
-                                this.OrderItemMap[report.ReportID].revertPrice();
+                                BaseItem ritem;
+                                if (this.OrderItemMap.TryGetValue(report.ReportID, out ritem))
+                                {
+                                    ritem.revertPrice();
+                                }
                             }));
                         }
                         break;
