@@ -69,7 +69,8 @@ namespace TechOrder2
                 BaseItem.chkWin.ShowDialog();
                 if (BaseItem.chkWin.isOK)
                 {
-                    int volume = Int32.Parse(askVersion.txt_volume.Text);
+                    int volume;
+                    if (!Int32.TryParse(askVersion.txt_volume.Text, out volume)) volume = 0;
                     if (volume > 0)
                     {
                         volume = m_LeavesQty - volume;
