@@ -57,7 +57,7 @@ namespace KeyTrader.Trade
             }
             else if (e.Key == Key.Return)
             {
-                DialogResult = true;
+                DialogResult = !btn_cancel.IsKeyboardFocused;
             }
         }
 
@@ -91,6 +91,7 @@ namespace KeyTrader.Trade
         private void radio2_GotFocus(object sender, RoutedEventArgs e)
         {
             radio2.IsChecked = true;
+            price_type = 1;
         }
 
         private void radio3_Click(object sender, RoutedEventArgs e)
