@@ -105,10 +105,14 @@ namespace KeyTrader
                 if (e.Key == Key.Up)
                 {
                     myDataGrid_Navigate(-1);
+                    e.Handled = true;
+                    return;
                 }
                 else if (e.Key == Key.Down)
                 {
                     myDataGrid_Navigate(1);
+                    e.Handled = true;
+                    return;
                 }
             }
 
