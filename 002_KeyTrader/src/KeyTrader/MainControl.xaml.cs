@@ -518,6 +518,7 @@ namespace KeyTrader
                 return;
             try
             {
+                hotkeySetting.Activate = hkSetting.Activate;
                 foreach (HotkeySection newSection in hkSetting.SectionList)
                 {
                     HotkeySection section = hotkeySetting.SectionList.FirstOrDefault((s) => { return s.SectionID == newSection.SectionID; });
