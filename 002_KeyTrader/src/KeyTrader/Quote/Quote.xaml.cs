@@ -1984,7 +1984,7 @@ namespace KeyTrader.Quote
                                 double xValue;
                                 var dgc = myDataGrid.CurrentCell;
                                 var dgc2 = myDataGrid.CurrentCell;
-                                if (!string.IsNullOrWhiteSpace(dgc2.Column.Header.ToString())
+                                if (dgc2.Column == null || !string.IsNullOrWhiteSpace(dgc2.Column.Header.ToString())
                                     && dgc2.Column.Header.ToString().IndexOf("量") > -1)
                                 {
                                     bDone = true;
