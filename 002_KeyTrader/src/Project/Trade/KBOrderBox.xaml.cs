@@ -47,6 +47,7 @@ namespace KeyTrader.Trade
 
         bool bFirstTime = true;
         bool bTextContractPopulate = true;
+        Thread quoteThread = null;
         Dictionary<string, List<string>> dict_orderTypeMatrix = new Dictionary<string, List<string>>();
 
         public KBOrderBox()
@@ -1121,6 +1122,44 @@ namespace KeyTrader.Trade
 
                         long lngPrice = TCoreAPI.Util.ConvertToTrade(orderData.Symbol, ButtonSpinner_Price.Text);
                         nopOrder.Price = lngPrice.ToString();
+
+                        if (lngStopPrice == 0 || lngPrice == 0)
+                        {
+                            return;
+                        }
+                        break;
+                    case 300:
+                        stopPrice = ButtonSpinner_StopPrice.Text;
+
+                        price = Func.GetResource("KeyTrader.OrderBox.c07", "Market").ToString();
+                        nopOrder.OrderType = (int)Defines.OrderType.Stop;
+                        nopOrder.Synthetic = 1;
+
+                        long lngP30 = TCoreAPI.Util.ConvertToTrade(orderData.Symbol, ButtonSpinner_StopPrice.Text);
+                        if (lngP30 == 0)
+                        {
+                            return;
+                        }
+                        nopOrder.StopPrice = lngP30.ToString();
+
+                        nopOrder.Price = "0";
+                        break;
+                    case 400:
+                        price = ButtonSpinner_Price.Text;
+                        stopPrice = ButtonSpinner_StopPrice.Text;
+
+                        nopOrder.OrderType = (int)Defines.OrderType.StopLimit;
+                        nopOrder.Synthetic = 1;
+
+                        long lngStopPrice1 = TCoreAPI.Util.ConvertToTrade(orderData.Symbol, ButtonSpinner_StopPrice.Text);
+                        nopOrder.StopPrice = lngStopPrice1.ToString();
+                        long lngPrice1 = TCoreAPI.Util.ConvertToTrade(orderData.Symbol, ButtonSpinner_Price.Text);
+                        nopOrder.Price = lngPrice1.ToString();
+
+                        if (lngStopPrice1 == 0 || lngPrice1 == 0)
+                        {
+                            return;
+                        }
                         break;
                 }
 
@@ -1761,6 +1800,7 @@ namespace KeyTrader.Trade
             if (QuoteAPI == null)
             {
                 Thread thread = new Thread(new ThreadStart(wait_QuoteAPI_Ready));
+                quoteThread = thread;
                 thread.Start();
             }
             else
@@ -1795,11 +1835,11 @@ namespace KeyTrader.Trade
                 List<string> strList = null;
                 if (QuoteAPI == null)
                     init();
-                while (QuoteAPI == null)
+                while (QuoteAPI == null && quoteThread != null && quoteThread.IsAlive)
                 {
                     Thread.Sleep(20);
                 }
-                if (symbol != "")
+                if (symbol != "" && QuoteAPI != null)
                     strList = TCoreAPI.Quote.SymbolLookup(QuoteAPI, (int)TCoreAPI.Util.LookupIndex.Smart, symbol);
 
                 Func.SystemLogger(LogStatus.Message, this, "[KBOrderBox.DoSymbolLookup] SymbolLookup Symbol=" + symbol + " Result=" + string.Join(",", strList ?? new List<string>()));
