@@ -95,6 +95,7 @@ namespace KeyTrader.Quote
                     {
                         QuoteAPI.OnCommandMsg += new TCQuoteWrapperAPILib._ITCQuoteAPIEvents_OnCommandMsgEventHandler(QuoteAPI_OnCommandMsg);
                         QuoteAPI.OnQuoteData += new TCQuoteWrapperAPILib._ITCQuoteAPIEvents_OnQuoteDataEventHandler(QuoteAPI_OnQuoteData);
+                        DoSubSymbol(strSymbol);
                     }
                 }).Start();
             }
