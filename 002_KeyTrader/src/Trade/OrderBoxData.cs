@@ -292,7 +292,7 @@ namespace KeyTrader.Trade
                     return;
                 }
                 this._Qty = value;
-                this.Notify("QtyString");
+                this.Notify("Qty");
             }
         }
 
