@@ -1063,12 +1063,12 @@ namespace KeyTrader.Trade
                 }
                 else
                 {
-                    dict_positionData[pdata.BrokerID + "-" + pdata.Account + pdata.Symbol] = pdata;
                     this.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(() => 
                     {
 
                         try
                         {
+                            dict_positionData[pdata.BrokerID + "-" + pdata.Account + pdata.Symbol] = pdata;
                             positionDataList.Add(pdata);
                             if (Spreadtype != "" && pdata.Symbol.Substring(pdata.Symbol.IndexOf(".") + 1)[1] != '.')
                             {
