@@ -192,14 +192,14 @@ namespace TechTrader
                 double oldWidth, width;
                 if (tag.Contains("T"))
                 {
-                    oldHeight = this.contentUCtrl.Height;
+                    oldHeight = this.contentUCtrl.ActualHeight;
                     height = Math.Min(Math.Max(this.MinHeight, this.contentUCtrl.ActualHeight - e.VerticalChange), this.MaxHeight);
                     this.Top += (oldHeight - height);
                     this.contentUCtrl.Height = height;
                 }
                 if (tag.Contains("L"))
                 {
-                    oldWidth = this.contentUCtrl.Width;
+                    oldWidth = this.contentUCtrl.ActualWidth;
                     width = Math.Min(Math.Max(this.MinWidth, this.contentUCtrl.ActualWidth - e.HorizontalChange), this.MaxWidth);
                     this.Left += (oldWidth - width);
                     this.contentUCtrl.Width = width;
