@@ -145,7 +145,7 @@ namespace TechLine.Components.Base
                 {
                     int iBlank = value.IndexOf(" ");
                     int iDot = value.IndexOf("/");
-                    double.TryParse(value.Substring(0, iBlank), out dval);
+                    double.TryParse(value.Substring(0, Math.Max(iBlank, 0)), out dval);
                     if (iDot > iBlank)
                     {
                         dval += double.Parse(value.Substring(iBlank + 1, iDot - iBlank - 1))
@@ -155,7 +155,7 @@ namespace TechLine.Components.Base
                 m_oldItemVal = dval;
                 double dy = m_height / (m_max - m_min) * (m_max - dval);
                 Canvas.SetTop(tItem, dy - 7);
-                if (!isIniTag)
+                if (!isIniTag && Item_Canvas.ActualWidth > 5)
                 {
                     Canvas.SetLeft(tItem, 1);
                     Canvas.SetZIndex(tItem, 1);
