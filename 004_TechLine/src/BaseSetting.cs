@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using Xceed.Wpf.Toolkit;
@@ -20,6 +21,22 @@ namespace TechLine.Components.Base
 
 
         private List<ParamControl> controlList = new List<ParamControl>();
+
+        private List<UIElement> itemElements = new List<UIElement>();
+
+        private void RemoveItemElements()
+        {
+            foreach (UIElement el in itemElements)
+            {
+                Main_Grid.Children.Remove(el);
+                if (el is ColorPicker) ((ColorPicker)el).SelectedColorChanged -= crPicker_SelectedColorChanged;
+                else if (el is ComboBox) ((ComboBox)el).SelectionChanged -= cbo_SelectionChanged;
+                else if (el is CheckBox) ((CheckBox)el).Click -= chkbox_Click;
+                else if (el is IntegerUpDown) ((IntegerUpDown)el).ValueChanged -= iud_ValueChanged;
+                BindingOperations.ClearAllBindings(el);
+            }
+            itemElements.Clear();
+        }
 
         public BaseSetting()
         {
@@ -67,10 +84,12 @@ namespace TechLine.Components.Base
         public void CreateItems(List<ParamControl> paramList)
         {
             controlList.Clear();
+            RemoveItemElements();
             if (Main_Grid.RowDefinitions.Count > 1)
             {
                 Main_Grid.RowDefinitions.RemoveRange(1, Main_Grid.RowDefinitions.Count - 1);
             }
+            int firstNew = Main_Grid.Children.Count;
             for (int i = 0; i < paramList.Count; i++)
             {
                 RowDefinition rd = new RowDefinition();
@@ -154,6 +173,10 @@ namespace TechLine.Components.Base
                     Main_Grid.Children.Add(iud);
                 }
                 controlList.Add(paramList[i]);
+            }
+            for (int k = firstNew; k < Main_Grid.Children.Count; k++)
+            {
+                itemElements.Add(Main_Grid.Children[k]);
             }
             Grid.SetRow(group_result, paramList.Count + 1);
         }
