@@ -114,7 +114,7 @@ namespace TechLine.Controller
                         TC_VolumeMin_All = mKv;
 
                     }
-                    else if (m_minute % m_minute_interval != 0 && mKd == oriList[i].Date)
+                    else if ((m_type == 6 || m_minute % m_minute_interval != 0) && mKd == oriList[i].Date)
                     {
                         if (oriList[i].High > mKh)
                             mKh = oriList[i].High;
@@ -145,6 +145,7 @@ namespace TechLine.Controller
                         mKd = oriList[i].Date;
                         mKv = (oriList[i].Volume);
                         mKs = oriList[i].Time;
+                        mUt = oriList[i].utcTime;
 
                         if (mKh > TC_PriceMax_All)
                             TC_PriceMax_All = mKh;
@@ -191,6 +192,7 @@ namespace TechLine.Controller
                             mKl = oriList[i].Low;
                             mKd = oriList[i].Date;
                             mKs = oriList[i].Time;
+                            mUt = oriList[i].utcTime;
                         }
                     }
                 }
@@ -300,7 +302,7 @@ namespace TechLine.Controller
                                                             tempK_1.High = OriDataList.Last().Close;
                                                             tempK_1.Low = OriDataList.Last().Close;
                                                             tempK_1.Volume = 0;
-                                                            DateTime tempTime = new DateTime(iTempDate / 10000, (iTempDate % 10000) / 100, iTempDate % 100, ((iCount + 1) / 60), (iCount + 1) % 60, 0);
+                                                            DateTime tempTime = new DateTime(iTempDate / 10000, (iTempDate % 10000) / 100, iTempDate % 100, (((iCount + 1) * m_minute_interval) / 60), ((iCount + 1) * m_minute_interval) % 60, 0);
                                                             DateTime gmtT = tempTime.ToUniversalTime();
                                                             tempK_1.Time = string.Format("{0:HH:mm}", tempTime);
                                                             tempK_1.utcTime = gmtT.Hour * 10000 + gmtT.Minute * 100;
@@ -317,6 +319,12 @@ namespace TechLine.Controller
                                                     m_minute = MorQ;
                                                     if (tempData.Volume < TC_VolumeMin_All)
                                                         TC_VolumeMin_All = tempData.Volume;
+                                                    if (tempData.Volume > TC_VolumeMax_All)
+                                                        TC_VolumeMax_All = tempData.Volume;
+                                                    if (tempData.High > TC_PriceMax_All)
+                                                        TC_PriceMax_All = tempData.High;
+                                                    if (tempData.Low < TC_PriceMin_All)
+                                                        TC_PriceMin_All = tempData.Low;
 
                                                     KData outdata = tempData;
                                                     outdata.utcTime = m_minute;
@@ -546,6 +554,7 @@ namespace TechLine.Controller
 
                 try
                 {
+                    long v2 = 0;
                     for (j = 0; j < Techanical.ItemCount; j++)
                     {
                         ib += speed;
@@ -556,7 +565,6 @@ namespace TechLine.Controller
                         j += speed;
                         if (!string.IsNullOrEmpty(realtimeKTop))
                         {
-                            long v2 = 0;
                             string[] strArr = realtimeKTop.Split(str, StringSplitOptions.RemoveEmptyEntries);
                             for (int i = 0; i < strArr.Length; i++)
                             {
