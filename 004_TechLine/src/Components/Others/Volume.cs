@@ -409,7 +409,7 @@ namespace TechLine.Components
         /// <summary>
         /// bar type of the volume chart (0 = filled). 
         /// </summary>
-        private static BaseProperty<int> m_ktype = new BaseProperty<int>(-1);             
+        private BaseProperty<int> m_ktype = new BaseProperty<int>(-1);
 
     }
 }
