@@ -766,6 +766,7 @@ namespace TechLine.Controller
                 dt.DefaultView.AllowEdit = false;
                 dt.DefaultView.AllowNew = false;
                 dt.DefaultView.ApplyDefaultSort = false;
+                dt.Rows.Add(dt.NewRow());
                 GlobalSetting_db.Add(m_GlogbalBindingName, dt);
             }
 
