@@ -199,8 +199,8 @@ namespace TechLine.Controller
                             return false;
                         }
 
-                        dt = UtcToLocal(realData.Date, m_iOpenTime[0]);    // 使用第一個市場開盤時間，要軋平，例如加密貨幣24小時開盤
-                        totalMins = dt.Hour * 60 + dt.Minute;
+                        DateTime dtOpen = UtcToLocal(realData.Date, m_iOpenTime[0]);    // 使用第一個市場開盤時間，要軋平，例如加密貨幣24小時開盤
+                        totalMins = dtOpen.Hour * 60 + dtOpen.Minute;
 
                         var tmpTotalMins = (dt.Hour * 60 + dt.Minute) - totalMins;
 
