@@ -18,6 +18,7 @@ namespace TechLine.Components
     public class SAR : BaseControl
     {
         int position = 0;               // 포지션 -1 일때 SHORT , 1일때 LONG 포지션
+        int lastPosition = 0;
 
         bool isLastPrice = false;
 
@@ -119,6 +120,7 @@ namespace TechLine.Components
                 list_k.Clear();
                 list_hilo.Clear();
                 position = 0;
+                lastPosition = 0;
 
                 double AF = 0.02;
 
@@ -140,6 +142,7 @@ namespace TechLine.Components
                 for (int i = 1; i < TotalBarCount; i++)
                 {
                     nStock = GetBarData(i);
+                    lastPosition = position;
 
                     if (position == 1)
                     {
@@ -304,6 +307,16 @@ namespace TechLine.Components
             if (!isAdd)
             {
                 idxInPoint--;
+                position = lastPosition;
+            }
+            else
+            {
+                lastPosition = position;
+            }
+
+            if (idxInPoint < 0)
+            {
+                return;
             }
 
             double AF = list_hilo[idxInPoint].low;
