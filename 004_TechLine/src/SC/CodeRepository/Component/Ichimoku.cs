@@ -319,7 +319,7 @@ namespace TechLine.Components
                     if (alPathFigure.Segments.Count == 0)
                         alPathFigure.StartPoint = new Point(pos_point_y, ks_last);
                     alPathFigure.Segments.Add(new LineSegment(new Point(pos_point_y, ks_last), true));
-                    if (pos_t >= ik_extra)
+                    if (pos_t >= ik_extra && pos_t >= i_TS.Value + i_KS.Value)
                     {
                         nL_last = GetTechLineY(
                             (list_ks[pos_t - ik_extra] + list_ts[pos_t - i_TS.Value - i_KS.Value])/2, height);
@@ -350,7 +350,7 @@ namespace TechLine.Components
 
                     pos_point_y = i*BarWidth + j;
 
-                    if (pos_t >= ik_extra && list_ks.Count > pos_t - ik_extra &&
+                    if (pos_t >= ik_extra && pos_t >= i_TS.Value + i_KS.Value && list_ks.Count > pos_t - ik_extra &&
                         list_ts.Count > pos_t - i_TS.Value - i_KS.Value)
                     {
                         nL_last = GetTechLineY(
@@ -644,7 +644,7 @@ namespace TechLine.Components
                 {
                     infoItem3.C0 = TransValueFormat(list_ks[idx - i_KS.Value]);
 
-                    if (idx - i_TS.Value < list_ts.Count && idx > ik_extra)
+                    if (idx - i_TS.Value < list_ts.Count && idx > ik_extra && idx >= i_TS.Value + i_KS.Value)
                         infoItem4.C0 =
                             TransValueFormat(
                                 (list_ts[idx - i_TS.Value - i_KS.Value] + list_ks[idx - ik_extra])/2);
