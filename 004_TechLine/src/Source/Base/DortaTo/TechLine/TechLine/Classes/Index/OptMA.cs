@@ -151,6 +151,9 @@ namespace TechLine.Components
                                 list_data.Add(0);
                             }
                             break;
+                        default:
+                            list_data.Add(0);
+                            break;
                     }
                     if (i < m_CR.Value - 1)
                     {
