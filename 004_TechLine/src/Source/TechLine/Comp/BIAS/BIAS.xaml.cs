@@ -244,15 +244,16 @@ namespace TechLine.Components
 
             KData kd_Last = GetLastBarData();
 
-            if (TotalBarCount > avg_day1.Value)
+            int cnt1 = Math.Min(avg_day1.Value, TotalBarCount);
+            if (cnt1 > 0)
             {
-                for (int i = 1; i < avg_day1.Value + 1; i++)
+                for (int i = 1; i < cnt1 + 1; i++)
                 {
                     KData kd = GetBarData(TotalBarCount - i);
                     total_price += kd.Close;
                 }
 
-                list_avg_val = (double)total_price / (double)avg_day1.Value;
+                list_avg_val = (double)total_price / (double)cnt1;
                 valu = ((kd_Last.Close / list_avg_val) - 1) * 100;
 
                 if (isAdd)
@@ -274,18 +275,19 @@ namespace TechLine.Components
                 }
             }
 
-            if (TotalBarCount > avg_day2.Value)
+            int cnt2 = Math.Min(avg_day2.Value, TotalBarCount);
+            if (cnt2 > 0)
             {
 
                 total_price = 0;
 
-                for (int i = 1; i < avg_day2.Value + 1; i++)
+                for (int i = 1; i < cnt2 + 1; i++)
                 {
                     KData kd = GetBarData(TotalBarCount - i);
                     total_price += kd.Close;
                 }
 
-                list_avg_val = (double)total_price / (double)avg_day2.Value;
+                list_avg_val = (double)total_price / (double)cnt2;
                 valu = ((kd_Last.Close / list_avg_val) - 1) * 100;
 
                 if (isAdd)
