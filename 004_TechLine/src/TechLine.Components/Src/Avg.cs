@@ -352,7 +352,7 @@ namespace TechLine.Components
         /// </summary>
         private void drawPrcieLine()
         {
-            if (TC_Container == ContainerType.trend)
+            if (TC_Container == ContainerType.trend && list_avg.Count > 0)
             {
                 myPathFigure3.Segments.Clear();
                 double y = GetTechLineY(list_avg.Last(), UnitHeight);
