@@ -113,7 +113,7 @@ namespace TechLine.Components
                 double prevV = 0;
                 KData d = GetBarData(0);
                 if (d.Close > 0)
-                    prevV = (double)(d.Volume * 10000000000) / d.Close;
+                    prevV = ((double)d.Volume * 10000000000) / d.Close;
                 
                 
                 list_k.Add(prevV);
@@ -125,7 +125,7 @@ namespace TechLine.Components
                     
                     prevV *= (m_TAPI.Value - 1);
                     if (now.Close > 0)
-                        prevV += (double)(now.Volume * 10000000000) / now.Close;
+                        prevV += ((double)now.Volume * 10000000000) / now.Close;
                     
                     prevV /= m_TAPI.Value;
 
@@ -212,7 +212,7 @@ namespace TechLine.Components
 
             KData kd = GetBarData(lastIdx);
             if (kd.Close > 0)
-                prevV += (double)(kd.Volume * 10000000000) / kd.Close;
+                prevV += ((double)kd.Volume * 10000000000) / kd.Close;
             
             prevV /= m_TAPI.Value;
 
