@@ -275,6 +275,7 @@ namespace TechLine.Controller
             int count = 0;
             int max = 1000;
             int i;
+            long lTodayVol = 0;
             string[] spt = new string[] { "\r\n" };
 
             try
@@ -289,7 +290,6 @@ namespace TechLine.Controller
 
                     if (!string.IsNullOrEmpty(str))
                     {
-                        long lTodayVol = 0;
                         string[] sptArr = str.Split(spt, System.StringSplitOptions.None);
                         for (int j = 0; j < sptArr.Length; j++)
                         {
@@ -356,7 +356,7 @@ namespace TechLine.Controller
             if (oriList.Count > 0 && pData.utcDate < oriList.Last().utcDate) return false;
             if (pData.Close > TC_PriceMax_All) TC_PriceMax_All = pData.Close;
             if (pData.Close < TC_PriceMin_All) TC_PriceMin_All = pData.Close;
-            if (oriList.Count == 0 || oriList.Last().utcTime/ 100 < pData.utcTime / 100)
+            if (oriList.Count == 0 || oriList.Last().utcDate != pData.utcDate || oriList.Last().utcTime/ 100 < pData.utcTime / 100)
             {
                 oriList.Add(pData);
             }
