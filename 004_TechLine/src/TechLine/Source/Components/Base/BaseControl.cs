@@ -217,6 +217,8 @@ namespace TechLine.Components.Base
             //當螢幕大小改變時,要等畫面重新拉完再GetPoint,避免拉時當掉
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
             {
+                if (Tech_Canvas == null || TC_mainCtrl == null)
+                    return;
                 m_quoteData.WaitOne();
                 TC_DrawTech();
                 if (TC_drawCtrl != null)
@@ -721,6 +723,8 @@ namespace TechLine.Components.Base
         {
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
             {
+                if (Tech_Canvas == null || maxValueTag == null || TC_mainCtrl == null)
+                    return;
                 if (Tech_Canvas.Children.Contains(maxValueTag))
                     Tech_Canvas.Children.Remove(maxValueTag);
                 maxValueTag.text_value.Text = sval;
@@ -750,6 +754,8 @@ namespace TechLine.Components.Base
         {
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
             {
+                if (Tech_Canvas == null || minValueTag == null || TC_mainCtrl == null)
+                    return;
                 if (Tech_Canvas.Children.Contains(minValueTag))
                     Tech_Canvas.Children.Remove(minValueTag);
                 minValueTag.text_value.Text = sval;
