@@ -529,11 +529,20 @@ namespace TechLine.Controller
             drawline.TC_parent.Tech_Canvas.Children.Remove(drawline.drawPath);
             if (drawList.Count > 0)
             {
-                mapDrawLine.Clear();
-                drawList.Clear();
-                lineList.Clear();
-                mylineList.Clear();
+                RemoveLineAt(mylineList.IndexOf(drawline));
             }
+        }
+        private void RemoveLineAt(int idx)
+        {
+            if (idx < 0) return;
+            drawList[idx].Tech_Canvas.Children.Remove(lineList[idx]);
+            if (mapDrawLine.ContainsKey(drawList[idx])) mapDrawLine[drawList[idx]].Remove(idx);
+            foreach (var idxList in mapDrawLine.Values)
+                for (int j = 0; j < idxList.Count; j++)
+                    if (idxList[j] > idx) idxList[j]--;
+            drawList.RemoveAt(idx);
+            lineList.RemoveAt(idx);
+            mylineList.RemoveAt(idx);
         }
         public void TC_AddOrdermLine(linePath drawline)
         {
@@ -666,21 +675,10 @@ namespace TechLine.Controller
         {
             if (remotepathlist.Count != 0)
             {
+                if (remotepath != null && !remotepathlist.Contains(remotepath)) remotepathlist.Add(remotepath);
                 foreach (System.Windows.Shapes.Path p in remotepathlist)
                 {
-                    for (int i = 0; i < lineList.Count; i++)
-                    { if (lineList[i].Equals(p)) { lineList.RemoveAt(i); } }
-                    for (int i = 0; i < mylineList.Count; i++)
-                    { if (mylineList[i].drawPath.Equals(p)) { mylineList.RemoveAt(i); } }
-                    for (int i = 0; i < drawList.Count; i++)
-                    {
-                        if (drawList[i].Tech_Canvas.Children.Contains(p) && mapDrawLine.ContainsKey(drawList[i]))
-                        {
-                            mapDrawLine[drawList[i]].RemoveAt(mapDrawLine[drawList[i]].Count - 1);
-                            drawList[i].Tech_Canvas.Children.Remove(p);
-                            drawList.RemoveAt(i);
-                        }
-                    }
+                    RemoveLineAt(lineList.IndexOf(p));
                 }
                 remotepathlist.Clear();
                 remotepath = null;
@@ -689,19 +687,7 @@ namespace TechLine.Controller
             {
                 if (remotepath != null)
                 {
-                    for (int i = 0; i < lineList.Count; i++)
-                    { if (lineList[i].Equals(remotepath)) { lineList.RemoveAt(i); } }
-                    for (int i = 0; i < mylineList.Count; i++)
-                    { if (mylineList[i].drawPath.Equals(remotepath)) { mylineList.RemoveAt(i); } }
-                    for (int i = 0; i < drawList.Count; i++)
-                    {
-                        if (drawList[i].Tech_Canvas.Children.Contains(remotepath) && mapDrawLine.ContainsKey(drawList[i]))
-                        {
-                            mapDrawLine[drawList[i]].RemoveAt(mapDrawLine[drawList[i]].Count - 1);
-                            drawList[i].Tech_Canvas.Children.Remove(remotepath);
-                            drawList.RemoveAt(i);
-                        }
-                    }
+                    RemoveLineAt(lineList.IndexOf(remotepath));
                 }
                 remotepath = null;
             }
