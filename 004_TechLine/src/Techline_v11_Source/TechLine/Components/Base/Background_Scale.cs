@@ -161,8 +161,8 @@ namespace TechLine.Components.Base
             //when max = min
             if (max == min)
             {
-                max += max / 4;
-                min -= min / 4;
+                max += Math.Abs(max) / 4;
+                min -= Math.Abs(min) / 4;
                 this.mainCtrl.TC_SetScaleMax(this.TC_row, max);
                 this.mainCtrl.TC_SetScaleMin(this.TC_row, min);
 
