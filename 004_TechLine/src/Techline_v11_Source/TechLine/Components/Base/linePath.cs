@@ -172,7 +172,7 @@ namespace TechLine.Components.Base
         {
             Point point1 = new Point();
             Point point2 = new Point();
-            int idx = 0;
+            int idx = -1;
             if (Allidx != mainCtrl.TC_DataList_All.Count())
             {
                 m_stIndex = 0;
@@ -404,7 +404,7 @@ namespace TechLine.Components.Base
             m_max = m_parent.TC_scaleMax;
             m_min = m_parent.TC_scaleMin;
 
-            int idx = 0;
+            int idx = -1;
             if (Allidx != mainCtrl.TC_DataList_All.Count())
             {
                 m_stIndex = 0;
