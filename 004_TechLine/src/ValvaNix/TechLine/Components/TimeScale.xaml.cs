@@ -99,7 +99,7 @@ namespace TechLine.Components
                 {
                     string[] hourMin = mainCtrl.TC_DataList_All.Last().Time.Split(':');
                     DateTime dt = new DateTime(2013, 9, 5, int.Parse(hourMin[0]), int.Parse(hourMin[1]), 0);
-                    DateTime newTime = dt.AddMinutes(calc);
+                    DateTime newTime = dt.AddMinutes(mainCtrl.TC_TimeType == 4 ? calc * mainCtrl.TC_MinuteType : calc);
 
                     tb.Text = String.Format("{0:HH:mm}", newTime);
                 }
