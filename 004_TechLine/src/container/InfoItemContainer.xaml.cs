@@ -59,6 +59,7 @@ namespace TechLine.Container
             MouseLeave -= new MouseEventHandler(TechLineLabel_MouseLeave);
             btn_close.Click -= new RoutedEventHandler(btn_close_Click);
             MouseLeftButtonUp -= new MouseButtonEventHandler(Setting_Click);
+            m_Popup.Closed -= new EventHandler(m_Popup_Closed);
             container = null;
             m_techline = null;
         }
