@@ -228,7 +228,7 @@ namespace TechLine.Components
 
         public override void TC_SetRealTimeData(bool isAdd = false)
         {
-            if (this.TotalBarCount < 1)
+            if (this.TotalBarCount < 2)
                 return;
 
             int idx = this.TotalBarCount - 1;
@@ -239,13 +239,16 @@ namespace TechLine.Components
 
             KData curBar = this.GetBarData(idx);
             KData prevBar = this.GetBarData(idx - 1);
-            KData toSubCur = this.GetBarData(idx - m_BR.Value);
-            KData toSubPrev = this.GetBarData(idx - m_BR.Value -1);
+            KData toSubCur = this.GetBarData(Math.Max(idx - m_BR.Value, 0));
+            KData toSubPrev = this.GetBarData(Math.Max(idx - m_BR.Value - 1, 0));
             
             if (isAdd)
             {
-                SH = this.list_sm.Last().high;
-                SL = this.list_sm.Last().low;
+                if (this.list_sm.Count > 0)
+                {
+                    SH = this.list_sm.Last().high;
+                    SL = this.list_sm.Last().low;
+                }
                 if (idx <= m_BR.Value)
                 {
                     SH = SH + curBar.High - prevBar.Close;
