@@ -117,11 +117,11 @@ namespace KeyTraderControls
 			
 			if(display != "")
 			{
-				result = this.dataList.First(T => T.Display == display);
+				result = this.dataList.FirstOrDefault(T => T.Display == display);
 			}
 			else if(value != "")
 			{
-				result = this.dataList.First(T => T.Value == value);
+				result = this.dataList.FirstOrDefault(T => T.Value == value);
 			}
 			
 			return result;
