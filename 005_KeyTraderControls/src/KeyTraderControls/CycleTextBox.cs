@@ -181,6 +181,7 @@ namespace KeyTraderControls
 			set
 			{
 				this.SetValue(CycleTextBox.MaxValueProperty, value);
+				this._MaxValue = value;
 			}
 		}
 		
@@ -193,6 +194,7 @@ namespace KeyTraderControls
 			set
 			{
 				this.SetValue(CycleTextBox.MinValueProperty, value);
+				this._MinValue = value;
 			}
 		}
 		
@@ -243,8 +245,11 @@ namespace KeyTraderControls
 				CycleTextBox target = d as CycleTextBox;
 				if(target != null)
 				{
-					target.TextContent.Text = e.NewValue as string;
-					target.TextContent.CaretIndex = target.TextContent.Text.Length;
+					if(target.TextContent.Text != (e.NewValue as string))
+					{
+						target.TextContent.Text = e.NewValue as string;
+						target.TextContent.CaretIndex = target.TextContent.Text.Length;
+					}
 				}
 			}
 		}
