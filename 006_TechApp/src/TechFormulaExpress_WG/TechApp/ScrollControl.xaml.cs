@@ -121,7 +121,9 @@ namespace TechApp
 
         void btn_minus_Click(object sender, RoutedEventArgs e)
         {
-            int views = int.Parse(text_view.Text) - 10;
+            int views;
+            if (!int.TryParse(text_view.Text, out views)) views = m_views;
+            views -= 10;
             if (views <= 10)
             {
                 views = 10;
@@ -131,7 +133,9 @@ namespace TechApp
 
         void btn_plus_Click(object sender, RoutedEventArgs e)
         {
-            int views = int.Parse(text_view.Text) + 10;
+            int views;
+            if (!int.TryParse(text_view.Text, out views)) views = m_views;
+            views += 10;
             if (views <= 10)
             {
                 views = 10;
@@ -299,13 +303,14 @@ namespace TechApp
 
         private void changeScrollView()
         {
+            MultiMainControl keyCtrl = mainControl;
             while (true)
             {
                 int idx = 0;
                 do
                 {
-                    idx = mainControl.TC_KeyRL.Take();
-                } while (mainControl.TC_KeyRL.Count > 0);
+                    idx = keyCtrl.TC_KeyRL.Take();
+                } while (keyCtrl.TC_KeyRL.Count > 0);
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Send, new ThreadStart(delegate
                 {
                     switch (idx)
