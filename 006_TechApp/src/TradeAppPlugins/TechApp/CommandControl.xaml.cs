@@ -209,6 +209,11 @@ namespace TechApp
                             mainControl.TC_setOprate(2, 1, 1, "");//設定釘子
                             mainControl.TC_GetKData2(m_symbolB, mainControl.TC_GetSymbolName(m_symbolB));
                         }
+                        else
+                        {
+                            //劃面換商品
+                            mainControl.TC_GetKData(m_symbol, mainControl.TC_start_date_k, mainControl.TC_defaultViews, m_type, 0, m_minute_interval, mainControl.TC_day_count_minK);
+                        }
                     }
                     else
                     {
