@@ -1232,6 +1232,7 @@ namespace Order
                     }
                 }
 
+                Dictionary<ClosedPositionData, long[]> dict_priceSum = new Dictionary<ClosedPositionData, long[]>();
                 foreach (ClosedPositionData i in Common.closedPositionDatas)
                 {
                     ClosedPositionData i1 = null;
@@ -1288,29 +1289,22 @@ namespace Order
 
                         long l_OpenPrice1 = Util.ConvertToTrade(i.Symbol, i.OpenPrice);
                         long l_ClosePrice1 = Util.ConvertToTrade(i.Symbol, i.ClosePrice);
+                        if (!dict_priceSum.ContainsKey(i1))
+                        {
+                            dict_priceSum[i1] = new long[4];
+                        }
+                        long[] priceSum = dict_priceSum[i1];
                         if (l_OpenPrice1 > 0)
                         {
-                            long l_OpenPrice2 = Util.ConvertToTrade(i1.Symbol, i1.OpenPrice);
-                            if (l_OpenPrice2 > 0)
-                            {
-                                i1.OpenPrice = Util.ConvertToDisplay(i1.Symbol, (l_OpenPrice1 + l_OpenPrice2) / 2);
-                            }
-                            else
-                            {
-                                i1.OpenPrice = Util.ConvertToDisplay(i1.Symbol, l_OpenPrice1);
-                            }
+                            priceSum[0] += l_OpenPrice1;
+                            priceSum[1]++;
+                            i1.OpenPrice = Util.ConvertToDisplay(i1.Symbol, priceSum[0] / priceSum[1]);
                         }
                         if (l_ClosePrice1 > 0)
                         {
-                            long l_ClosePrice2 = Util.ConvertToTrade(i1.Symbol, i1.ClosePrice);
-                            if (l_ClosePrice2 > 0)
-                            {
-                                i1.ClosePrice = Util.ConvertToDisplay(i1.Symbol, (l_ClosePrice1 + l_ClosePrice2) / 2);
-                            }
-                            else
-                            {
-                                i1.ClosePrice = Util.ConvertToDisplay(i1.Symbol, l_ClosePrice1);
-                            }
+                            priceSum[2] += l_ClosePrice1;
+                            priceSum[3]++;
+                            i1.ClosePrice = Util.ConvertToDisplay(i1.Symbol, priceSum[2] / priceSum[3]);
                         }
 
                         int ColorCloseProfitByDate = 0;
