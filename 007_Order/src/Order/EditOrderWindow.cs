@@ -99,7 +99,7 @@ namespace Order
             try
             {
                 if (ToggleButtons.TradeAPI == null)
-                    return 0;
+                    return -1;
                 NOPReplaceOrder nop = new NOPReplaceOrder();
                 nop.ReportID = reportID;
                 nop.ReplaceExecType = status;
@@ -113,7 +113,7 @@ namespace Order
             catch (Exception ex)
             {
                 Func.SystemLogger(LogStatus.ERROR, null, ex.Message + Environment.NewLine + ex.StackTrace);
-                return 0;
+                return -1;
             }
         }
     }
