@@ -664,9 +664,6 @@ namespace Order
             {
                 try
                 {
-                    if (view.Filter != null)
-                        return;
-
                     view.Filter = delegate(object item)
                     {
                         ReportData row = item as ReportData;
