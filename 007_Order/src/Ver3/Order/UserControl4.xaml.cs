@@ -815,7 +815,7 @@ namespace Order
         {
             try
             {
-                string s_matrix = ToggleButtons.TradeAPI.GetOrderTypeMatrix(pdata.BrokerID, pdata.Account, pdata.Symbol, 0).ToUpper();
+                string s_matrix = ToggleButtons.TradeAPI != null ? ToggleButtons.TradeAPI.GetOrderTypeMatrix(pdata.BrokerID, pdata.Account, pdata.Symbol, 0).ToUpper() : "MARKET";
                 s_matrix = s_matrix.ToUpper();//先強勢轉大寫
 
                 int price_type_tmp = price_type;
