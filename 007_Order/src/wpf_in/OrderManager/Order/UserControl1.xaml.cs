@@ -260,10 +260,10 @@ namespace Order
         private void ReloadTimeOut(object state)
         {
             //re-load time out, no response.
-            if (reloadTimer != null)
+            Timer timer = Interlocked.Exchange(ref reloadTimer, null);
+            if (timer != null)
             {
-                reloadTimer.Dispose();
-                reloadTimer = null;
+                timer.Dispose();
             }
             ShowQueryFaileMessageWindow(7);
         }
