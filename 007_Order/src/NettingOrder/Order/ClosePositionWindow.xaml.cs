@@ -85,7 +85,7 @@ namespace Order
         {
             try
             {
-                string matrix = TradeAPI.GetOrderTypeMatrix(pdata.BrokerID, pdata.Account, pdata.Symbol, 0).ToUpper();
+                string matrix = TradeAPI != null ? TradeAPI.GetOrderTypeMatrix(pdata.BrokerID, pdata.Account, pdata.Symbol, 0).ToUpper() : "MARKET";
                 matrix = matrix.ToUpper();
 
                 int tick = 0;

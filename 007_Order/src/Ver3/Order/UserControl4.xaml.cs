@@ -734,10 +734,10 @@ namespace Order
 
         private void ReloadTimeOut(object state)
         {
-            if (reloadTimer != null)
+            System.Threading.Timer timer = Interlocked.Exchange(ref reloadTimer, null);
+            if (timer != null)
             {
-                reloadTimer.Dispose();
-                reloadTimer = null;
+                timer.Dispose();
             }
             ShowQueryFaileMessageWindow((int)DialogWindow.MessageType.MSG_TYPE_8_RELOAD_POSITION_FAIL_TIMEOUT);
         }
