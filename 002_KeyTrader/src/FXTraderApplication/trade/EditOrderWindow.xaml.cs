@@ -147,7 +147,7 @@ namespace KeyTrader.Trade
         {
             if (e.Key == Key.Return)
             {
-                DialogResult = true;
+                DialogResult = !ButtonCancel.IsKeyboardFocused;
                 this.Close();
             }
             else if (e.Key == Key.Escape)

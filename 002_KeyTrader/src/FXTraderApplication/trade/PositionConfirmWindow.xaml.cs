@@ -78,6 +78,7 @@ namespace KeyTrader.Trade
         private void radio1_GotFocus(object sender, RoutedEventArgs e)
         {
             radio1.IsChecked = true;
+            price_type = 0;
         }
 
         private void radio2_Click(object sender, RoutedEventArgs e)
@@ -105,6 +106,7 @@ namespace KeyTrader.Trade
         private void radio3_GotFocus(object sender, RoutedEventArgs e)
         {
             radio3.IsChecked = true;
+            price_type = 2;
         }
 
         private void btn_cancel_Click(object sender, RoutedEventArgs e)

@@ -104,7 +104,7 @@ namespace KeyTrader.Trade
             }
             else if (e.Key == Key.Enter)
             {
-                this.DialogResult = true;                
+                this.DialogResult = !btn_cancel.IsKeyboardFocused;
             }
         }
         private void btn_cancel_Click(object sender, RoutedEventArgs e)
