@@ -197,7 +197,7 @@ namespace TechLine.Components {
             }            
             int lastIdx = TotalBarCount - 1;
             KData todayBar = GetBarData(lastIdx);
-            KData beforeBar = GetBarData(lastIdx - m_CR.Value);
+            KData beforeBar = GetBarData(Math.Max(lastIdx - m_CR.Value, 0));
             double now_hi = 0;
             double now_lo = 0;
             double tip = (todayBar.High + todayBar.Low + (todayBar.Close * 2)) / 4;

@@ -238,7 +238,7 @@ namespace TechLine.Components
             double high = 0, low = 0;
 
             KData rawdata = this.GetLastBarData(0);
-            KData rawdata_pre = this.GetBarData(total - this.m_AR.Value);
+            KData rawdata_pre = this.GetBarData(Math.Max(total - this.m_AR.Value, 0));
 
             if (isAdd) //若為新的一筆
             {

@@ -168,7 +168,7 @@ namespace TechLine.Components
 
             TechLine.Controller.KData currenBarData = GetBarData(index);
             TechLine.Controller.KData prevBarData = GetBarData(0);
-            TechLine.Controller.KData mPrevBarData = GetBarData(index - this.m_MTM.Value);
+            TechLine.Controller.KData mPrevBarData = GetBarData(Math.Max(index - this.m_MTM.Value, 0));
 
             double value = 0;
 

@@ -253,7 +253,7 @@ namespace TechLine.Components
 
         public override void TC_SetRealTimeData(bool isAdd = false)
         {
-            if (TotalBarCount < 1) { return; }
+            if (TotalBarCount < 2) { return; }
 
             int index = TotalBarCount - 1;
 

@@ -296,7 +296,7 @@ namespace TechLine.Components
 
         public override void TC_SetRealTimeData(bool isAdd = false)
         {
-            if (TotalBarCount < 1)
+            if (TotalBarCount < 2)
             {
                 return;
             }

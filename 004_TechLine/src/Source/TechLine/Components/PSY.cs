@@ -227,7 +227,7 @@ namespace TechLine.Components
 
         public override void TC_SetRealTimeData(bool isAdd = false)
         {
-            if (TotalBarCount < 1)
+            if (TotalBarCount < 2)
                 return;
 
             int lastIndex = TotalBarCount - 1;
