@@ -46,7 +46,16 @@ namespace TechOrder2 {
         public int TC_Quantity { get; set; }
 
         public UserControl TC_OrderItem { get; set; }
-        public Dictionary<string, TCTradeWrapperAPILib.RPTExecutionReport> getReportMap { get { return reportMap; } }
+        public Dictionary<string, TCTradeWrapperAPILib.RPTExecutionReport> getReportMap {
+            get {
+                m_reportMutex.WaitOne();
+                try {
+                    return new Dictionary<string, TCTradeWrapperAPILib.RPTExecutionReport>(reportMap);
+                } finally {
+                    m_reportMutex.ReleaseMutex();
+                }
+            }
+        }
         public List<string> TC_getAccountList { get { return AccountList; } }
         #endregion
 
@@ -225,7 +234,9 @@ namespace TechOrder2 {
                     }
                     m_ExReportMutex.ReleaseMutex();
                 } else if (ret == -1) {//欲移轉或是清除的reporter
+                    m_reportMutex.WaitOne();
                     if (reportMap.ContainsKey(rid)) reportMap.Remove(rid);
+                    m_reportMutex.ReleaseMutex();
                 }
             } catch (Exception err) {
                 if (exLocked) m_ExReportMutex.ReleaseMutex();
