@@ -96,13 +96,14 @@ namespace TechTrader
         }
         private void changeScrollView()
         {
+            MultiMainControl keyCtrl = this.m_mainCtrl;
             while (true)
             {
                 int idx = 0;
                 do
                 {
-                    idx = this.m_mainCtrl.TC_KeyRL.Take();
-                } while (this.m_mainCtrl.TC_KeyRL.Count > 0);
+                    idx = keyCtrl.TC_KeyRL.Take();
+                } while (keyCtrl.TC_KeyRL.Count > 0);
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Send, (ThreadStart)delegate()
                 {
                     try

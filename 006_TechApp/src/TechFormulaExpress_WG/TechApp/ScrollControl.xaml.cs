@@ -342,7 +342,9 @@ namespace TechApp
                             drawTech();
                             break;
                         default:
-                            int iV = int.Parse(text_view.Text) + idx;
+                            int iV;
+                            if (!int.TryParse(text_view.Text, out iV)) iV = m_views;
+                            iV += idx;
                             if (iV <= 10)
                             {
                                 iV = 10;
