@@ -33,7 +33,7 @@ namespace TechLine.Components
         }
 
         private int m_oldtype;
-        private static BaseProperty<int> m_ktype = new BaseProperty<int>(-1);
+        private BaseProperty<int> m_ktype = new BaseProperty<int>(-1);
         private int m_Voltype = 0;
         private int m_count = 0;
         private InfoItem infoItem2 = new InfoItem();

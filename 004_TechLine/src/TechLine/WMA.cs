@@ -290,6 +290,10 @@ namespace TechLine.Components
             //設定值域
             if (TotalBarCount < avg_day.Value)
             {
+                if (isAdd)
+                {
+                    list_avg.Add(-1);
+                }
                 return;
             }
 

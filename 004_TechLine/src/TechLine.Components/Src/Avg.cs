@@ -378,7 +378,11 @@ namespace TechLine.Components
         public override void TC_SetRealTimeData(bool isAdd = false)
         {
             if (this.TotalBarCount < this.avg_day.Value)
+            {
+                if (isAdd)
+                    this.list_avg.Add(-1);
                 return;
+            }
 
             long value = 0;
             for (int i = 0; i < avg_day.Value && i < TotalBarCount; i++)

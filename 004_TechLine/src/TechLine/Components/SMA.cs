@@ -193,7 +193,11 @@ namespace TechLine.Components
         public override void TC_SetRealTimeData(bool isAdd = false)
         {
             if (TotalBarCount < avg_day.Value)
+            {
+                if (isAdd)
+                    list_avg.Add(-1);
                 return;
+            }
 
             long sum = 0;
             for (int i = 0; i < avg_day.Value && i < TotalBarCount; i++)

@@ -316,7 +316,8 @@ namespace TechLine.Components.Base
                 itemInfo.SetBinding(Label.ForegroundProperty, myBinding);
                 
                 itemInfo.FontSize = 11;
-                itemInfo.Width = Scale_Canvas.ActualWidth - 5;
+                if (Scale_Canvas.ActualWidth > 5)
+                    itemInfo.Width = Scale_Canvas.ActualWidth - 5;
                 itemInfo.MinHeight = 25;
                 itemInfo.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
                 if (mainCtrl.TC_isLeftScalse)
