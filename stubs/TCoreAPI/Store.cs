@@ -147,7 +147,7 @@ namespace TCoreAPI
 			var last = day[day.Count - 1];
 			var prev = Rows(symbol, true).Where(x => L(x[0]) < L(last[0])).LastOrDefault();
 			var p = symbol.Split('.');
-			QuoteDataBase q = ins.SecurityType == 3 ? new QuoteDataOption() : ins.SecurityType == 2 ? (QuoteDataBase)new QuoteDataFuture() : new QuoteDataStock();
+			QuoteDataBase q = ins.SecurityType == TCQuoteAPIEx.SECURITY_TYPE_OPTIONS ? new QuoteDataOption() : ins.SecurityType == TCQuoteAPIEx.SECURITY_TYPE_FUTURES ? (QuoteDataBase)new QuoteDataFuture() : new QuoteDataStock();
 			q.Symbol = symbol; q.Exchange = ins.Exchange; q.Security = p.Length > 3 ? p[3] : symbol; q.SecurityType = ins.SecurityType;
 			q.TradeDate = (int)L(last[0]); q.FilledTime = (int)L(last[1]);
 			q.TradingPrice = L(last[6]); q.TradeQuantity = (int)L(last[2]); q.TradeVolume = day.Sum(x => L(x[2]));

@@ -56,26 +56,26 @@ namespace TCTradeWrapperAPILib
 			var l = Items(type, acc ?? "");
 			if (index < 0 || index >= l.Count) return NoReport;
 			Store.Fill(data, l[index]);
-			return 1;
+			return OK;
 		}
 		public int QueryAccountData(int type, string brokerID, string account)
 		{
 			if (Items(1, account).Count == 0) return NoAccount;
 			post.Post(() => Push(type, brokerID + "-" + account));
-			return 1;
+			return OK;
 		}
 
 		public int GetReportData(int type, string reportID, object data)
 		{
 			lock (orders)
 			{
-				if (data is RPTReports l) { l.IDs = orders.Select(o => o.ReportID).ToList(); return 1; }
+				if (data is RPTReports l) { l.IDs = orders.Select(o => o.ReportID).ToList(); return OK; }
 				var f = fills.FirstOrDefault(o => o.ReportID == reportID);
-				if (f != null && data is RptFilledOrder fd) { Store.Copy(f, fd); return 1; }
+				if (f != null && data is RptFilledOrder fd) { Store.Copy(f, fd); return OK; }
 				var r = orders.FirstOrDefault(o => o.ReportID == reportID);
 				if (r == null || !(data is RPTExecutionReport d)) return NoReport;
 				Store.Copy(r, d);
-				return 1;
+				return OK;
 			}
 		}
 		public string GetOrderTypeMatrix(string brokerID, string account, string symbol, int type) => Store.Find(symbol)?.OrderTypes ?? "";
