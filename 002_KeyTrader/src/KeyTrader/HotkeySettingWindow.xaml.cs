@@ -194,13 +194,13 @@ namespace KeyTrader
                 if (section != null)
                 {
                     //혹시라도 중복된 단축키를 찾는단계
-                    HotkeyObject dupSection = section.HotkeyList.FirstOrDefault(t => t.Hotkey == newKey && t.ModifierKey == modifier);
-                    if (dupSection != null)
+                    HotkeyObject dupHotkey = section.HotkeyList.FirstOrDefault(t => t.Hotkey == newKey && t.ModifierKey == modifier);
+                    if (dupHotkey != null)
                     {
-                        dupSection.Hotkey = data.Hotkey;
-                        dupSection.ModifierKey = data.ModifierKey;
+                        dupHotkey.Hotkey = data.Hotkey;
+                        dupHotkey.ModifierKey = data.ModifierKey;
 
-                        MainControl.OnHotkeyUpdate(dupSection);
+                        MainControl.OnHotkeyUpdate(dupHotkey);
                     }
 
                     string keyDescription = MainControl.keyConverter.ConvertToString(newKey);

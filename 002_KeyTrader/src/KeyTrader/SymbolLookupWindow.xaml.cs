@@ -188,7 +188,7 @@ namespace KeyTrader
                     {
                         dataList.Clear();
                         ListResult.Visibility = Visibility.Visible;
-                        for (int i = 0; i < (int)strList.Count && i < listResultCount; i++)
+                        for (int i = 0; i < strList.Count && i < listResultCount; i++)
                         {
                             var parts = strList[i].Split(',');
                             if (parts.Length > 1)

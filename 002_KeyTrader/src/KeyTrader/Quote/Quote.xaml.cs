@@ -2304,8 +2304,7 @@ namespace KeyTrader.Quote
         #region Popup TechWindow
         public void ShowTechWindow(string symbol)
         {
-            string strValue = "A00007?" + symbol + "&D&1";
-            Func.SendMessage(this, I4Framework.Define.MessageType.Data, strValue, "I4_ExecApp");
+            Func.SendMessage(this, I4Framework.Define.MessageType.Data, "A00007?" + symbol + "&D&1", "I4_ExecApp");
         }
         #endregion
 

@@ -586,9 +586,9 @@ namespace KeyTrader.Trade
                                     tmpData.Deposit = (Deposit == long.MinValue) ? "" : ((decimal)Deposit / 1000000).ToString("N");
                                     tmpData.Withdraw = (Withdraw == long.MinValue) ? "" : ((decimal)Withdraw / 1000000).ToString("N");
                                     tmpData.EndingBalance = (EndingBalance == long.MinValue) ? "" : ((decimal)EndingBalance / 1000000).ToString("N");
-                                    tmpData.GrossPL = (GrossPL == (decimal)long.MinValue) ? "" : ((decimal)GrossPL / 1000000).ToString("N");
+                                    tmpData.GrossPL = (GrossPL == (decimal)long.MinValue) ? "" : (GrossPL / 1000000).ToString("N");
                                     tmpData.GrossOptionPL = (GrossOptionPL == long.MinValue) ? "" : ((decimal)GrossOptionPL / 1000000).ToString("N");
-                                    tmpData.OpenTradeEquity = (OpenTradeEquity == (decimal)long.MinValue) ? "" : ((decimal)OpenTradeEquity / 1000000).ToString("N");
+                                    tmpData.OpenTradeEquity = (OpenTradeEquity == (decimal)long.MinValue) ? "" : (OpenTradeEquity / 1000000).ToString("N");
                                     tmpData.Commission = (Commission == long.MinValue) ? "" : ((decimal)Commission / 1000000).ToString("N");
                                     tmpData.CurrMargin = (CurrMargin == long.MinValue) ? "" : ((decimal)CurrMargin / 1000000).ToString("N");
                                     tmpData.FrozenMargin = (FrozenMargin == long.MinValue) ? "" : ((decimal)FrozenMargin / 1000000).ToString("N");
@@ -1614,8 +1614,7 @@ namespace KeyTrader.Trade
                         p.ColorAsk = colorAsk;
 
                         // 成交顏色
-                        int colorTrade = Common.getColorType((int)TCoreAPI.Types.COLORTYPE.TRADE, TradingPrice, ReferencePrice, UpperLimitPrice, LowerLimitPrice);
-                        p.ColorTrade = colorTrade;
+                        p.ColorTrade = Common.getColorType((int)TCoreAPI.Types.COLORTYPE.TRADE, TradingPrice, ReferencePrice, UpperLimitPrice, LowerLimitPrice);
 
                         //結算價顏色
                         int colorSettlementPrice = 0;
@@ -1659,8 +1658,7 @@ namespace KeyTrader.Trade
                         p.ColorLower = (int)TCoreAPI.Types.COLORTYPE.LOWER;
 
                         long AvgPrice = p.AvgPriceValue;
-                        int colorAvgPrice = Common.getColorType((int)TCoreAPI.Types.COLORTYPE.TRADE, AvgPrice, ReferencePrice, UpperLimitPrice, LowerLimitPrice);
-                        p.ColorAvgPrice = colorAvgPrice;
+                        p.ColorAvgPrice = Common.getColorType((int)TCoreAPI.Types.COLORTYPE.TRADE, AvgPrice, ReferencePrice, UpperLimitPrice, LowerLimitPrice);
 
                         p.CallPut = CallPut;
                         p.BidVolume = BidVolume;
@@ -1696,8 +1694,7 @@ namespace KeyTrader.Trade
                         }
                         p.FutureChangePercent = strChange;
 
-                        int color = Common.getColorType((int)TCoreAPI.Types.COLORTYPE.TRADE, TradingPrice, ReferencePrice, UpperLimitPrice, LowerLimitPrice);
-                        p.ColorFuture = color;
+                        p.ColorFuture = Common.getColorType((int)TCoreAPI.Types.COLORTYPE.TRADE, TradingPrice, ReferencePrice, UpperLimitPrice, LowerLimitPrice);
                     }
                 }
                 catch (Exception e)

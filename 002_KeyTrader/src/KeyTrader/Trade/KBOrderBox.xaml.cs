@@ -936,7 +936,7 @@ namespace KeyTrader.Trade
             }
             try
             {
-                // Geting CycleBuoy Selected item
+                // Geting CycleBox Selected item
                 CycleBoxData boxBuySell = CycleBoxBuySell.SelectedItem;
                 if (boxBuySell == null)
                 {
@@ -2214,20 +2214,16 @@ namespace KeyTrader.Trade
                 switch (data.HotkeyID)
                 {
                     case "Order.HighLimit":
-                        var dataList0 = dataList[0];
-                        dataList0.Title = MainControl.hotkeySetting.Activate ? string.Format("{0}({1})", Func.GetResource("KeyTrader.OrderBox.k03").ToString(), data.KeyDisplay) : Func.GetResource("KeyTrader.OrderBox.k03").ToString();
+                        dataList[0].Title = MainControl.hotkeySetting.Activate ? string.Format("{0}({1})", Func.GetResource("KeyTrader.OrderBox.k03").ToString(), data.KeyDisplay) : Func.GetResource("KeyTrader.OrderBox.k03").ToString();
                         break;
                     case "Order.Sell":
-                        var dataList1 = dataList[1];
-                        dataList1.Title = MainControl.hotkeySetting.Activate ? string.Format("{0}({1})", Func.GetResource("KeyTrader.OrderBox.k02").ToString(), data.KeyDisplay) : Func.GetResource("KeyTrader.OrderBox.k02").ToString();
+                        dataList[1].Title = MainControl.hotkeySetting.Activate ? string.Format("{0}({1})", Func.GetResource("KeyTrader.OrderBox.k02").ToString(), data.KeyDisplay) : Func.GetResource("KeyTrader.OrderBox.k02").ToString();
                         break;
                     case "Order.Buy":
-                        var dataList2 = dataList[2];
-                        dataList2.Title = MainControl.hotkeySetting.Activate ? string.Format("{0}({1})", Func.GetResource("KeyTrader.OrderBox.k01").ToString(), data.KeyDisplay) : Func.GetResource("KeyTrader.OrderBox.k01").ToString();
+                        dataList[2].Title = MainControl.hotkeySetting.Activate ? string.Format("{0}({1})", Func.GetResource("KeyTrader.OrderBox.k01").ToString(), data.KeyDisplay) : Func.GetResource("KeyTrader.OrderBox.k01").ToString();
                         break;
                     case "Order.LowLimit":
-                        var dataList3 = dataList[3];
-                        dataList3.Title = MainControl.hotkeySetting.Activate ? string.Format("{0}({1})", Func.GetResource("KeyTrader.OrderBox.k04").ToString(), data.KeyDisplay) : Func.GetResource("KeyTrader.OrderBox.k04").ToString();
+                        dataList[3].Title = MainControl.hotkeySetting.Activate ? string.Format("{0}({1})", Func.GetResource("KeyTrader.OrderBox.k04").ToString(), data.KeyDisplay) : Func.GetResource("KeyTrader.OrderBox.k04").ToString();
                         break;
                     case "Order.ClosePosition":
                         this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(() =>

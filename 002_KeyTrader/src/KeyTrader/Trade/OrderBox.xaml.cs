@@ -787,9 +787,9 @@ namespace KeyTrader.Trade
                         this.PlaceFutureOptionOrder(positionEffect, orderType, timeInForce);
                         if (bPopupOrderBox)
                         {
-                            Window popientParentWindow = this.Parent as Window;
-                            if(popientParentWindow!=null)
-                                popientParentWindow.Hide();                            
+                            Window popupParentWindow = this.Parent as Window;
+                            if(popupParentWindow!=null)
+                                popupParentWindow.Hide();                            
                         }
                         else
                         {
@@ -1077,8 +1077,7 @@ namespace KeyTrader.Trade
                     long lTickPrice = TCoreAPI.Util.ConvertToTrade(orderData.Symbol, textBox.Text);
                     long lPriceInterval = (long)(m_priceInterval * 10000000000);
                     lTickPrice += (diff * lPriceInterval);
-                    string strTickPriceDisp = TCoreAPI.Util.ConvertToDisplay(orderData.Symbol, lTickPrice);
-                    textBox.Text = strTickPriceDisp;
+                    textBox.Text = TCoreAPI.Util.ConvertToDisplay(orderData.Symbol, lTickPrice);
                 }
                 catch (Exception ex)
                 {
@@ -1109,8 +1108,7 @@ namespace KeyTrader.Trade
         void Text_Contract_Populating(object sender, PopulatingEventArgs e)
         {
 
-            string strLookupValue = this.Text_Contract.Text;
-            DoSymbolLookup(strLookupValue);
+            DoSymbolLookup(this.Text_Contract.Text);
         }
 
         private void DoSymbolLookup(string symbol)

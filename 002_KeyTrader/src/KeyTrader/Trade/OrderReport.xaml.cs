@@ -141,8 +141,7 @@ namespace KeyTrader.Trade
                                                 {
                                                     return;
                                                 }
-                                                string reportID = m.ReportID;
-                                                CancelReport(reportID);
+                                                CancelReport(m.ReportID);
                                             }
                                         }
                                         break;
@@ -398,8 +397,7 @@ namespace KeyTrader.Trade
                 {
                     return;
                 }
-                string reportID = btn.Tag.ToString();
-                CancelReport(reportID);
+                CancelReport(btn.Tag.ToString());
             }
         }
         private void btn_allcancel_Click(object sender, RoutedEventArgs e)
@@ -417,8 +415,7 @@ namespace KeyTrader.Trade
                         {
                             if (tItem.BtnEnable)
                             {
-                                string reportID = tItem.ReportID;
-                                CancelReport(reportID);
+                                CancelReport(tItem.ReportID);
                             }
                         }
                     }

@@ -40,8 +40,7 @@ namespace KeyTrader.Trade
             this.KeyUp += new KeyEventHandler(Position_KeyUp);
             this.PreviewKeyDown += new KeyEventHandler(Position_PreviewKeyDown);
 
-            string path = Prop.AppDictionariesRPath;
-            image_loading.GifSource = "pack://siteoforigin:,,,/" + path + "Images/loading.gif";
+            image_loading.GifSource = "pack://siteoforigin:,,,/" + Prop.AppDictionariesRPath + "Images/loading.gif";
 
             RadioBtn0.Checked += RadioBtn_Checked;
             RadioBtn1.Checked += RadioBtn_Checked;
@@ -159,14 +158,12 @@ namespace KeyTrader.Trade
                         }));
                         break;
                     case "Position.CloseOrderBuy":
-                        DataGridColumn col_4 = myDataGrid.Columns[4];
-                        col_4.Header = MainControl.hotkeySetting.Activate ?
+                        myDataGrid.Columns[4].Header = MainControl.hotkeySetting.Activate ?
                              string.Format("{0}({1})", Func.GetResource("KeyTrader.PositionReport.k06", "Buy").ToString(), data.KeyDisplay) :
                              Func.GetResource("KeyTrader.PositionReport.k06", "Buy").ToString();
                         break;
                     case "Position.CloseOrderSell":
-                        DataGridColumn col_5 = myDataGrid.Columns[5];
-                        col_5.Header = MainControl.hotkeySetting.Activate ?
+                        myDataGrid.Columns[5].Header = MainControl.hotkeySetting.Activate ?
                              string.Format("{0}({1})", Func.GetResource("KeyTrader.PositionReport.k07", "Sell").ToString(), data.KeyDisplay) :
                              Func.GetResource("KeyTrader.PositionReport.k07", "Sell").ToString();
                         break;
@@ -400,7 +397,7 @@ namespace KeyTrader.Trade
             st.Symbol = pdata.Symbol;
             st.BrokerID = broker;
             st.Account = account;
-            st.OrderQty = Convert.ToInt32(qty);
+            st.OrderQty = qty;
             st.Strategy = "KeyTrader CloseOrder";
 
             st.UserKey1 = Member.MemberID;
@@ -469,7 +466,7 @@ namespace KeyTrader.Trade
             st.Symbol = pdata.Symbol;
             st.BrokerID = broker;
             st.Account = account;
-            st.OrderQty = Convert.ToInt32(qty);
+            st.OrderQty = qty;
             st.Strategy = "KeyTrader CloseOrder";
 
             st.UserKey1 = Member.MemberID;
@@ -539,7 +536,7 @@ namespace KeyTrader.Trade
             st.Symbol = pdata.Symbol;
             st.BrokerID = broker;
             st.Account = account;
-            st.OrderQty = Convert.ToInt32(qty);
+            st.OrderQty = qty;
             st.Strategy = "KeyTrader CloseOrder";
 
             st.UserKey1 = Member.MemberID;
@@ -859,28 +856,28 @@ namespace KeyTrader.Trade
         {
             try
             {
-                List<int> Str1 = new List<int>();
-                List<int> Str2 = new List<int>();
+                List<int> colVisible = new List<int>();
+                List<int> colIndex = new List<int>();
 
                 foreach (var item in myDataGrid.Columns)
                 {
                     if (item is DataGridTextColumn)
                     {
                         DataGridTextColumn item2 = (DataGridTextColumn)item;
-                        Str1.Add(item2.Visibility == Visibility.Visible ? 1 : 0);
-                        Str2.Add(item2.DisplayIndex);
+                        colVisible.Add(item2.Visibility == Visibility.Visible ? 1 : 0);
+                        colIndex.Add(item2.DisplayIndex);
                     }
                     else if (item is DataGridTemplateColumn)
                     {
                         DataGridTemplateColumn item2 = (DataGridTemplateColumn)item;
-                        Str1.Add(item2.Visibility == Visibility.Visible ? 1 : 0);
-                        Str2.Add(item2.DisplayIndex);
+                        colVisible.Add(item2.Visibility == Visibility.Visible ? 1 : 0);
+                        colIndex.Add(item2.DisplayIndex);
                     }
                 }
 
                 string tag = string.IsNullOrEmpty(this.Tag as String) ? string.Empty : "." + this.Tag.ToString();
-                Func.SetAppCommonProperty("KeyTrader.Position.ColumnVisible" + tag, string.Join(",", Str1));
-                Func.SetAppCommonProperty("KeyTrader.Position.ColumnIndex" + tag, string.Join(",", Str2));
+                Func.SetAppCommonProperty("KeyTrader.Position.ColumnVisible" + tag, string.Join(",", colVisible));
+                Func.SetAppCommonProperty("KeyTrader.Position.ColumnIndex" + tag, string.Join(",", colIndex));
             }
             catch (Exception ex)
             {
