@@ -115,13 +115,12 @@ namespace TechOrder2
 
         public void OnFrameworkMessageEx(object sender, I4Framework.Define.MessageType MsgType, object MsgData, object Group)
         {
-            string text = Group as string;
+            string groupName = Group as string;
             try
             {
-                if (text == this.m_parent.mainControl.TC_OrderMsg)
+                if (groupName == this.m_parent.mainControl.TC_OrderMsg)
                 {
-                    string text2 = MsgData.ToString();
-                    if (text2.StartsWith("SetPosition") && m_symbol != "")
+                    if (MsgData.ToString().StartsWith("SetPosition") && m_symbol != "")
                     {
                         this.SetPosition();
                     }
@@ -863,13 +862,13 @@ namespace TechOrder2
                         string sid = jObject["BuySell"].ToString();
                         if (this.StrikeItemMap.ContainsKey(sid))
                         {
-                            int num = report.CumQty;
+                            int cumQty = report.CumQty;
                             if (jObject["COND"] != null)
                             {
                                 string cond = jObject["COND"].ToString();
                                 if (cond.IndexOf("Profit") == 0)
                                 {
-                                    StrikeItemMap[sid].m_ProfitQTY += num;
+                                    StrikeItemMap[sid].m_ProfitQTY += cumQty;
                                     if (report.ExecType == 13 || report.ExecType == 0)
                                     {
                                         creatOrderBSItem(report, techline, sid, 2, getBSPrice(cond));
@@ -877,7 +876,7 @@ namespace TechOrder2
                                 }
                                 else if (cond.IndexOf("StopLoss") == 0)
                                 {
-                                    StrikeItemMap[sid].m_StopLossQTY += num;
+                                    StrikeItemMap[sid].m_StopLossQTY += cumQty;
                                     if (report.ExecType == 13 || report.ExecType == 0)
                                     {
                                         creatOrderBSItem(report, techline, sid, 3, getBSPrice(cond));
@@ -886,7 +885,7 @@ namespace TechOrder2
                             }
                             if (report.ExecType > 2 && report.ExecType < 8)
                             {
-                                StrikeItemMap[sid].m_buysellQTY += num;
+                                StrikeItemMap[sid].m_buysellQTY += cumQty;
                                 StrikeItemMap[sid].updateValue();
                                 creatBuySellItem(report, techline, sid);
                             }
@@ -1070,24 +1069,24 @@ namespace TechOrder2
                                     i_start = i;
                                 }
                                 i_end = i;
-                                double num = 0;
+                                double price = 0;
                                 if (orderitem.m_ExecType < 8 && orderitem.m_ExecType > 2)
                                 {
-                                    num = orderitem.m_StrikePrice / 1E10;
+                                    price = orderitem.m_StrikePrice / 1E10;
                                 }
                                 else
                                 {
-                                    num = double.Parse(orderitem.m_price);
+                                    price = double.Parse(orderitem.m_price);
                                 }
-                                if (num != 0)
+                                if (price != 0)
                                 {
-                                    if (TC_viewMax < num)
+                                    if (TC_viewMax < price)
                                     {
-                                        TC_viewMax = num;
+                                        TC_viewMax = price;
                                     }
-                                    if (TC_viewMin > num && num > 0.0)
+                                    if (TC_viewMin > price && price > 0.0)
                                     {
-                                        TC_viewMin = num;
+                                        TC_viewMin = price;
                                     }
                                 }
                             }
@@ -1273,8 +1272,8 @@ namespace TechOrder2
             return;
           if (m_NowPrice > 0)
           {
-              double dd = (double)(m_position.iBuyPosition * (m_NowPrice - m_position.buyPrice) / 1E10
-                          + m_position.iSellPosition * (m_position.sellPrice - m_NowPrice) / 1E10);
+              double dd = m_position.iBuyPosition * (m_NowPrice - m_position.buyPrice) / 1E10
+                          + m_position.iSellPosition * (m_position.sellPrice - m_NowPrice) / 1E10;
               double size = this.mainControl.TC_GetContractValue;
               if(size != 0)
                 dd*=size;

@@ -110,13 +110,13 @@ namespace TechOrder2 {
 
             m_unicode = FunctionClass.getUniCode();
 
-            List<string> aaa = TC_LoadLineList();
-            for (int i = 0; i < aaa.Count; i++) {
-                var astr = aaa[i].Split(',');
+            List<string> lineList = TC_LoadLineList();
+            for (int i = 0; i < lineList.Count; i++) {
+                var astr = lineList[i].Split(',');
                 if (astr.Length == 5) {
                     int itype = int.Parse(astr[0]);
-                    mapOrdLineClass.Add(itype, aaa[i]);
-                    ordParamlist.Add( aaa[i]);
+                    mapOrdLineClass.Add(itype, lineList[i]);
+                    ordParamlist.Add( lineList[i]);
                 }
             }
         }
@@ -141,8 +141,7 @@ namespace TechOrder2 {
                         TC_Account = "";//帳號重新設定
                         Func.SystemLogger(Define.LogStatus.SYS, this, "TradeAPI_OnAccountUpdate-Start");
                         foreach (TCTradeWrapperAPILib.ADIAccount v in accountMap.Values) {
-                            string sText = string.Format("{0},{1},{2},{3}", v.Account, v.AccountName, v.Status, v.BrokerID); 
-                            AccountList.Add(sText);
+                            AccountList.Add(string.Format("{0},{1},{2},{3}", v.Account, v.AccountName, v.Status, v.BrokerID));
                         }
                         Func.SendMessage(this, Define.MessageType.ORD, "AccountUpdate", mainControl.TC_OrderMsg);
                         break;
@@ -261,9 +260,8 @@ namespace TechOrder2 {
                     string reportID = reports.GetReportID(i);
                     string rid = reportID.Split('-')[0];
                     TCTradeWrapperAPILib.RPTExecutionReport report = new TCTradeWrapperAPILib.RPTExecutionReport();
-                    string msg = $"OnReportReset:ID=[{rid}] ";
-                    Func.SystemLogger(Define.LogStatus.SYS, this, msg);
-                    int ret = (int)TradeAPI.GetReportData(0, reportID, report);
+                    Func.SystemLogger(Define.LogStatus.SYS, this, $"OnReportReset:ID=[{rid}] ");
+                    int ret = TradeAPI.GetReportData(0, reportID, report);
                     if (ret == 1 && report.ExecType != 10 && report.ExecType != (int)TCTradeWrapperAPILib.LocalDef.enumExecType.execCancel) {
                         reportMap[rid] = report;
                     }
@@ -281,8 +279,7 @@ namespace TechOrder2 {
             Func.SystemLogger(Define.LogStatus.SYS, this, $"TradeAPI_OnReportReset-End");
         }
         public void TC_addOrderContainer(object obj) {
-            OrderContainer oc = obj as OrderContainer;
-            ContainerList.Add(oc);
+            ContainerList.Add(obj as OrderContainer);
         }
         public void TC_removeOrderContainer(object obj) {
             OrderContainer oc = obj as OrderContainer;
@@ -310,8 +307,7 @@ namespace TechOrder2 {
             while (i > 90) {
                 i -= 26;
             }
-            string ss = Char.ConvertFromUtf32(i);
-            return ss;
+            return Char.ConvertFromUtf32(i);
         }
 
         #region ***非直接對TradeAPI下單-直接透過TradeAPI下單Async會讓TradeAPI有不同Thread於執行, 讓下單有不可預期的資料錯誤***
@@ -970,7 +966,7 @@ namespace TechOrder2 {
                     Func.SystemLogger(Define.LogStatus.ERR, this, err.StackTrace);
                 }
                 if (price >= bi.m_tech.TC_ScaleInterface.TC_Min && price <= bi.m_tech.TC_ScaleInterface.TC_Max) {
-                    double dScaleH = ((TechLine.Components.Base.BaseControl)bi.mainControl.TC_GetTechContainer(0).foundation).m_dh; ;//2012-09-07-getScale Height
+                    double dScaleH = bi.mainControl.TC_GetTechContainer(0).foundation.m_dh; ;//2012-09-07-getScale Height
                     obar_point.Y = bi.m_tech.Tech_Canvas.ActualHeight -dScaleH * (price - bi.m_tech.TC_ScaleInterface.TC_Min);
                 } else {
                     bi.m_tech.IsReDrawChart();
@@ -1015,8 +1011,7 @@ namespace TechOrder2 {
         private int getTotalMins(string stime) {
             string[] stime_array = stime.Split(':');
             if (stime_array.Length != 2) return 0;
-            int ntime = int.Parse(stime_array[0]) * 60 + int.Parse(stime_array[1]);
-            return ntime;
+            return int.Parse(stime_array[0]) * 60 + int.Parse(stime_array[1]);
         }
         #endregion
 

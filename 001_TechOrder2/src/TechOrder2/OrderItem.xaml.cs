@@ -149,8 +149,7 @@ namespace TechOrder2
             {
                 m_price = m_oriPrice;
                 startPoint.Y = m_oriY + 8;
-                TextBlock ttext = priceItem.getValueTxt();
-                ttext.Text = m_price;
+                priceItem.getValueTxt().Text = m_price;
                 Canvas.SetTop(this, m_oriY);
                 Canvas.SetTop(priceItem, (m_oriY + 1));
             }
@@ -168,10 +167,8 @@ namespace TechOrder2
          
         public void changePrice(double price)
         {                         
-            double _price = price / 1e10;
-            m_price = _price.ToString();
-            TextBlock ttext = priceItem.getValueTxt();
-            ttext.Text = m_price; 
+            m_price = (price / 1e10).ToString();
+            priceItem.getValueTxt().Text = m_price; 
         }
          
         public override void removeItem()

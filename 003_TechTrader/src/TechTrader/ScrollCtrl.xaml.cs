@@ -211,16 +211,16 @@ namespace TechTrader
                         {
                             return;
                         }
-                        int incre = m_mainCtrl.TC_DataList_All.Count;
-                        if (incre > m_views)
+                        int total = m_mainCtrl.TC_DataList_All.Count;
+                        if (total > m_views)
                         {
-                            this.scrollbar.Maximum = incre - m_views;
+                            this.scrollbar.Maximum = total - m_views;
                             this.scrollbar.ViewportSize = this.m_views;
                         }
                         else
                         {
                             this.scrollbar.Maximum = 0;
-                            this.scrollbar.ViewportSize = incre;
+                            this.scrollbar.ViewportSize = total;
                         }
                         if (m_views < this.scrollbar.Maximum / 40)
                         {

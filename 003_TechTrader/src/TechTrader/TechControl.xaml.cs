@@ -421,10 +421,8 @@ namespace TechTrader
             if (m_type == 0)
                 smtype = "D";
 
-            string strS = string.Format("#1&{0}&{1}&{2}&{3}&{4}&{5}&5&{6}&{7}",
+            return string.Format("#1&{0}&{1}&{2}&{3}&{4}&{5}&5&{6}&{7}",
                   m_numA, m_symbol, m_oprate, m_numB, m_symbol2, s_decimal, smtype, m_minute_interval);
- 
-            return strS;
         }
 
 
@@ -448,7 +446,7 @@ namespace TechTrader
                             mainControl.Name = customFileName;
                             mainControl.m_Name = mainControl.Name;
                             mainControl.TC_customFileName = m_Fileindex.ToString() + customFileName;
-                            mainControl.TC_ContainerType = 2;
+                            mainControl.TC_ContainerType = TechLine.Components.ContainerType.trend;
                             mainControl.TC_isNormalType = true;
 
                             if (m_rowcnt > 0)

@@ -875,8 +875,7 @@ namespace TechTrader
                     {
                         if (techlist[m_tabIdx].m_type == 4)
                         {
-                            int index = minsList.IndexOf(techlist[m_tabIdx].m_minute_interval);
-                            cboMinsType.SelectedIndex = index;
+                            cboMinsType.SelectedIndex = minsList.IndexOf(techlist[m_tabIdx].m_minute_interval);
                         }
                         else
                         {
@@ -1111,8 +1110,7 @@ namespace TechTrader
             m_newChar.isOK = false;
             m_newChar.m_dlgType = 0;
             m_newChar.Title = Func.GetResource("TechTrader.k10").ToString();
-            var mybitimage = Func.GetBitmapImage(m_window, "new2.png");
-            m_newChar.Icon = mybitimage;
+            m_newChar.Icon = Func.GetBitmapImage(m_window, "new2.png");
             m_newChar.ShowDialog();
             if (m_newChar.isOK)
             {
@@ -1174,8 +1172,7 @@ namespace TechTrader
             //宣告傳遞類型為編輯商品 
             m_newChar.m_dlgType = 1;
             m_newChar.Title = Func.GetResource("TechTrader.k27").ToString();
-            var mybitimage = Func.GetBitmapImage(m_window, "edit2.png");
-            m_newChar.Icon = mybitimage;
+            m_newChar.Icon = Func.GetBitmapImage(m_window, "edit2.png");
             m_newChar.u_exchange = techlist[TechTab.SelectedIndex].m_exchange;
 
 
@@ -1245,8 +1242,7 @@ namespace TechTrader
             FloderDialogControl folderDialog = new FloderDialogControl();
             folderDialog.Title = Func.GetResource("TechTrader.k29", "0").ToString();
             folderDialog.Owner = mainWindow;
-            var mybitimage = Func.GetBitmapImage(m_window, "save2.png");
-            folderDialog.Icon = mybitimage;
+            folderDialog.Icon = Func.GetBitmapImage(m_window, "save2.png");
             folderDialog.ShowDialog();
             if (folderDialog.IsOk)
             {
@@ -1310,8 +1306,7 @@ namespace TechTrader
             folderDialog.Title = Func.GetResource("TechTrader.k28", "0").ToString();
             folderDialog.ShowNewFolder = false;
             folderDialog.Owner = mainWindow;
-            var mybitimage = Func.GetBitmapImage(m_window, "open2.png");
-            folderDialog.Icon = mybitimage;
+            folderDialog.Icon = Func.GetBitmapImage(m_window, "open2.png");
             folderDialog.ShowDialog();
             if (folderDialog.IsOk)
             {
@@ -1389,8 +1384,7 @@ namespace TechTrader
                 m_window.Deactivated += UserControl1_Deactivated;
                 m_window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             }
-            var mybitimage = Func.GetBitmapImage(m_window, "setting.png");
-            m_window.Icon = mybitimage;
+            m_window.Icon = Func.GetBitmapImage(m_window, "setting.png");
             m_window.Title = Func.GetResource("TechTrader.k12").ToString();
             m_window.changeContent(m_setting);
             m_window.ShowDialog();
@@ -1483,8 +1477,7 @@ namespace TechTrader
                     cboMinsType.SelectedIndex = -1;
                     if(techlist[TechTab.SelectedIndex].m_type == 4)
                     {
-                        int index = minsList.IndexOf(techlist[TechTab.SelectedIndex].m_minute_interval);
-                        cboMinsType.SelectedIndex = index;
+                        cboMinsType.SelectedIndex = minsList.IndexOf(techlist[TechTab.SelectedIndex].m_minute_interval);
                     }
                     else
                     {
@@ -2129,8 +2122,7 @@ namespace TechTrader
                 var drawlist = mainControl.TC_LoadLineList();
                 for (int i = 0; i < drawlist.Count; i++)
                 {
-                    var tmpl = drawlist[i];
-                    var content = tmpl.Split(';');
+                    var content = drawlist[i].Split(';');
                     if (content.Length == 4)
                     {
                         AddDrawButton(content);

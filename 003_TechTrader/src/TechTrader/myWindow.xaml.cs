@@ -36,10 +36,10 @@ namespace TechTrader
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            Button minBtn = this.Template.FindName("I4F_MainWindowClose", this) as Button;
-            if (minBtn != null)
+            Button closeBtn = this.Template.FindName("I4F_MainWindowClose", this) as Button;
+            if (closeBtn != null)
             {
-                minBtn.Click += new RoutedEventHandler(btn_Exit_Click);
+                closeBtn.Click += new RoutedEventHandler(btn_Exit_Click);
             }
             Border bor_title = this.Template.FindName("PART_TITLEBAR", this) as Border;
             if (bor_title != null)

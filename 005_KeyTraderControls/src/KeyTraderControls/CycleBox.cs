@@ -202,8 +202,7 @@ namespace KeyTraderControls
 		{
 			// RaiseSelectionChangedEvent call from SelectedIndex, SelectedValue, SelectedItem
 			
-			RoutedEventArgs selectionChangedEventArgs = new RoutedEventArgs(CycleBox.SelectionChangedEvent);
-			this.RaiseEvent(selectionChangedEventArgs);
+			this.RaiseEvent(new RoutedEventArgs(CycleBox.SelectionChangedEvent));
 		}
 		
 		#endregion Event
