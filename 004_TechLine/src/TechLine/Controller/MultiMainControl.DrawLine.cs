@@ -776,8 +776,8 @@ namespace TechLine.Controller
             }
             if (ttH == null)
                 return;
-            BaseScale herf = this.TC_GetMainScale();
-            if (herf == null)
+            BaseScale scale = this.TC_GetMainScale();
+            if (scale == null)
                 return;
             if (KDataList.Count > 0 && ShowIdx > 0 && ShowIdx <= KDataList.Count)
             {
@@ -786,7 +786,7 @@ namespace TechLine.Controller
                 {
                     TC_KeyRL.Add(1);
                 }
-                ttH.Y = herf.GetOnlyYcoordinate(this.TC_DataList_All[ShowIdx].Close / 1e10) + TC_ShiftHeader;
+                ttH.Y = scale.GetOnlyYcoordinate(this.TC_DataList_All[ShowIdx].Close / 1e10) + TC_ShiftHeader;
                 mouseMoveCollection.Add(ShowIdx);
                 int wantLength = s_decimal.Length - s_decimal.IndexOf(".") - 1;
                 if (wantLength < s_decimal.Length - 2)
@@ -794,7 +794,7 @@ namespace TechLine.Controller
                     wantLength = 1;
                 }
                 String value = Math.Round(this.TC_DataList_All[ShowIdx].Close / 1e10, wantLength, MidpointRounding.AwayFromZero).ToString();
-                herf.DrawInfo(ttH.Y - TC_ShiftHeader, ref value);
+                scale.DrawInfo(ttH.Y - TC_ShiftHeader, ref value);
                 TC_ShowTimeInfo(ShowIdx);
             }
             else
@@ -814,8 +814,8 @@ namespace TechLine.Controller
             if (ttH == null)
                 return;
 
-            BaseScale herf = this.TC_GetMainScale();
-            if (herf == null)
+            BaseScale scale = this.TC_GetMainScale();
+            if (scale == null)
                 return;
 
             if ((ShowIdx < KDataList.Count - 1) && (ShowIdx > -1) && (KDataList.Count > 0))
@@ -825,7 +825,7 @@ namespace TechLine.Controller
                 {
                     TC_KeyRL.Add(-1);
                 }
-                ttH.Y = herf.GetOnlyYcoordinate(this.TC_DataList_All[ShowIdx].Close / 1e10) + TC_ShiftHeader;
+                ttH.Y = scale.GetOnlyYcoordinate(this.TC_DataList_All[ShowIdx].Close / 1e10) + TC_ShiftHeader;
                 mouseMoveCollection.Add(ShowIdx);
                 int wantLength = s_decimal.Length - s_decimal.IndexOf(".") - 1;
                 if (wantLength < s_decimal.Length - 2)
@@ -833,7 +833,7 @@ namespace TechLine.Controller
                     wantLength = 1;
                 }
                 String value = Math.Round(this.TC_DataList_All[ShowIdx].Close / 1e10, wantLength, MidpointRounding.AwayFromZero).ToString();
-                herf.DrawInfo(ttH.Y - TC_ShiftHeader, ref value);
+                scale.DrawInfo(ttH.Y - TC_ShiftHeader, ref value);
                 TC_ShowTimeInfo(ShowIdx);
             }
             else

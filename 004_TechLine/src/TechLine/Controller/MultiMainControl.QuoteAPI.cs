@@ -21,7 +21,7 @@ namespace TechLine.Controller
         /// <summary>
         /// 建立QuoteAPI並註冊事件
         /// </summary>
-        private void aa()
+        private void CreateQuoteAPI()
         {
             QuoteAPI = new TCQuoteAPIEx();
             QuoteAPI.OnCommandMsg += new _ITCQuoteAPIExEvents_OnCommandMsgEventHandler(QuoteAPI_OnCommandMsg);

@@ -711,7 +711,7 @@ namespace TechLine.Controller
 
             if (QuoteAPI == null)
             {
-                new System.Threading.Thread(aa).Start();
+                new System.Threading.Thread(CreateQuoteAPI).Start();
             }
             TC_defaultTechline = I4Framework.Func.GetAppCommonProperty("DefaultTechLine", "0:TechLine.Components.KBar:White,Red,Green").ToString();
             TC_TechLineRowCount = int.Parse(I4Framework.Func.GetAppProperty("TechLineRowCount", "1").ToString());
