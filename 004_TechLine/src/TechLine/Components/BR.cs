@@ -83,7 +83,7 @@ namespace TechLine.Components
 
         public override string TC_GetParameter()
         {
-            return string.Format("{0},{1},{2}", this.drawPathK.Stroke, this.m_BR.Value, (this.isShowPriceTag as BaseProperty<Boolean>).Number);
+            return string.Format("{0},{1},{2}", this.drawPathK.Stroke, this.m_BR.Value, this.isShowPriceTag.Number);
         }
 
         public override void TC_DrawTech()
@@ -360,8 +360,7 @@ namespace TechLine.Components
         #region info 浮水印資訊
         public override List<InfoItem> TC_GetInfoItemList()
         {
-            List<InfoItem> tempinfo = new List<InfoItem> { this.infoItem1 };
-            return tempinfo;
+            return new List<InfoItem> { this.infoItem1 };
         }
 
         public override void TC_ShowInfo(int idx)

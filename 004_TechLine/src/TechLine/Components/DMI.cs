@@ -17,9 +17,9 @@ namespace TechLine.Components
         private InfoItem infoItem2 = new InfoItem();
         private InfoItem infoItem3 = new InfoItem();
 
-        private SolidColorBrush colorK = (System.Windows.Media.SolidColorBrush)Brushes.Red;
-        private SolidColorBrush colorD = (System.Windows.Media.SolidColorBrush)Brushes.Green;
-        private SolidColorBrush colorJ = (System.Windows.Media.SolidColorBrush)Brushes.White;
+        private SolidColorBrush colorK = Brushes.Red;
+        private SolidColorBrush colorD = Brushes.Green;
+        private SolidColorBrush colorJ = Brushes.White;
 
         private List<double> list_k = new List<double>();
         private List<double> list_d = new List<double>();

@@ -274,8 +274,7 @@ namespace TechLine.Components
                     list_avg1[lastIndex + 1] = (tmpema2 - tmpema1) / 1e10;
                     m_ema2[lastIndex + 1] = tmpema2;
                     m_ema1[lastIndex + 1] = tmpema1;
-                    double avg2last_tmp = list_avg2[lastIndex] + (list_avg1[lastIndex + 1] - list_avg2[lastIndex]) * 2 / (1 + avg_day3.Value);
-                    list_avg2[lastIndex + 1] = avg2last_tmp;
+                    list_avg2[lastIndex + 1] = list_avg2[lastIndex] + (list_avg1[lastIndex + 1] - list_avg2[lastIndex]) * 2 / (1 + avg_day3.Value);
                     list_avg3[lastIndex + 1] = list_avg1.Last() - list_avg2.Last();
                 }
             }

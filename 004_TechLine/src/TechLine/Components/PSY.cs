@@ -137,7 +137,7 @@ namespace TechLine.Components
                     if (nowBar.Close > prevBar.Close)
                         nUp++;
 
-                    list_k.Add(100 * (double)nUp / (double)(i + 1));
+                    list_k.Add(100 * nUp / (double)(i + 1));
                 }
 
                 for (int i = m_PSY.Value + 1; i < TotalBarCount; ++i)
@@ -153,7 +153,7 @@ namespace TechLine.Components
                     if (prevPeriod.Close > prevPeriod1.Close)
                         nUp--;
 
-                    list_k.Add(100 * (double)nUp / (double)m_PSY.Value);
+                    list_k.Add(100 * nUp / (double)m_PSY.Value);
                 }
 
                 KData last = GetBarData(TotalBarCount - 1);
@@ -249,12 +249,12 @@ namespace TechLine.Components
                         isUp = false;
                     }
 
-                    list_k.Add(100 * (double)nUp / (double)(lastIndex + 1));
+                    list_k.Add(100 * nUp / (double)(lastIndex + 1));
                 }
                 else
                 {
-                    KData prevPeriod = GetBarData(lastIndex - (int)m_PSY.Value);
-                    KData prevPeriod1 = GetBarData(lastIndex - (int)m_PSY.Value - 1);
+                    KData prevPeriod = GetBarData(lastIndex - m_PSY.Value);
+                    KData prevPeriod1 = GetBarData(lastIndex - m_PSY.Value - 1);
 
                     if (now.Close > prevOne.Close)
                     {
@@ -270,7 +270,7 @@ namespace TechLine.Components
                     if (prevPeriod.Close > prevPeriod1.Close)
                         nUp--;
 
-                    list_k.Add(100 * (double)nUp / (double)m_PSY.Value);
+                    list_k.Add(100 * nUp / (double)m_PSY.Value);
                 }
             }
             else
@@ -288,10 +288,10 @@ namespace TechLine.Components
                         nUp--;
                     }
 
-                    if (lastIndex <= (int)m_PSY.Value)
-                        list_k[list_k.Count - 1] = 100 * (double)nUp / (double)(lastIndex + 1);
+                    if (lastIndex <= m_PSY.Value)
+                        list_k[list_k.Count - 1] = 100 * nUp / (double)(lastIndex + 1);
                     else
-                        list_k[list_k.Count - 1] = 100 * (double)nUp / (double)m_PSY.Value;
+                        list_k[list_k.Count - 1] = 100 * nUp / (double)m_PSY.Value;
                 }
             }
             if (TC_viewMax < list_k.Last())

@@ -65,8 +65,7 @@ namespace TechLine.Components
         private void TimeScale_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             Size size = new Size(this.ActualWidth, this.ActualHeight);
-            RectangleGeometry r = new RectangleGeometry(new Rect(new System.Windows.Point(0, 0), size));
-            this.canvas.Clip = r;
+            this.canvas.Clip = new RectangleGeometry(new Rect(new System.Windows.Point(0, 0), size));
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace TechLine.Components
     {
         private InfoItem infoItem1 = new InfoItem();
         private bool isLastPrice;
-        private SolidColorBrush colorK = Brushes.White as SolidColorBrush;
+        private SolidColorBrush colorK = Brushes.White;
         private List<double> list_k = new List<double>();
         private Path drawPathK = new Path();
         private PathFigure kPathFigure = new PathFigure();

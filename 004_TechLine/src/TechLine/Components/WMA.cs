@@ -187,7 +187,7 @@ namespace TechLine.Components
                 }
             }
             #endregion
-            setDataLimit(list_avg, (int)ChartType);
+            setDataLimit(list_avg, ChartType);
         }
         private void DrawData()
         {

@@ -527,8 +527,7 @@ namespace TechLine.Controller
                 case TCQuoteAPIEx.DATA_TYPE_RTK:
                     return;
                 case TCQuoteAPIEx.DATA_TYPE_OPTION:
-                    qdOptionGreeks _gData = (qdOptionGreeks)QuoteData;
-                    ParseOptGreeksData(_gData);
+                    ParseOptGreeksData((qdOptionGreeks)QuoteData);
                     break;
                 default:
                     return;

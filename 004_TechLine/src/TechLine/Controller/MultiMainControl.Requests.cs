@@ -620,8 +620,7 @@ namespace TechLine.Controller
         /// </summary>
         public string TC_ValueFormat(long lval)
         {
-            string val = TCoreAPI.Util.ConvertToDisplay(m_symbol, lval);
-            return val;
+            return TCoreAPI.Util.ConvertToDisplay(m_symbol, lval);
         }
         /// <summary>
         /// 交易格式

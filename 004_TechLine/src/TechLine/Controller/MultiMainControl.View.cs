@@ -514,7 +514,7 @@ namespace TechLine.Controller
 
             System.Threading.Tasks.Parallel.ForEach(techList, p =>
             {
-                int irow = ((BaseControl)p).TC_row;
+                int irow = p.TC_row;
                 if (m_chgLimitList.Contains(irow) && !(p is Background))
                 {
                     p.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>

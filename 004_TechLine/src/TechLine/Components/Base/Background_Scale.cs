@@ -303,8 +303,8 @@ namespace TechLine.Components.Base
                 stepPrice = (decimal)m_maxmin / (decimal)(m_count - 1);
             }
 
-            m_height = (double)this.ActualHeight;
-            double unitHeight = (double)((m_height) / (double)(m_count - 1));
+            m_height = this.ActualHeight;
+            double unitHeight = m_height / (double)(m_count - 1);
 
             Binding myBinding = new Binding(GlobalSettingKey.ChartFontColor.ToString());
             myBinding.Source = mainCtrl.TC_GlobalSetDB;

@@ -80,7 +80,7 @@ namespace TechLine.Components.Base
 
         void BaseScale_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            m_height = (double)e.NewSize.Height;
+            m_height = e.NewSize.Height;
         }
 
         public void setCanvasBinding(Canvas cv)

@@ -13,11 +13,11 @@ namespace TechLine.Components.Base
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if (value == null)
-                return (int)0;
+                return 0;
             if (value is string)
                 return double.Parse(value.ToString().Trim(' ', '▲', '▼')) * ClassLibrary.Quote.QuoteStaticInfo.DecFormatMutiple;
 
-            return (int)0;
+            return 0;
         }
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

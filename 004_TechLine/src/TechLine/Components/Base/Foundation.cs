@@ -318,8 +318,7 @@ namespace TechLine.Components.Base
 			{
 				Size newsize = this.RenderSize;
 				newsize.Height += TC_mainCtrl.TC_ShiftHeader;
-				RectangleGeometry RG = new RectangleGeometry(new Rect(new Point(0, -TC_mainCtrl.TC_ShiftBottom), newsize));
-				Tech_Canvas.Clip = RG;
+				Tech_Canvas.Clip = new RectangleGeometry(new Rect(new Point(0, -TC_mainCtrl.TC_ShiftBottom), newsize));
 			}
 			TC_drawCtrl.TC_DrawLineControl = this;
 

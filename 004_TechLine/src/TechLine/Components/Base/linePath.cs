@@ -359,8 +359,7 @@ namespace TechLine.Components.Base
                     {
                         Children = { img }
                     };
-                    System.Windows.Input.Cursor cur = I4Framework.Utilities.CursorHelper.CreateCursor(grid, 0, 0, 96, 96);
-                    drawPath.Cursor = cur;
+                    drawPath.Cursor = I4Framework.Utilities.CursorHelper.CreateCursor(grid, 0, 0, 96, 96);
                 }
             }
         }
