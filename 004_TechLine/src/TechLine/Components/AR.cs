@@ -158,7 +158,7 @@ namespace TechLine.Components
                     this.list_sm.Add(d);
                 }
             }
-            this.setDataLimit(this.list_k, 2, false);
+            this.setDataLimit(this.list_k, CHART_TYPE.INDICATOR, false);
         }
 
         /// <summary>

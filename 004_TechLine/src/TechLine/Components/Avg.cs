@@ -130,7 +130,7 @@ namespace TechLine.Components
                 this.drawPath.StrokeThickness = this.line_thickness;
                 this.TC_ScaleInterface.SetPathColorBinding(this.drawPath);
                 this.triangle.Stroke = this.line_color;
-            if (ChartType == 1)
+            if (ChartType == CHART_TYPE.VOLUME)
             {
                 TC_scaleOldMin = 0;
                 DecimalCnt = 2;
@@ -194,7 +194,7 @@ namespace TechLine.Components
             {
                 this.TC_Period = "(" + this.avg_day.Value.ToString() + ")";
 
-                if (this.ChartType == 0)
+                if (this.ChartType == CHART_TYPE.PRICE)
                     this.infoItem2.text_title.Text = Func.GetResource("InfoItem.k07", "Avg Price").ToString() + TC_Period;
                 else
                     this.infoItem2.text_title.Text = Func.GetResource("InfoItem.k08", "Avg Volume").ToString() + TC_Period;
@@ -252,7 +252,7 @@ namespace TechLine.Components
                     double v = this.list_avg[i];
                     if (v >= 0)
                     {
-                        if (ChartType == 0 && MinPrice >= 0 || ChartType == 1 && MinVolume >= 0)
+                        if (ChartType == CHART_TYPE.PRICE && MinPrice >= 0 || ChartType == CHART_TYPE.VOLUME && MinVolume >= 0)
                         {
 
 
@@ -389,7 +389,7 @@ namespace TechLine.Components
             {
                 KData data = GetBarData(this.TotalBarCount - 1 - i);
                 long v;
-                if (ChartType == 0)
+                if (ChartType == CHART_TYPE.PRICE)
                     v = data.Close;
                 else
                     v = data.Volume;
@@ -409,13 +409,13 @@ namespace TechLine.Components
                     this.list_avg[this.list_avg.Count - 1] = ma;
             }
 
-            if (ChartType == 0)
+            if (ChartType == CHART_TYPE.PRICE)
                 ma /= 1e10;
 
             if (this.TC_viewMax < ma)
                 this.TC_viewMax = ma; //記錄資料的最大值,是在視窗內的
 
-            else if (this.ChartType != 1 && this.TC_viewMin > ma)
+            else if (this.ChartType != CHART_TYPE.VOLUME && this.TC_viewMin > ma)
                 this.TC_viewMin = ma;
 
             this.drawPrcieLine();

@@ -270,7 +270,7 @@ namespace TechLine.Components
                     TC_viewMax = valu;
                 else
                 {
-                    if (ChartType != 1 && TC_viewMin > valu)
+                    if (ChartType != CHART_TYPE.VOLUME && TC_viewMin > valu)
                         TC_viewMin = valu;
                 }
             }
@@ -306,7 +306,7 @@ namespace TechLine.Components
                 }
                 else
                 {
-                    if (ChartType != 1 && TC_viewMin > valu)
+                    if (ChartType != CHART_TYPE.VOLUME && TC_viewMin > valu)
                     {
                         TC_viewMin = valu;
                     }

@@ -158,7 +158,7 @@ namespace TechLine.Components
 
             }
             
-            this.setDataLimit(this.list_k, 2, false);
+            this.setDataLimit(this.list_k, CHART_TYPE.INDICATOR, false);
         }
 
         private void DrawData()

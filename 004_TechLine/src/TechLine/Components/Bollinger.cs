@@ -191,8 +191,8 @@ namespace TechLine.Components
             }
 
             setDataLimit(list_k);
-            setDataLimit(list_up, 0, true);
-            setDataLimit(list_dn, 0, true);
+            setDataLimit(list_up, CHART_TYPE.PRICE, true);
+            setDataLimit(list_dn, CHART_TYPE.PRICE, true);
         }        
         #endregion
 

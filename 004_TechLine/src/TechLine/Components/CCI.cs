@@ -155,7 +155,7 @@ namespace TechLine.Components
                     i++;
                 }
             }
-            this.setDataLimit(this.list_k, 2, false);
+            this.setDataLimit(this.list_k, CHART_TYPE.INDICATOR, false);
         }
 
         private void DrawData()

@@ -227,9 +227,9 @@ namespace TechLine.Components
                 }
  
             }
-            setDataLimit(list_k, 2, false);
-            setDataLimit(list_d, 2);
-            setDataLimit(list_j, 2);
+            setDataLimit(list_k, CHART_TYPE.INDICATOR, false);
+            setDataLimit(list_d, CHART_TYPE.INDICATOR);
+            setDataLimit(list_j, CHART_TYPE.INDICATOR);
         }
 
         private void DrawData()

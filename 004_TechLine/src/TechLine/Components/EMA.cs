@@ -94,7 +94,7 @@ namespace TechLine.Components
             drawPath.Stroke = line_color;
             triangle.Stroke = line_color;
             infoItem2.SetPathColorBinding( drawPath);
-            if (ChartType == 1)
+            if (ChartType == CHART_TYPE.VOLUME)
             {
                 DecimalCnt = 2;
             }
@@ -128,7 +128,7 @@ namespace TechLine.Components
             if (refreshData)
             {
                 this.TC_Period = "(" + m_EMA.Value + ")";
-                if (ChartType == 0)
+                if (ChartType == CHART_TYPE.PRICE)
                 {
                     infoItem2.text_title.Text = I4Framework.Func.GetResource("TechLine.EMA.k01", "Avg Price").ToString() + TC_Period;
                 }
@@ -250,7 +250,7 @@ namespace TechLine.Components
             {
                 KData cBar = GetLastBarData();
 
-                if (ChartType == 0)
+                if (ChartType == CHART_TYPE.PRICE)
                 {
                     lastVal = cBar.Close;
                 }
@@ -269,7 +269,7 @@ namespace TechLine.Components
                     theVal = ((lastVal) * 2 + ((list_avg[list_avg.Count - 2]) * (m_EMA.Value - 1))) / (m_EMA.Value + 1);
                     list_avg[list_avg.Count - 1] = theVal;
                 }
-                if (ChartType == 0)
+                if (ChartType == CHART_TYPE.PRICE)
                 {
                     theVal /= 10000000000;
                 }
@@ -280,7 +280,7 @@ namespace TechLine.Components
                 }
 
 
-                if (ChartType != 1 && TC_viewMin > theVal)
+                if (ChartType != CHART_TYPE.VOLUME && TC_viewMin > theVal)
                 {
                     TC_viewMin = theVal;
                 }

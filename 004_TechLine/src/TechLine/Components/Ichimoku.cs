@@ -262,10 +262,10 @@ namespace TechLine.Components
                     list_ssb.Add(ar);
                 }
             }
-            setDataLimit(list_k, 0, false);
-            setDataLimit(list_ts, 0, true, i_TS.Value);
-            setDataLimit(list_ks, 0, true, i_KS.Value);
-            setDataLimit(list_ssb, 0, true, i_SSB.Value + i_KS.Value);
+            setDataLimit(list_k, CHART_TYPE.PRICE, false);
+            setDataLimit(list_ts, CHART_TYPE.PRICE, true, i_TS.Value);
+            setDataLimit(list_ks, CHART_TYPE.PRICE, true, i_KS.Value);
+            setDataLimit(list_ssb, CHART_TYPE.PRICE, true, i_SSB.Value + i_KS.Value);
         }
 
         private void DrawData()

@@ -57,7 +57,7 @@ namespace TechLine.Components
 
         public KBar()
         {
-            ChartType = 0;
+            ChartType = CHART_TYPE.PRICE;
             infoItem2.text_title.Text = Func.GetResource("TechLine.KBar.Open", "O").ToString();//開盤價
             infoItem3.text_title.Text = Func.GetResource("TechLine.KBar.High", "H").ToString();//最高價
             infoItem4.text_title.Text = Func.GetResource("TechLine.KBar.Low", "L").ToString();//最低價
@@ -247,8 +247,8 @@ namespace TechLine.Components
             m_isShowTag = (Boolean)base.GetGlobalValue(GlobalSettingType.BooleanProperty, GlobalSettingKey.KbarLastPrice, "TRUE");
 
             VisibleLimitTag(m_showMinMax);
-            setTagColor(drawPathUp.Stroke, 0);
-            setTagColor(drawPathDn.Stroke, 1);
+            setTagColor(drawPathUp.Stroke, LimitType.MAX);
+            setTagColor(drawPathDn.Stroke, LimitType.MIN);
 
             Boolean bmax = false;
             Boolean bmin = false;
@@ -272,12 +272,12 @@ namespace TechLine.Components
                 drawKbar(realBarWidth, height_all, __open, __high, __low, __close, highY/*高低價y座標*/, BarWidth * dx);
                 if (m_showMinMax)
                 {
-                    if (bmax == false && __high / 10000000000.0 == TC_viewMax)
+                    if (bmax == false && __high / TEN_BILLION == TC_viewMax)
                     {
                         setMaxTag(TransValueFormat(__high), BarWidth * (dx + 0.5) - BarGap, highY);
                         bmax = true;
                     }
-                    if (bmin == false && __low / 10000000000.0 == TC_viewMin)
+                    if (bmin == false && __low / TEN_BILLION == TC_viewMin)
                     {
                         setMinTag(TransValueFormat(__low), BarWidth * (dx + 0.5) - BarGap, GetTechLineY(__low, unitY));
                         bmin = true;

@@ -211,11 +211,11 @@ namespace TechLine.Components
                 }
             }
             //資料上下限
-            setDataLimit(list_k, 2, false, 0);
-            setDataLimit(list_d, 2, true, 0);
+            setDataLimit(list_k, CHART_TYPE.INDICATOR, false, 0);
+            setDataLimit(list_d, CHART_TYPE.INDICATOR, true, 0);
             if (isShowJ)
             {
-                setDataLimit(list_j, 2, true, 0);
+                setDataLimit(list_j, CHART_TYPE.INDICATOR, true, 0);
             }
         }
 

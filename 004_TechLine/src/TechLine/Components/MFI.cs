@@ -181,7 +181,7 @@ namespace TechLine.Components
                         list_k.Add(MFI);
                     }
                 }
-            setDataLimit(list_k, 2, false, 0);
+            setDataLimit(list_k, CHART_TYPE.INDICATOR, false, 0);
         }
 
         #endregion

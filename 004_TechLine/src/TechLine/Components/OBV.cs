@@ -169,7 +169,7 @@ namespace TechLine.Components
 
             }
 
-            setDataLimit(this.list_k,2);  //將最大最小同步更新
+            setDataLimit(this.list_k,CHART_TYPE.INDICATOR);  //將最大最小同步更新
 
 
         }

@@ -167,7 +167,7 @@ namespace TechLine.Components
                     }
                 }
             }
-            setDataLimit(list_k, 2);
+            setDataLimit(list_k, CHART_TYPE.INDICATOR);
         }
 
         void DrawData()

@@ -169,7 +169,7 @@ namespace TechLine.Components
 
             }
 
-            setDataLimit(list_k, 2, false, 0);
+            setDataLimit(list_k, CHART_TYPE.INDICATOR, false, 0);
         }
 
         void DrawData()

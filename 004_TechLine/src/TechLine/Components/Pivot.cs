@@ -202,8 +202,8 @@ namespace TechLine.Components
                 }
             }
 
-            setDataLimit(list_k, 0, false, 0);
-            setDataLimit(list_dn, 0, true, 0);
+            setDataLimit(list_k, CHART_TYPE.PRICE, false, 0);
+            setDataLimit(list_dn, CHART_TYPE.PRICE, true, 0);
         }
 
         void DrawData()

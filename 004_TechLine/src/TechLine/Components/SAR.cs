@@ -211,7 +211,7 @@ namespace TechLine.Components
                 }
             }
 
-            setDataLimit(list_k, 0);
+            setDataLimit(list_k, CHART_TYPE.PRICE);
         }
 
         private void DrawData()

@@ -147,7 +147,7 @@ namespace TechLine.Components {
             }
             
             setDataLimit(list_k);
-            setDataLimit(list_dn, 0, true);            
+            setDataLimit(list_dn, CHART_TYPE.PRICE, true);            
         }
 
         private void DrawData()

@@ -126,7 +126,7 @@ namespace TechLine.Components {
                     list_sm.Add(temp);
                 }
             }
-            setDataLimit(list_k, 2);
+            setDataLimit(list_k, CHART_TYPE.INDICATOR);
         }
 
         private void DrawData()

@@ -176,7 +176,7 @@ namespace TechLine.Components
                 }
             }
 
-            setDataLimit(list_k, 2);
+            setDataLimit(list_k, CHART_TYPE.INDICATOR);
         }
         /// <summary>
         /// draw the VR in the graph.

@@ -178,8 +178,8 @@ namespace TechLine.Components.Base
 
         InfoItem dateInfo = new InfoItem();
         InfoItem timeInfo = new InfoItem();
-        LimitItem maxValueTag = new LimitItem(0);
-        LimitItem minValueTag = new LimitItem(1);
+        LimitItem maxValueTag = new LimitItem(LimitType.MAX);
+        LimitItem minValueTag = new LimitItem(LimitType.MIN);
         #endregion
 
         #region 方法
@@ -197,8 +197,8 @@ namespace TechLine.Components.Base
             setCanvasBinding(Tech_Canvas);
             this.Children.Add(Tech_Canvas);          
             TC_Period = "";
-            TC_Container = 0;
-            ChartType = 0;
+            TC_Container = ContainerType.kline;
+            ChartType = CHART_TYPE.PRICE;
             this.SizeChanged += new SizeChangedEventHandler(BaseControl_SizeChanged);
         }
         void BaseControl_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -462,7 +462,7 @@ namespace TechLine.Components.Base
         /// <returns></returns>
         public double GetTechLineY(double value, double dh)
         {
-            if (ChartType == 0)
+            if (ChartType == CHART_TYPE.PRICE)
                 return (TC_scaleMax - value / ClassLibrary.Quote.QuoteStaticInfo.DecFormatMutiple) * dh;
             else
                 return (TC_scaleMax - value) * dh;
@@ -656,18 +656,18 @@ namespace TechLine.Components.Base
         /// </summary>
         /// <param name="datalist"></param>
         /// <param name="itype"></param>
-        public void setDataLimit(List<double> datalist, int itype=0,bool isMulti=false, int iperiod=0)
+        public void setDataLimit(List<double> datalist, int itype=CHART_TYPE.PRICE,bool isMulti=false, int iperiod=0)
         {
             if (datalist == null || datalist.Count == 0)
                 return;
             double max = double.MinValue;
             double min = double.MaxValue;
-            if (itype == 1)
+            if (itype == CHART_TYPE.VOLUME)
                 min = 0;
             m_quoteData.WaitOne();
             if (isMulti)
             {
-                if (itype == 0)
+                if (itype == CHART_TYPE.PRICE)
                 {
                     max = TC_viewMax * ClassLibrary.Quote.QuoteStaticInfo.DecFormatMutiple;
                     min = TC_viewMin * ClassLibrary.Quote.QuoteStaticInfo.DecFormatMutiple;
@@ -683,7 +683,7 @@ namespace TechLine.Components.Base
             {
                 if (i < 0)
                     continue;
-                if (itype == 2 && i == ViewBarIndex - iperiod && !isMulti)
+                if (itype == CHART_TYPE.INDICATOR && i == ViewBarIndex - iperiod && !isMulti)
                 {
                     max = datalist[i];
                     min = datalist[i];
@@ -691,17 +691,17 @@ namespace TechLine.Components.Base
                 if (max == 0 && min == 0 && datalist[i] > 0)
                 {
                     max = datalist[i];
-                    if (itype == 0)
+                    if (itype == CHART_TYPE.PRICE)
                         min = datalist[i];
                 }
                 else if (max < datalist[i])
                     max = datalist[i];
-                if (itype != 1 && min > datalist[i])
-                    if (itype != 0 || datalist[i] > 0)
+                if (itype != CHART_TYPE.VOLUME && min > datalist[i])
+                    if (itype != CHART_TYPE.PRICE || datalist[i] > 0)
                         min = datalist[i];
 
             }
-            if (itype == 0)
+            if (itype == CHART_TYPE.PRICE)
             {
                 max = max / ClassLibrary.Quote.QuoteStaticInfo.DecFormatMutiple;
                 min = min / ClassLibrary.Quote.QuoteStaticInfo.DecFormatMutiple;

@@ -24,7 +24,7 @@ namespace TechLine.Components.Base
         private List<TagItem> orderList = new List<TagItem>();
 
         public int line_type = 0;
-        public int TC_Container = 0;
+        public int TC_Container = ContainerType.kline;
         public double m_height = 0;
 
         private double m_oldItemVal = 0;

@@ -31,7 +31,7 @@ namespace TechLine.Components.Base
             this.m_dOldWidth = text_value.ActualWidth;
             this.SizeChanged += new SizeChangedEventHandler(LimitItem_SizeChanged);
 
-            if (itype == 1)
+            if (itype == LimitType.MIN)
             {
                 this.text_value.Foreground = Brushes.Green;
                 Limit_Img.Source = Func.GetBitmapImage(this, "position_b.png", true, true);
