@@ -37,6 +37,7 @@ using Label = System.Windows.Controls.Label;
 using MessageBoxImage = System.Windows.MessageBoxImage;
 using System.Windows.Threading;
 using I4Framework;
+using DradaRen.AlgoStars.ByQuavevia;
 namespace TechTrader
 {
     /// <summary>
@@ -60,7 +61,7 @@ namespace TechTrader
         private List<TechControl> techlist = new List<TechControl>();
         private List<TechControl> poptechlist = new List<TechControl>();
         private ColorCanvas colorpad = new ColorCanvas();
-        private Class1 formulaTool;
+        private FormulaTool formulaTool;
 
         private TechLine.Components.Base.BaseProperty<bool> m_visible;
         DispatcherTimer timer = null;
@@ -102,7 +103,7 @@ namespace TechTrader
 
             if(formulaTool == null)
             {
-                formulaTool = new Class1();
+                formulaTool = new FormulaTool();
             }
 
             m_GroupName = "I4_ChangeSymbol";
