@@ -1138,41 +1138,41 @@ namespace Order
 
         #region INotifyPropertyChanged Members
 
-        private PropertyChangedEventHandler ak;
+        private PropertyChangedEventHandler propertyChanged;
 
         public event PropertyChangedEventHandler PropertyChanged
         {
             add
             {
-                PropertyChangedEventHandler ae;
-                PropertyChangedEventHandler ae2 = this.ak;
+                PropertyChangedEventHandler expected;
+                PropertyChangedEventHandler observed = this.propertyChanged;
                 do
                 {
-                    ae = ae2;
-                    PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)System.Delegate.Combine(ae, value);
-                    ae2 = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.ak, value2, ae);
+                    expected = observed;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)System.Delegate.Combine(expected, value);
+                    observed = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, updated, expected);
                 }
-                while (ae2 != ae);
+                while (observed != expected);
             }
             remove
             {
-                PropertyChangedEventHandler ae;
-                PropertyChangedEventHandler ae2 = this.ak;
+                PropertyChangedEventHandler expected;
+                PropertyChangedEventHandler observed = this.propertyChanged;
                 do
                 {
-                    ae = ae2;
-                    PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)System.Delegate.Remove(ae, value);
-                    ae2 = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.ak, value2, ae);
+                    expected = observed;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)System.Delegate.Remove(expected, value);
+                    observed = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, updated, expected);
                 }
-                while (ae2 != ae);
+                while (observed != expected);
             }
         }
 
         protected void Notify(string propName)
         {
-            if (this.ak != null)
+            if (this.propertyChanged != null)
             {
-                this.ak(this, new PropertyChangedEventArgs(propName));
+                this.propertyChanged(this, new PropertyChangedEventArgs(propName));
             }
         }
 
