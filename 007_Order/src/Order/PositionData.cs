@@ -1741,9 +1741,9 @@ namespace Order
         {
             get
             {
-                decimal TQtyString = 0;
-                decimal.TryParse(this.YQtyString == null ? "" : this.YQtyString.Replace("%", ""), out TQtyString);
-                return TQtyString;
+                decimal YQtyString = 0;
+                decimal.TryParse(this.YQtyString == null ? "" : this.YQtyString.Replace("%", ""), out YQtyString);
+                return YQtyString;
             }
             set
             {
