@@ -2484,16 +2484,16 @@ namespace Order
 
                 bool bQuery = false;
 
-                foreach (string groupID in Common.dict_groupID_showAcc[this.groupID].ToList())
+                foreach (string broker_acc in Common.dict_groupID_showAcc[this.groupID].ToList())
                 {
                     foreach (string mKey in Common.accountMap.Keys.ToList())
                     {
-                        if (mKey.StartsWith(groupID))
+                        if (mKey.StartsWith(broker_acc))
                         {
                             //先將資料清掉
                             foreach (MarginData mdata in Common.marginData.Cast<MarginData>().ToList())
                             {
-                                if (mdata.BrokerID + "-" + mdata.Account == groupID)
+                                if (mdata.BrokerID + "-" + mdata.Account == broker_acc)
                                 {
                                     Common.marginData.Remove(mdata);
                                 }
@@ -2539,11 +2539,11 @@ namespace Order
 
                 bool bQuery = false;
 
-                foreach (string groupID in Common.dict_groupID_showAcc[this.groupID].ToList())
+                foreach (string broker_acc in Common.dict_groupID_showAcc[this.groupID].ToList())
                 {
                     foreach (string mKey in Common.accountMap.Keys.ToList())
                     {
-                        if (mKey.StartsWith(groupID))
+                        if (mKey.StartsWith(broker_acc))
                         {
                             ADIAccount acc = Common.accountMap[mKey];
                             TradeAPI.QueryAccountData((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_POSITION, acc.BrokerID, acc.Account);
