@@ -1521,10 +1521,10 @@ namespace Order
                 ReportData report = null;
                 if (btn.Visibility == Visibility.Visible)
                 {
-                    string orderID = btn.Tag.ToString();
+                    string reportID = btn.Tag.ToString();
                     foreach (var row in Common.reportDatas)
                     {
-                        if (row.ReportID == orderID)
+                        if (row.ReportID == reportID)
                         {
                             report = row;
                             break;
