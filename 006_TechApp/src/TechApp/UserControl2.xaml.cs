@@ -129,7 +129,7 @@ namespace TechApp
             }
         }
 
-        void UserControl1_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        void Window_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // 只有游標穿越時，才送訊息重新計算
             if (mainControl.TC_DrawLineType >= 0)
@@ -273,11 +273,11 @@ namespace TechApp
 
                 if (parentWindow == null)
                 {
-                    Prop.MainWindow.MouseLeftButtonUp += new MouseButtonEventHandler(UserControl1_MouseLeftButtonUp);
+                    Prop.MainWindow.MouseLeftButtonUp += new MouseButtonEventHandler(Window_MouseLeftButtonUp);
                 }
                 else
                 {
-                    parentWindow.MouseLeftButtonUp += new MouseButtonEventHandler(UserControl1_MouseLeftButtonUp);
+                    parentWindow.MouseLeftButtonUp += new MouseButtonEventHandler(Window_MouseLeftButtonUp);
                 }
 
                 this.mainControl = new TechLine.Controller.MultiMainControl("SolviTec");

@@ -79,7 +79,7 @@ namespace TechApp
             loadingIndicator.GifSource = "pack://siteoforigin:,,,/"+Prop.AppDictionariesRPath+"Images/loading2.gif";
             loadingIndicator.Visibility = Visibility.Hidden;
 
-            this.SizeChanged += UserControl1_SizeChanged;
+            this.SizeChanged += TechLineControl_SizeChanged;
             this.canvas_crossLine.SizeChanged += canvas_crossLine_SizeChanged;
             this.grid.MouseWheel += new MouseWheelEventHandler(grid_MouseWheel);
             
@@ -136,7 +136,7 @@ namespace TechApp
 
         #region event handler
 
-        void UserControl1_SizeChanged(object sender, SizeChangedEventArgs e)
+        void TechLineControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             if (old_width == e.NewSize.Width && old_height == e.NewSize.Height)
             {
