@@ -726,10 +726,10 @@ namespace Order
                         {
                             tick_str = "+" + tick_str;
                         }
-                        decimal intBid = 0;
-                        decimal.TryParse(pdata.Bid, out intBid);
-                        decimal intBidTick = TCoreAPI.Util.GetPriceByTick(pdata.Symbol, intBid, int.Parse(tick_str));
-                        text_bidTick.Text = ((string)Func.GetResource("ClosePositionWindow.k12", "")).ToString() + " " + intBidTick;
+                        decimal bid = 0;
+                        decimal.TryParse(pdata.Bid, out bid);
+                        decimal bidTick = TCoreAPI.Util.GetPriceByTick(pdata.Symbol, bid, int.Parse(tick_str));
+                        text_bidTick.Text = ((string)Func.GetResource("ClosePositionWindow.k12", "")).ToString() + " " + bidTick;
                         text_bidTick.Visibility = Visibility.Visible;
                         text_askTick.Visibility = Visibility.Collapsed;
                     }
@@ -743,10 +743,10 @@ namespace Order
                         {
                             tick_str = "-" + tick_str;
                         }
-                        decimal intAsk = 0;
-                        decimal.TryParse(pdata.Ask, out intAsk);
-                        decimal intAskTick = TCoreAPI.Util.GetPriceByTick(pdata.Symbol, intAsk, int.Parse(tick_str));
-                        text_askTick.Text = ((string)Func.GetResource("ClosePositionWindow.k12", "")).ToString() + " " + intAskTick;
+                        decimal ask = 0;
+                        decimal.TryParse(pdata.Ask, out ask);
+                        decimal askTick = TCoreAPI.Util.GetPriceByTick(pdata.Symbol, ask, int.Parse(tick_str));
+                        text_askTick.Text = ((string)Func.GetResource("ClosePositionWindow.k12", "")).ToString() + " " + askTick;
                         text_askTick.Visibility = Visibility.Visible;
                         text_bidTick.Visibility = Visibility.Collapsed;
                     }
