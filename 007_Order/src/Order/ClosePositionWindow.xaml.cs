@@ -168,7 +168,7 @@ namespace Order
             try
             {               
                 string account =pdata.Account;                
-                string symbol = pdata.Product;
+                string product = pdata.Product;
                 string brokerid = pdata.BrokerID;
 
                 NOPStock order = new NOPStock();
@@ -330,7 +330,7 @@ namespace Order
             try
             {
                 string account = pdata.Account;
-                string symbol = pdata.Product;
+                string product = pdata.Product;
                 string brokerid = pdata.BrokerID;
 
                 TCoreAPI.Util.InstrumentInfo instr_info;
