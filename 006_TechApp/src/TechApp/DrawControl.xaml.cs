@@ -197,9 +197,9 @@ namespace TechApp
                     Assembly ass = Assembly.Load(sValue[0]);
                     Type t = null;
                     string m_cName = sValue[0];
-                    for (int cName = 1; cName < sValue.Length; cName++)
+                    for (int i = 1; i < sValue.Length; i++)
                     {
-                        m_cName += "." + sValue[cName];
+                        m_cName += "." + sValue[i];
                     }
                     t = ass.GetType(m_cName);
                     if (t == null)
