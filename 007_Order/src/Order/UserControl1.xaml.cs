@@ -494,8 +494,8 @@ namespace Order
         {
             try
             {
-                DataGrid header = sender as DataGrid;
-                if (header != null)
+                DataGrid dataGrid = sender as DataGrid;
+                if (dataGrid != null)
                 {
                     if (myDataGrid.FrozenColumnCount > 0)
                     {

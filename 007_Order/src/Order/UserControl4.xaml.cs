@@ -1883,8 +1883,8 @@ namespace Order
         {
             try
             {
-                DataGrid gg = sender as DataGrid;
-                if (gg != null)
+                DataGrid dataGrid = sender as DataGrid;
+                if (dataGrid != null)
                 {
                     if (myDataGrid.FrozenColumnCount > 0)
                     {
