@@ -47,7 +47,7 @@ namespace TechTrader
         public int m_minute_interval = 1;
         public int m_day_count_minK = 30;
 
-        private int count1 = 0, count2 =0;
+        private int totalCount = 0, viewCount =0;
         private int m_oprate = 0, m_numA = 1, m_numB = 3500;
         public string customFileName = "", m_symbolKind = "";
         public int m_Fileindex = 0;
@@ -292,21 +292,21 @@ namespace TechTrader
                     if (data.StartsWith("DataCount")) // 一單位時間顯示多少
                     {
                         string[] ss = data.Split(':');
-                        count1 = int.Parse(ss[1]);
-                        count2 = int.Parse(ss[2]);
+                        totalCount = int.Parse(ss[1]);
+                        viewCount = int.Parse(ss[2]);
                         
-                        if (count1 == 0) 
+                        if (totalCount == 0) 
                             return;
 
-                        if(m_views != count2)
+                        if(m_views != viewCount)
                         {
-                            if(count1 > count2)
+                            if(totalCount > viewCount)
                             {
-                                m_views = count2;
+                                m_views = viewCount;
                             }
                             else
                             {
-                                m_views = count1;
+                                m_views = totalCount;
                             }
                         }
                     }

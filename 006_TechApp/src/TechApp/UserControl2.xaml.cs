@@ -29,7 +29,7 @@ namespace TechApp
         public string m_symbol = "";
         private string m_symbolName = "";
         public string customFileName = "";
-        private int count1 = 0, count2 = 0;
+        private int totalCount = 0, viewCount = 0;
 
         public UserControl2()
         {
@@ -196,21 +196,21 @@ namespace TechApp
                     if (strPara.StartsWith("DataCount"))
                     {
                         String[] Values = strPara.Split(':');
-                        count1 = int.Parse(Values[1]);
-                        count2 = int.Parse(Values[2]);
+                        totalCount = int.Parse(Values[1]);
+                        viewCount = int.Parse(Values[2]);
 
-                        if (count1 == 0)
+                        if (totalCount == 0)
                             return;
 
-                        if (m_views != count2)
+                        if (m_views != viewCount)
                         {
-                            if (count1 > count2)
+                            if (totalCount > viewCount)
                             {
-                                m_views = count2;
+                                m_views = viewCount;
                             }
                             else
                             {
-                                m_views = count1;
+                                m_views = totalCount;
                             }
                         }
 
