@@ -176,7 +176,7 @@ namespace Order
                 order.Symbol = pdata.Symbol;
                 order.BrokerID = brokerid;
                 order.Account = account;
-                order.OrderQty = Convert.ToInt32(qty);
+                order.OrderQty = qty;
                 order.Strategy = Func.GetAppProperty("CancelPositionStrategy", "").ToString();
                 order.UserKey1 = TCoreAPI.Member.MemberID;
                 order.UserKey3 = "OrderTicket";

@@ -1827,7 +1827,7 @@ namespace Order
             get
             {
                 if (this._AvgPrice != Int64.MinValue)
-                    return TCoreAPI.Util.ConvertToDisplay(Symbol, (long)this._AvgPrice);
+                    return TCoreAPI.Util.ConvertToDisplay(Symbol, this._AvgPrice);
                 else
                     return "";
             }
@@ -1954,7 +1954,7 @@ namespace Order
 
                 decimal dCommission = 0;
                 decimal.TryParse(this.Commission, out dCommission);
-                this.NetPL = Convert.ToDecimal(this._DayPL - dCommission).ToString("N");
+                this.NetPL = (this._DayPL - dCommission).ToString("N");
 
                 decimal dPositionCost = 0;
                 decimal.TryParse(this.PositionCost, out dPositionCost);
@@ -2700,7 +2700,7 @@ namespace Order
                 //預估平倉損益 = 賣賣權利金 - 手續費
                 decimal dCommission = 0;
                 decimal.TryParse(this.Commission, out dCommission);
-                this.NetPL = Convert.ToDecimal(this.DayPL - dCommission).ToString("N");
+                this.NetPL = (this.DayPL - dCommission).ToString("N");
             }
         }
 

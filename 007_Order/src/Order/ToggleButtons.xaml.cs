@@ -947,7 +947,7 @@ namespace Order
                             {
                                 try
                                 {
-                                    foreach (ExerciseData data in Common.exerciseDatas.Cast<ExerciseData>().ToList())
+                                    foreach (ExerciseData data in Common.exerciseDatas.ToList())
                                     {
                                         if (data.BrokerID + "-" + data.Account == AccMask)
                                         {
@@ -2330,7 +2330,7 @@ namespace Order
             try
             {
                 int index = -1;
-                foreach (PositionData dataobj in Common.positionDatas.Cast<PositionData>().ToList())
+                foreach (PositionData dataobj in Common.positionDatas.ToList())
                 {
                     if (pdata.Account == dataobj.Account && pdata.Symbol == dataobj.Symbol && pdata.BrokerID == dataobj.BrokerID)
                     {
@@ -2491,7 +2491,7 @@ namespace Order
                         if (mKey.StartsWith(broker_acc))
                         {
                             //先將資料清掉
-                            foreach (MarginData mdata in Common.marginData.Cast<MarginData>().ToList())
+                            foreach (MarginData mdata in Common.marginData.ToList())
                             {
                                 if (mdata.BrokerID + "-" + mdata.Account == broker_acc)
                                 {

@@ -534,7 +534,7 @@ namespace Order
                     parameter.Add(Func.GetResource("TradeReport.k14", "Account").ToString());
                     SetGroup(grouppath, parameter);
                     //設定預設過濾报价
-                    string list_symbol = ((object)Func.GetAppCommonProperty("TargetSymbolList", "")).ToString();
+                    string list_symbol = Func.GetAppCommonProperty("TargetSymbolList", "").ToString();
                     if (list_symbol == "")
                         SetFilter();
                     else
@@ -842,7 +842,7 @@ namespace Order
                         if(view.Filter == null)
                         {
                             //設定預設過濾报价
-                            string list_symbol = ((object)Func.GetAppCommonProperty("TargetSymbolList", "")).ToString();
+                            string list_symbol = Func.GetAppCommonProperty("TargetSymbolList", "").ToString();
                             if (list_symbol == "")
                                 SetFilter();
                             else
@@ -1318,7 +1318,7 @@ namespace Order
                     var row = item as DataGridTextColumn;
                     if (row != null)
                     {
-                        colshow.Add((Visibility)row.Visibility == Visibility.Visible ? 1 : 0);
+                        colshow.Add(row.Visibility == Visibility.Visible ? 1 : 0);
                         if (colindex.Contains(row.DisplayIndex))
                             return false;
                         colindex.Add(row.DisplayIndex);
@@ -1327,7 +1327,7 @@ namespace Order
                     var row2 = item as DataGridTemplateColumn;
                     if (row2 != null)
                     {
-                        colshow.Add((Visibility)row2.Visibility == Visibility.Visible ? 1 : 0);
+                        colshow.Add(row2.Visibility == Visibility.Visible ? 1 : 0);
                         if (colindex.Contains(row2.DisplayIndex))
                             return false;
                         colindex.Add(row2.DisplayIndex);

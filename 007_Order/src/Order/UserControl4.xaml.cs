@@ -898,7 +898,7 @@ namespace Order
                 NOS.Symbol = pdata.Symbol;
                 NOS.BrokerID = broker;
                 NOS.Account = account;
-                NOS.OrderQty = System.Convert.ToInt32(qty);
+                NOS.OrderQty = qty;
                 NOS.Strategy = Func.GetAppProperty("CancelPositionStrategy", "").ToString();
                 NOS.UserKey1 = TCoreAPI.Member.MemberID;
                 NOS.UserKey3 = "OrderTicket";
@@ -1543,7 +1543,7 @@ namespace Order
                 mi.Click += new RoutedEventHandler(subitem_Click);
 
                 System.Windows.Controls.Image img = new System.Windows.Controls.Image();
-                img.Source = (ImageSource)Func.GetImageFromFile(this, Prop.AppDictionariesRPath + @"Images/column_lock.png", System.Drawing.Imaging.ImageFormat.Png);
+                img.Source = Func.GetImageFromFile(this, Prop.AppDictionariesRPath + @"Images/column_lock.png", System.Drawing.Imaging.ImageFormat.Png);
                 img.Height = 16;
                 img.Width = 16;
                 mi.Icon = img;
@@ -1557,7 +1557,7 @@ namespace Order
                 mi.Click += new RoutedEventHandler(subitem_Click);
 
                 img = new System.Windows.Controls.Image();
-                img.Source = (ImageSource)Func.GetImageFromFile(this, Prop.AppDictionariesRPath + @"Images/tool.png", System.Drawing.Imaging.ImageFormat.Png);
+                img.Source = Func.GetImageFromFile(this, Prop.AppDictionariesRPath + @"Images/tool.png", System.Drawing.Imaging.ImageFormat.Png);
                 img.Height = 16;
                 img.Width = 16;
                 mi.Icon = img;
@@ -1571,7 +1571,7 @@ namespace Order
                 mi2.Click += new RoutedEventHandler(subitem_Click);
 
                 img = new System.Windows.Controls.Image();
-                img.Source = (ImageSource)Func.GetImageFromFile(this, Prop.AppDictionariesRPath + @"Images/csv.png", System.Drawing.Imaging.ImageFormat.Png);
+                img.Source = Func.GetImageFromFile(this, Prop.AppDictionariesRPath + @"Images/csv.png", System.Drawing.Imaging.ImageFormat.Png);
                 img.Height = 16;
                 img.Width = 16;
                 mi2.Icon = img;
@@ -1585,7 +1585,7 @@ namespace Order
                 mi.Click += new RoutedEventHandler(subitem_Click);
 
                 img = new System.Windows.Controls.Image();
-                img.Source = (ImageSource)Func.GetImageFromFile(this, Prop.AppDictionariesRPath + @"Images/order_box.png", System.Drawing.Imaging.ImageFormat.Png);
+                img.Source = Func.GetImageFromFile(this, Prop.AppDictionariesRPath + @"Images/order_box.png", System.Drawing.Imaging.ImageFormat.Png);
                 img.Height = 16;
                 img.Width = 16;
                 mi.Icon = img;
@@ -1599,7 +1599,7 @@ namespace Order
                 miFlash.FontSize = 14;
 
                 img = new System.Windows.Controls.Image();
-                img.Source = (ImageSource)Func.GetImageFromFile(this, Prop.AppDictionariesRPath + @"Images/A00026.png", System.Drawing.Imaging.ImageFormat.Png);
+                img.Source = Func.GetImageFromFile(this, Prop.AppDictionariesRPath + @"Images/A00026.png", System.Drawing.Imaging.ImageFormat.Png);
                 img.Height = 16;
                 img.Width = 16;
                 miFlash.Icon = img;
@@ -1892,7 +1892,7 @@ namespace Order
                         mi.Header = Func.GetResource("TradeReport.k61", "Release Column").ToString();
 
                         System.Windows.Controls.Image img = new System.Windows.Controls.Image();
-                        img.Source = (ImageSource)Func.GetImageFromFile(this, Prop.AppDictionariesRPath + @"Images/column_unlock.png", System.Drawing.Imaging.ImageFormat.Png);
+                        img.Source = Func.GetImageFromFile(this, Prop.AppDictionariesRPath + @"Images/column_unlock.png", System.Drawing.Imaging.ImageFormat.Png);
                         img.Height = 18;
                         img.Width = 18;
                         mi.Icon = img;
@@ -1903,7 +1903,7 @@ namespace Order
                         mi.Header = Func.GetResource("TradeReport.k60", "Freeze Column").ToString();
 
                         System.Windows.Controls.Image img = new System.Windows.Controls.Image();
-                        img.Source = (ImageSource)Func.GetImageFromFile(this, Prop.AppDictionariesRPath + @"Images/column_lock.png", System.Drawing.Imaging.ImageFormat.Png);
+                        img.Source = Func.GetImageFromFile(this, Prop.AppDictionariesRPath + @"Images/column_lock.png", System.Drawing.Imaging.ImageFormat.Png);
                         img.Height = 18;
                         img.Width = 18;
                         mi.Icon = img;
