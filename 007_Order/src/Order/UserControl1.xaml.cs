@@ -428,9 +428,7 @@ namespace Order
                 else if (Group.ToString() == "OrderManager_ShowLoadingMargin")
                 {
                     border_loading.Visibility = Visibility.Visible;
-                    string path = Prop.AppDictionariesRPath;
-
-                    image_loading.GifSource = "pack://siteoforigin:,,,/" + path + "Images/loading.gif";
+                    image_loading.GifSource = "pack://siteoforigin:,,,/" + Prop.AppDictionariesRPath + "Images/loading.gif";
                 }
                 else if (Group.ToString() == "OrderManager_MarginReloadOK")
                 {

@@ -795,8 +795,7 @@ namespace Order
                 else if (Group.ToString() == "OrderManager_ShowLoadingReport" || Group.ToString() == "OrderManager_ShowLoadingReportGroup")
                 {
                     this.stackPanel_loading.Visibility = System.Windows.Visibility.Visible;
-                    string s = Prop.AppDictionariesRPath;
-                    image_loading.GifSource = "pack://siteoforigin:,,,/" + s + "Images/loading.gif";
+                    image_loading.GifSource = "pack://siteoforigin:,,,/" + Prop.AppDictionariesRPath + "Images/loading.gif";
                 }
                 else if (Group.ToString() == "OrderManager_DeleteView" || Group.ToString() == "OrderManager_DeleteViewGroup")
                 {                    

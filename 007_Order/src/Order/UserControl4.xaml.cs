@@ -724,8 +724,7 @@ namespace Order
             btn_reload.Content = Func.GetResource("PositionReport.k003", "Reloading...").ToString();
             stackPanel_loading.Visibility = Visibility.Visible;
 
-            var imagesRPath = I4Framework.Prop.AppDictionariesRPath;
-            image_loading.GifSource = "pack://siteoforigin:,,,/" + imagesRPath + "Images/loading.gif";
+            image_loading.GifSource = "pack://siteoforigin:,,,/" + Prop.AppDictionariesRPath + "Images/loading.gif";
             if (reloadTimer == null)
             {
                 reloadTimer = new System.Threading.Timer(ReloadTimeOut, null, (10000), 0);
