@@ -40,8 +40,7 @@ namespace Order
             myDataGrid.ColumnDisplayIndexChanged += myDataGrid_ColumnDisplayIndexChanged;
 
             //讀取預設的已凍結欄位數
-            int frozenColumn = int.Parse(Func.GetAppCommonProperty("OrderManager_ClosedPositionFrozenColumn", "0").ToString());
-            myDataGrid.FrozenColumnCount = frozenColumn;
+            myDataGrid.FrozenColumnCount = int.Parse(Func.GetAppCommonProperty("OrderManager_ClosedPositionFrozenColumn", "0").ToString());
 
             myDataGrid.MouseRightButtonUp += myDataGrid_MouseRightButtonUp;
 

@@ -1612,8 +1612,7 @@ namespace Order
                 {
                     if ((bool)accBtn.IsChecked)
                     {
-                        string broker_acc1 = accBtn.Tag.ToString();
-                        list_new.Add(broker_acc1);
+                        list_new.Add(accBtn.Tag.ToString());
                     }
                 }
 

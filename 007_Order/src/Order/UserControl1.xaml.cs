@@ -452,8 +452,7 @@ namespace Order
                     }
                     else
                     {
-                        string account = MsgData.ToString();
-                        SetFilter(account);
+                        SetFilter(MsgData.ToString());
                     }
                 }
                 else if (Group.ToString() == "OrderManager_RefreshData")

@@ -767,9 +767,7 @@ namespace Order
             };
             if (view != null)
             {
-                var dis = this.Dispatcher;
-
-                dis.BeginInvoke(DispatcherPriority.Normal, threadStart);
+                this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, threadStart);
             }
         }
 
@@ -905,8 +903,7 @@ namespace Order
                 }
                 else if (Group.ToString() == "OrderManager_ChangeProductType")
                 {
-                    int productType = int.Parse(MsgData.ToString());
-                    ToggleButtons.productType = productType;
+                    ToggleButtons.productType = int.Parse(MsgData.ToString());
                 }
                 else if (Group.ToString() == "OrderManager_ReportFreezeColumn")
                 {
@@ -1016,8 +1013,7 @@ namespace Order
                 Button btn = sender as Button;
                 if (btn.Tag != null)
                 {
-                    string report = btn.Tag.ToString();
-                    CancelReport(report);
+                    CancelReport(btn.Tag.ToString());
                 }
             }
             catch (Exception err)

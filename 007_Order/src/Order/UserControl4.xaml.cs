@@ -1482,8 +1482,7 @@ namespace Order
                 }
                 else if (Group.ToString() == "OrderManager_ChangeProductType")
                 {
-                    int productType = int.Parse(MsgData.ToString());
-                    ToggleButtons.productType = productType;
+                    ToggleButtons.productType = int.Parse(MsgData.ToString());
                 }
                 else if (Group.ToString() == "OrderManager_PositionFreezeColumn")
                 {
@@ -1665,8 +1664,7 @@ namespace Order
         int FindRowIndex(DataGridRow row)
         {
             DataGrid dataGrid = ItemsControl.ItemsControlFromItemContainer(row) as DataGrid;
-            int index = dataGrid.ItemContainerGenerator.IndexFromContainer(row);
-            return index;
+            return dataGrid.ItemContainerGenerator.IndexFromContainer(row);
         }
 
         void subitem_Click(object sender, RoutedEventArgs e)
@@ -2179,8 +2177,7 @@ namespace Order
                     }
                     orderBoxWin.ShowInTaskbar = true;
                     orderBoxWin.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                    Window wd = Window.GetWindow(this);
-                    orderBoxWin.Owner = wd;
+                    orderBoxWin.Owner = Window.GetWindow(this);
                 }
                 else
                 {
