@@ -274,36 +274,29 @@ namespace Order
                         nop.Price = 0.ToString();
                         break;
                     case 2:
-                        long tmpPrice = Util.ConvertToTrade(Symbol, Price);
-                        nop.Price = tmpPrice.ToString();
+                        nop.Price = Util.ConvertToTrade(Symbol, Price).ToString();
                         break;
                     case 3:
                         nop.Synthetic = 0;
-                        long tmpStopPrice = Util.ConvertToTrade(Symbol, StopPrice);
-                        nop.StopPrice = tmpStopPrice.ToString();
+                        nop.StopPrice = Util.ConvertToTrade(Symbol, StopPrice).ToString();
                         nop.Price = 0.ToString();
                         break;
                     case 4:
                         nop.Synthetic = 0;
-                        long tmpStopPrice1 = Util.ConvertToTrade(Symbol, StopPrice);
-                        nop.StopPrice = tmpStopPrice1.ToString();
-                        long tmpPrice1 = Util.ConvertToTrade(Symbol, Price);
-                        nop.Price = tmpPrice1.ToString();
+                        nop.StopPrice = Util.ConvertToTrade(Symbol, StopPrice).ToString();
+                        nop.Price = Util.ConvertToTrade(Symbol, Price).ToString();
                         break;
                     case 5:
                         nop.OrderType = (int)NewOrderOrderType.NOrderType_Stop;
                         nop.Synthetic = 1;
-                        long tmpStopPrice2 = Util.ConvertToTrade(Symbol, StopPrice);
-                        nop.StopPrice = tmpStopPrice2.ToString();
+                        nop.StopPrice = Util.ConvertToTrade(Symbol, StopPrice).ToString();
                         nop.Price = 0.ToString();
                         break;
                     case 6:
                         nop.OrderType = (int)NewOrderOrderType.NOrderType_StopLimit;
                         nop.Synthetic = 1;
-                        long tmpStopPrice3 = Util.ConvertToTrade(Symbol, StopPrice);
-                        nop.StopPrice = tmpStopPrice3.ToString();
-                        long tmpPrice3 = Util.ConvertToTrade(Symbol, Price);
-                        nop.Price = tmpPrice3.ToString();
+                        nop.StopPrice = Util.ConvertToTrade(Symbol, StopPrice).ToString();
+                        nop.Price = Util.ConvertToTrade(Symbol, Price).ToString();
                         break;
                     case 20:
                     case 21:
@@ -393,36 +386,29 @@ namespace Order
                         nop.Price = 0.ToString();
                         break;
                     case 2:
-                        long tmpPrice = Util.ConvertToTrade(Symbol, Price);
-                        nop.Price = tmpPrice.ToString();
+                        nop.Price = Util.ConvertToTrade(Symbol, Price).ToString();
                         break;
                     case 3:
                         nop.Synthetic = 0;
-                        long tmpStopPrice = Util.ConvertToTrade(Symbol, StopPrice);
-                        nop.StopPrice = tmpStopPrice.ToString();
+                        nop.StopPrice = Util.ConvertToTrade(Symbol, StopPrice).ToString();
                         nop.Price = 0.ToString();
                         break;
                     case 4:
                         nop.Synthetic = 0;
-                        long tmpStopPrice1 = Util.ConvertToTrade(Symbol, StopPrice);
-                        nop.StopPrice = tmpStopPrice1.ToString();
-                        long tmpPrice1 = Util.ConvertToTrade(Symbol, Price);
-                        nop.Price = tmpPrice1.ToString();
+                        nop.StopPrice = Util.ConvertToTrade(Symbol, StopPrice).ToString();
+                        nop.Price = Util.ConvertToTrade(Symbol, Price).ToString();
                         break;
                     case 5:
                         nop.OrderType = (int)NewOrderOrderType.NOrderType_Stop;
                         nop.Synthetic = 1;
-                        long tmpStopPrice2 = Util.ConvertToTrade(Symbol, StopPrice);
-                        nop.StopPrice = tmpStopPrice2.ToString();
+                        nop.StopPrice = Util.ConvertToTrade(Symbol, StopPrice).ToString();
                         nop.Price = 0.ToString();
                         break;
                     case 6:
                         nop.OrderType = (int)NewOrderOrderType.NOrderType_StopLimit;
                         nop.Synthetic = 1;
-                        long tmpStopPrice3 = Util.ConvertToTrade(Symbol, StopPrice);
-                        nop.StopPrice = tmpStopPrice3.ToString();
-                        long tmpPrice3 = Util.ConvertToTrade(Symbol, Price);
-                        nop.Price = tmpPrice3.ToString();
+                        nop.StopPrice = Util.ConvertToTrade(Symbol, StopPrice).ToString();
+                        nop.Price = Util.ConvertToTrade(Symbol, Price).ToString();
                         break;
                     case 20:
                     case 21:
