@@ -206,8 +206,7 @@ namespace Order
                                 decimal tick_size = 0;
                                 decimal.TryParse(instr_info.TickSize, out tick_size);
                                 long long_tick_size = (long)(tick_size * 10000000000);
-                                string chase = long_tick_size.ToString() + "|" + tick.ToString() + "|1|M";
-                                order.ChasePrice = chase;
+                                order.ChasePrice = long_tick_size.ToString() + "|" + tick.ToString() + "|1|M";
                             }
                             else if (side == 2)
                             {
@@ -248,8 +247,7 @@ namespace Order
                                 decimal tick_size = 0;
                                 decimal.TryParse(instr_info.TickSize, out tick_size);
                                 long long_tick_size = (long)(tick_size * 10000000000);
-                                string chase = long_tick_size.ToString() + "|" + tick.ToString() + "|1|M";
-                                order.ChasePrice = chase;
+                                order.ChasePrice = long_tick_size.ToString() + "|" + tick.ToString() + "|1|M";
                             }
                         }
                         else
@@ -404,8 +402,7 @@ namespace Order
                                 tick_size = 0;
                                 decimal.TryParse(instr_info.TickSize, out tick_size);
                                 long_tick_size = (long)(tick_size * (decimal)10000000000);
-                                string chase = long_tick_size.ToString() + "|" + tick.ToString() + "|1|M";
-                                order.ChasePrice = chase;
+                                order.ChasePrice = long_tick_size.ToString() + "|" + tick.ToString() + "|1|M";
                             }
                             else if (side == 2)
                             {
@@ -448,8 +445,7 @@ namespace Order
                                 tick_size = 0;
                                 decimal.TryParse(instr_info.TickSize, out tick_size);
                                 long_tick_size = (long)(tick_size * 10000000000);
-                                string chase = long_tick_size.ToString() + "|" + tick.ToString() + "|1|M";
-                                order.ChasePrice = chase;
+                                order.ChasePrice = long_tick_size.ToString() + "|" + tick.ToString() + "|1|M";
                             }
                         }
                         else
