@@ -312,7 +312,7 @@ namespace TechApp
                 }
                 else
                 {
-                    TechLineContainer tc = addContainer(true);
+                    addContainer(true);
                 }
             }
             regMessage(mainControl.TC_GroupName);
