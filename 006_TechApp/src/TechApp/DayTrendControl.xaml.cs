@@ -173,7 +173,7 @@ namespace TechApp
             {
                 m_isInit = true;
                 techControl.setMainControl(mainControl, 1);
-                techControl.simpleTechLine(t_param, 2);
+                techControl.simpleTechLine(t_param, ContainerType.trend);
                 techControl.regMessage(mainControl.TC_MoveByBar);
                 techControl.showInfoItem(false);
 

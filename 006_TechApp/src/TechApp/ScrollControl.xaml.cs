@@ -145,7 +145,7 @@ namespace TechApp
 
         private void setScroll(int views, int itotal)
         {
-            if (mainControl.TC_ContainerType == 2)
+            if (mainControl.TC_ContainerType == ContainerType.trend)
             { //所有均一样高度，在后面补空白
                 itotal += mainControl.TC_KbarOffset; //偏移量
             }

@@ -342,7 +342,7 @@ namespace TechApp
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, action).Wait();
         }
 
-        public void simpleTechLine(string techLine,int techType=1)
+        public void simpleTechLine(string techLine,int techType=ContainerType.single)
         {
             if (mainControl == null)
             {
@@ -401,7 +401,7 @@ namespace TechApp
 
             }
             RowDefinition RW1 = new RowDefinition();
-            if (itype == 0 || mainControl.TC_isNormalType)
+            if (itype == ContainerType.kline || mainControl.TC_isNormalType)
             {
                 if (grid.RowDefinitions.Count > 1)
                 {
@@ -448,7 +448,7 @@ namespace TechApp
             grid.RowDefinitions.Add(RW1);
 
             addContainer(isLoad);
-            if (itype == 0 || mainControl.TC_isNormalType)
+            if (itype == ContainerType.kline || mainControl.TC_isNormalType)
             {
                 addCloseBtn(grid.RowDefinitions.Count - 1);
 
@@ -560,7 +560,7 @@ namespace TechApp
                 else if (sGroup == mainControl.TC_TechDataReady)
                 {
                     mainControl.TC_SetScaleWidth(canvas_crossLine.ActualWidth);
-                    if (itype != 2)
+                    if (itype != ContainerType.trend)
                     {
                         showInfo();
                     }
@@ -574,7 +574,7 @@ namespace TechApp
         }
         private void changeMouse()
         {
-            if (itype == 1)
+            if (itype == ContainerType.single)
             {
                 return;
             }
@@ -626,7 +626,7 @@ namespace TechApp
         {
             int idx = (int)(oldX / mainControl.TC_BarWidth) + mainControl.TC_ViewBarIndex;
             mainControl.TC_ShowInfo(idx);
-            if (itype == 2 && mainControl.TC_DrawLineType != -2)
+            if (itype == ContainerType.trend && mainControl.TC_DrawLineType != -2)
             {
                 mainControl.TC_ShowTimeInfo(idx);
             }
@@ -671,7 +671,7 @@ namespace TechApp
                 oldX = (long)lpoint[0];
                 ttV.X = lpoint[0];
             }
-            if (itype == 0 && lpoint[1] > 0 && oldY != lpoint[1])
+            if (itype == ContainerType.kline && lpoint[1] > 0 && oldY != lpoint[1])
             {
                 oldY = (long)lpoint[1];
                 ttH.Y = lpoint[1] + mainControl.TC_ShiftHeader;
@@ -682,7 +682,7 @@ namespace TechApp
         {
             mainControl.TC_MOUSEIN = true;
             changeMouse();
-            if (mainControl.TC_DrawLineType == 0 || mainControl.TC_DrawLineType == -1 || itype == 1)
+            if (mainControl.TC_DrawLineType == 0 || mainControl.TC_DrawLineType == -1 || itype == ContainerType.single)
             {
                 this.lineH.X1 = 0;
                 this.lineH.X2 = canvas_crossLine.ActualWidth;
@@ -691,7 +691,7 @@ namespace TechApp
                 this.lineV.Y1 = 0;
                 this.lineV.Y2 = canvas_crossLine.ActualHeight;
                 this.lineV.Visibility = System.Windows.Visibility.Visible;
-                if (itype == 2)
+                if (itype == ContainerType.trend)
                 {
                     int idx = (int)(oldX / mainControl.TC_BarWidth) + mainControl.TC_ViewBarIndex;
                     mainControl.TC_ShowTimeInfo(idx);
@@ -705,7 +705,7 @@ namespace TechApp
         {
             InFoBox.IsOpen = false;
             mainControl.IsMoveView = true;
-            if (itype == 2)
+            if (itype == ContainerType.trend)
             {
                 lineV.Visibility = System.Windows.Visibility.Hidden;
                 lineH.Visibility = System.Windows.Visibility.Hidden;
@@ -735,7 +735,7 @@ namespace TechApp
             }
             else
             {
-                if (mainControl.TC_DrawLineType == 0 || itype == 1)
+                if (mainControl.TC_DrawLineType == 0 || itype == ContainerType.single)
                 {
 
                     lineV.Visibility = System.Windows.Visibility.Hidden;
@@ -791,7 +791,7 @@ namespace TechApp
         public void canvas_MouseMove()
         {
             this.MouseLeftButtonDown -= SetInfo_MouseLeftButtonDown;
-            if (itype == 0 || mainControl.TC_isNormalType)
+            if (itype == ContainerType.kline || mainControl.TC_isNormalType)
             {
                 if (mainControl.TC_DrawLineType > 0 || mainControl.TC_DrawLineType < -1)
                 {
@@ -800,11 +800,11 @@ namespace TechApp
                 }
             }
             Point point = Mouse.GetPosition(canvas_crossLine);
-            if (itype != 2)
+            if (itype != ContainerType.trend)
             {
                 setFoundation(true);
                 InFoBox.IsOpen = false;
-                if (mainControl.TC_DrawLineType == 0 || itype == 1)
+                if (mainControl.TC_DrawLineType == 0 || itype == ContainerType.single)
                 {
                     this.ttV.X = point.X;
                 }
