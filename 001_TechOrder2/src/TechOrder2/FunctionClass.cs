@@ -183,7 +183,7 @@ namespace TechOrder2 {
 						}
 						pOrderObj.TimeInForce = sparam.TimeInForce;
 						pOrderObj.UserKey2 = sparam.UserKey2.ToString(Formatting.None);
-	        	return TradeWrapperAPI.NewAlertOrder(10,pOrderObj,field,condition,sparam.price);
+	        	return isWrapper ? TradeWrapperAPI.NewAlertOrder(10,pOrderObj,field,condition,sparam.price) : TradeAPI.NewAlertOrder(10,pOrderObj,field,condition,sparam.price);
 		    	}
 		    	
     		pOrderObj = GetFutOrderObject(sparam);
@@ -192,7 +192,7 @@ namespace TechOrder2 {
 				}
 				pOrderObj.TimeInForce = sparam.TimeInForce;
 				pOrderObj.UserKey2 = sparam.UserKey2.ToString(Formatting.None);
-	    		return TradeWrapperAPI.NewAlertOrder(9,pOrderObj,field,condition,sparam.price);
+	    		return isWrapper ? TradeWrapperAPI.NewAlertOrder(9,pOrderObj,field,condition,sparam.price) : TradeAPI.NewAlertOrder(9,pOrderObj,field,condition,sparam.price);
        }
 		#endregion
 		
@@ -429,7 +429,7 @@ namespace TechOrder2 {
 		private int NewOCOProtectOrder(Object OrderObj, int symbolType,long sp,long pp,int ts) {
 			int r=0;
 			try{
-				r = TradeWrapperAPI.NewOCOProtectOrder(symbolType, OrderObj,sp,pp,ts,1);
+				r = isWrapper ? TradeWrapperAPI.NewOCOProtectOrder(symbolType, OrderObj,sp,pp,ts,1) : TradeAPI.NewOCOProtectOrder(symbolType, OrderObj,sp,pp,ts,1);
 			} catch(Exception e) {
 				Func.SystemLogger(Define.LogStatus.Error, this, e.StackTrace);
 			}
