@@ -332,6 +332,7 @@ namespace KeyTrader.Trade
                     Text_Qty.Text = orderData.Position;
                     
                     string sPos = Text_Qty.Text.TrimStart(new char[] { '+', '-' });
+                    Text_Qty.Text = sPos;
                     
                     // Long
                     if (Position > 0)
@@ -1172,10 +1173,10 @@ namespace KeyTrader.Trade
                 switch (e.Key)
                 {
                     case Key.Up:
-                        CalcTickPrice(this.Text_Price, -1);
+                        CalcTickPrice(this.Text_Price, 1);
                         break;
                     case Key.Down:
-                        CalcTickPrice(this.Text_Price, 1);
+                        CalcTickPrice(this.Text_Price, -1);
                         break;
                 }
             }
@@ -1188,10 +1189,10 @@ namespace KeyTrader.Trade
                 switch (e.Key)
                 {
                     case Key.Up:
-                        CalcTickPrice(this.Text_StopPrice, -1);
+                        CalcTickPrice(this.Text_StopPrice, 1);
                         break;
                     case Key.Down:
-                        CalcTickPrice(this.Text_StopPrice, 1);
+                        CalcTickPrice(this.Text_StopPrice, -1);
                         break;
                 }
             }
@@ -1398,8 +1399,8 @@ namespace KeyTrader.Trade
                             try
                             {
                                 Text_StopPrice.Text = "";
-                                GridStopPrice.IsEnabled = false;
-                                GridStopPrice.Background = System.Windows.Media.Brushes.DarkGray;
+                                GridStopPrice.IsEnabled = true;
+                                GridStopPrice.Background = System.Windows.Media.Brushes.Transparent;
                                 Text_Price.Text = Func.GetResource("KeyTrader.OrderBox.c07", null).ToString();//"By Market";
                                 Text_Price.IsEnabled = false;
 
