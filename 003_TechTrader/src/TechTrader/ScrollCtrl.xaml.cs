@@ -385,7 +385,7 @@ namespace TechTrader
             {
                 m_mainCtrl.TC_KeyRL.Add(0);
                 if (!isRecoverData && scrollbar.Maximum > 0 && !m_mainCtrl.TC_isRecoverData && !m_mainCtrl.TC_RecoverNoData 
-                    && m_mainCtrl.TC_TimeType < 5 && e.NewValue + m_views >= scrollbar.Maximum && m_mainCtrl.TC_DataList_All.Count>0)
+                    && m_mainCtrl.TC_TimeType < 5 && e.NewValue + m_views >= scrollbar.Maximum && m_mainCtrl.TC_DataList_All.Count>0 && m_mainCtrl.TC_DataList_All[0].utcDate > 19110101)
                 {
                     isRecoverData = true;
                     Func.SendMessage(this, Define.MessageType.NORMAL_MESSAGE, m_mainCtrl.TC_StartQueryKData, m_mainCtrl.TC_GroupName);
@@ -405,7 +405,7 @@ namespace TechTrader
                 m_mainCtrl.TC_KeyRL.Add(1);
             }
             else if (!isRecoverData && scrollbar.Maximum == 0 && !m_mainCtrl.TC_isRecoverData && !m_mainCtrl.TC_RecoverNoData
-                && m_mainCtrl.TC_TimeType < 5 && m_mainCtrl.TC_DataList_All.Count > 0)
+                && m_mainCtrl.TC_TimeType < 5 && m_mainCtrl.TC_DataList_All.Count > 0 && m_mainCtrl.TC_DataList_All[0].utcDate > 19110101)
             {
                 isRecoverData = true;
                 Func.SendMessage(this, Define.MessageType.NORMAL_MESSAGE, m_mainCtrl.TC_StartQueryKData, m_mainCtrl.TC_GroupName);
