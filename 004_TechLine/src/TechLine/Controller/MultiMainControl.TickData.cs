@@ -314,7 +314,7 @@ namespace TechLine.Controller
                                                     }
                                                 }
                                                 OriDataList.Add(tempData);
-                                                if (m_minute != MorQ)
+                                                if (XDataList.Last().utcTime != MorQ)
                                                 {
                                                     m_minute = MorQ;
                                                     if (tempData.Volume < TC_VolumeMin_All)
@@ -457,7 +457,7 @@ namespace TechLine.Controller
                                     if (tempData.utcTime / 100 > OriDataList2.Last().utcTime / 100)
                                     {
                                         OriDataList2.Add(tempData);
-                                        if (m_minute != MorQ)
+                                        if (XDataList2.Count == 0 || XDataList2.Last().utcTime != MorQ)
                                         {
                                             m_minute = MorQ;
                                             if (tempData.Volume < TC_VolumeMin_All)
