@@ -40,7 +40,6 @@ namespace TechLine.Components.Base
         List<UserControl> TagList = new List<UserControl>();
         private double m_oldH;
         private int m_count;
-        private double m_oldItemVal = 0;
 
         #endregion
         #region member function

@@ -27,7 +27,7 @@ namespace TechLine.Components.Base
         public int TC_Container = ContainerType.kline;
         public double m_height = 0;
 
-        private double m_oldItemVal = 0;
+        protected double m_oldItemVal = 0;
         private bool isIniTag = false;
 
         private bool isIniInfo = false;
