@@ -25,7 +25,7 @@ namespace TechLine.Components
 
         private bool isLastPrice = false;
         private bool OldisFillLine = false; //做等於減號時的資料
-        private BaseProperty<int> avg_day = new BaseProperty<int>(0);
+        private BaseProperty<int> avg_day = new BaseProperty<int>(5);
         private BaseProperty<bool> isFillLine = new BaseProperty<bool>(false);
         private SolidColorBrush line_color = Brushes.White;
         private int line_thickness = 1;

@@ -21,8 +21,8 @@ namespace TechLine.Components
         private List<double> list_avg1 = new List<double>();
         private List<double> list_avg2 = new List<double>();        
 
-        public BaseProperty<int> avg_day1 = new BaseProperty<int>(0);        
-        public BaseProperty<int> avg_day2 = new BaseProperty<int>(0);
+        public BaseProperty<int> avg_day1 = new BaseProperty<int>(6);        
+        public BaseProperty<int> avg_day2 = new BaseProperty<int>(12);
 
         private SolidColorBrush line_color = System.Windows.Media.Brushes.White;
         private SolidColorBrush line_color2 = System.Windows.Media.Brushes.Red;

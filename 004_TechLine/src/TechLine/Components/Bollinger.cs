@@ -52,7 +52,7 @@ namespace TechLine.Components
         PathFigure dPathFigure = new PathFigure();
         PathGeometry dPathGeometry = new PathGeometry();
                 
-        public BaseProperty<int> m_Bollinger = new BaseProperty<int>(0);
+        public BaseProperty<int> m_Bollinger = new BaseProperty<int>(20);
         
         public Bollinger()
         {

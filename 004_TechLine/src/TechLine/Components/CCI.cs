@@ -31,7 +31,7 @@ namespace TechLine.Components
         #endregion 
 
         #region 定義使用者調整屬性
-        public BaseProperty<Int32> m_CCI = new BaseProperty<Int32>(0);//0
+        public BaseProperty<Int32> m_CCI = new BaseProperty<Int32>(14);
         #endregion
 
         #region 內部邏輯

@@ -48,7 +48,7 @@ namespace TechLine.Components
         private String m_name2 = "";
         private String m_name3 = "";
 
-        public BaseProperty<int> m_DMI = new BaseProperty<int>(0);
+        public BaseProperty<int> m_DMI = new BaseProperty<int>(14);
 
         public DMI()
         {

@@ -23,8 +23,8 @@ namespace TechLine.Components
         private SolidColorBrush colorJ = Brushes.White;
         //實際值變數
         public BaseProperty<int> m_rsv = new BaseProperty<int>(0);
-        public BaseProperty<int> m_k = new BaseProperty<int>(0);
-        public BaseProperty<int> m_d = new BaseProperty<int>(0);
+        public BaseProperty<int> m_k = new BaseProperty<int>(3);
+        public BaseProperty<int> m_d = new BaseProperty<int>(3);
         #endregion
         #region 資料運算用變數宣告
         List<double> list_k = new List<double>();

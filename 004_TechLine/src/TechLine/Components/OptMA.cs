@@ -23,7 +23,7 @@ namespace TechLine.Components
         bool isLastPrice = false;
         InfoItem infoItem1 = new InfoItem();
         SolidColorBrush colorK = Brushes.White;
-        public BaseProperty<Int32> m_CR = new BaseProperty<int>(0);
+        public BaseProperty<Int32> m_CR = new BaseProperty<int>(5);
         int m_Greektype;
 
         List<double> list_data = new List<double>();

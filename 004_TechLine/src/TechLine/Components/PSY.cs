@@ -25,7 +25,7 @@ namespace TechLine.Components
 
         SolidColorBrush colorK = Brushes.White;
 
-        public BaseProperty<int> m_PSY = new BaseProperty<int>(0);
+        public BaseProperty<int> m_PSY = new BaseProperty<int>(12);
 
         List<double> list_k = new List<double>();
 

@@ -29,7 +29,7 @@ namespace TechLine.Components
         private PathFigureCollection kPathFigureCollection = new PathFigureCollection();
         private System.Windows.Media.PathGeometry kPathGeometry = new System.Windows.Media.PathGeometry();
 
-        public BaseProperty<int> m_RSI = new BaseProperty<int>(0);
+        public BaseProperty<int> m_RSI = new BaseProperty<int>(14);
 
         public RSI()
         {

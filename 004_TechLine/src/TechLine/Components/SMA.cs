@@ -27,7 +27,7 @@ namespace TechLine.Components
         PathFigure triangleFigure = new PathFigure();
         bool isLastPrice = false;
         List<double> list_avg = new List<double>();
-        public BaseProperty<int> avg_day = new BaseProperty<int>(0);
+        public BaseProperty<int> avg_day = new BaseProperty<int>(10);
         SolidColorBrush line_color = Brushes.White;
         InfoItem infoItem2 = new InfoItem();
 

@@ -27,7 +27,7 @@ namespace TechLine.Components
         PathFigureCollection kPathFigureCollection = new PathFigureCollection();
         PathGeometry kPathGeometry = new PathGeometry();
 
-        public BaseProperty<int> m_TAPI = new BaseProperty<int>(0);
+        public BaseProperty<int> m_TAPI = new BaseProperty<int>(10);
 
         
 

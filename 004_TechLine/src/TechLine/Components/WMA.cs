@@ -33,7 +33,7 @@ namespace TechLine.Components
         PathFigure triangleFigure = new PathFigure();
 
         List<double> list_avg = new List<double>();
-        public BaseProperty<int> avg_day = new BaseProperty<int>(0);
+        public BaseProperty<int> avg_day = new BaseProperty<int>(10);
         
         private SolidColorBrush line_color = Brushes.White;
 
