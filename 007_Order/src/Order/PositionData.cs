@@ -2606,9 +2606,9 @@ namespace Order
             get
             {
                 if (this.Side == 1)
-                    return this.Ask;
-                else
                     return this.Bid;
+                else
+                    return this.Ask;
             }
             set
             {
@@ -3288,9 +3288,9 @@ namespace Order
             get
             {
                 if (this.Side == 1)
-                    return this.ColorAsk;
-                else
                     return this.ColorBid;
+                else
+                    return this.ColorAsk;
             }
             set
             {
